@@ -1,0 +1,172 @@
+namespace FastControl
+{
+    /// <summary>
+    /// Numbers follow the HID usage page table. Input from the driver is cast straight to these
+    /// enums, so the values must not be changed.
+    /// </summary>
+    public enum UsagePage
+    {
+        UNDEFINED = 0,
+        GENERIC = 1,
+        SIMULATION = 2,
+        VR = 3,
+        SPORT = 4,
+        GAME = 5,
+        KEYBOARD = 7,
+        LED = 8,
+        BUTTON = 9,
+        ORDINAL = 10,
+        TELEPHONY = 11,
+        CONSUMER = 12,
+        DIGITIZER = 13,
+        UNICODE = 16,
+        ALPHANUMERIC = 20,
+    }
+
+    /// <summary>
+    /// Members are not in numeric order. Only the value of each member matters.
+    /// </summary>
+    public enum UsageGeneric
+    {
+        POINTER = 1,
+        MOUSE = 2,
+        JOYSTICK = 4,
+        GAMEPAD = 5,
+        KEYBOARD = 6,
+        KEYPAD = 7,
+        SYSTEM_CTL = 128,
+        X = 48,
+        Y = 49,
+        Z = 50,
+        RX = 51,
+        RY = 52,
+        RZ = 53,
+        SLIDER = 54,
+        DIAL = 55,
+        WHEEL = 56,
+        HATSWITCH = 57,
+        COUNTED_BUFFER = 58,
+        BYTE_COUNT = 59,
+        MOTION_WAKEUP = 60,
+        VX = 64,
+        VY = 65,
+        VZ = 66,
+        VBRX = 67,
+        VBRY = 68,
+        VBRZ = 69,
+        VNO = 70,
+        SYSCTL_POWER = 129,
+        SYSCTL_SLEEP = 130,
+        SYSCTL_WAKE = 131,
+        SYSCTL_CONTEXT_MENU = 132,
+        SYSCTL_MAIN_MENU = 133,
+        SYSCTL_APP_MENU = 134,
+        SYSCTL_HELP_MENU = 135,
+        SYSCTL_MENU_EXIT = 136,
+        SYSCTL_MENU_SELECT = 137,
+        SYSCTL_MENU_RIGHT = 138,
+        SYSCTL_MENU_LEFT = 139,
+        SYSCTL_MENU_UP = 140,
+        SYSCTL_MENU_DOWN = 141,
+        SYSTEM_COLD_RESTART = 142,
+        SYSTEM_WARM_RESTART = 143,
+        D_PAD_UP = 144,
+        D_PAD_DOWN = 145,
+        D_PAD_RIGHT = 146,
+        D_PAD_LEFT = 147,
+        SYSTEM_DOCK = 160,
+        SYSTEM_UNDOCK = 161,
+        SYSTEM_SETUP = 162,
+        SYSTEM_BREAK = 163,
+        SYSTEM_DEBUGGER_BREAK = 164,
+        APPLICATION_BREAK = 165,
+        APPLICATION_DEBUGGER_BREAK = 166,
+        SYSTEM_SPEAKER_MUTE = 167,
+        SYSTEM_HIBERNATE = 168,
+        SYSTEM_DISPLAY_INVERT = 176,
+        SYSTEM_DISPLAY_INTERNAL = 177,
+        SYSTEM_DISPLAY_EXTERNAL = 178,
+        SYSTEM_DISPLAY_BOTH = 179,
+        SYSTEM_DISPLAY_DUAL = 180,
+        SYSTEM_DISPLAY_TOGGLE_INT_EXT = 181,
+        SYSTEM_DISPLAY_SWAP_PRI_SEC = 182,
+        SYSTEM_DISPLAY_LCD_AUTOSCALE = 183,
+    }
+
+    /// <summary>
+    /// The axis and label switches in DeviceHidEntry cover only part of this list, so the rest
+    /// display as "Simulation Unknown".
+    /// </summary>
+    public enum UsageSimulation
+    {
+        AILERON = 176,
+        AILERON_TRIM = 177,
+        ANTI_TORQUE_CONTROL = 178,
+        AUTOPILOT_ENABLE = 179,
+        CHAFF_RELEASE = 180,
+        COLLECTIVE_CONTROL = 181,
+        DIVE_BRAKE = 182,
+        ELECTRONIC_COUNTERMEASURES = 183,
+        ELEVATOR = 184,
+        ELEVATOR_TRIM = 185,
+        RUDDER = 186,
+        THROTTLE = 187,
+        FLIGHT_COMMUNICATIONS = 188,
+        FLARE_RELEASE = 189,
+        LANDING_GEAR = 190,
+        TOE_BRAKE = 191,
+        TRIGGER = 192,
+        WEAPONS_ARM = 193,
+        WEAPONS_SELECT = 194,
+        WING_FLAPS = 195,
+        ACCELERATOR = 196,
+        BRAKE = 197,
+        CLUTCH = 198,
+        SHIFTER = 199,
+        STEERING = 200,
+        TURRET_DIRECTION = 201,
+        BARREL_ELEVATION = 202,
+        DIVE_PLANE = 203,
+        BALLAST = 204,
+        BICYCLE_CRANK = 205,
+        HANDLE_BARS = 206,
+        FRONT_BRAKE = 207,
+        REAR_BRAKE = 208,
+    }
+
+    /// <summary>
+    /// The usage numbers for the GAME page must stay as they are because raw device values are cast
+    /// directly to this enum.
+    /// </summary>
+    public enum UsageGame
+    {
+        GAME_CONTROLLER = 61,
+        PINBALL_DEVICE = 2,
+        GUN_DEVICE = 3,
+        POINT_OF_VIEW = 32,
+        TURN_RIGHT_LEFT = 33,
+        PITCH_FORWARD_BACKWARD = 34,
+        ROLL_RIGHT_LEFT = 35,
+        MOVE_RIGHT_LEFT = 36,
+        MOVE_FORWARD_BACKWARD = 37,
+        MOVE_UP_DOWN = 38,
+        LEAN_RIGHT_LEFT = 39,
+        LEAN_FORWARD_BACKWARD = 40,
+        HEIGHT_OF_POV = 41,
+        FLIPPER = 42,
+        SECONDARY_FLIPPER = 43,
+        BUMP = 44,
+        NEW_GAME = 45,
+        SHOOT_BALL = 46,
+        PLAYER = 47,
+        GUN_BOLT = 48,
+        GUN_CLIP = 49,
+        GUN_SELECTOR = 50,
+        GUN_SINGLE_SHOT = 51,
+        GUN_BURST = 52,
+        GUN_AUTOMATIC = 53,
+        GUN_SAFETY = 54,
+        GAMEPAD_FIRE_JUMP = 55,
+        GAMEPAD_TRIGGER = 57,
+    }
+}
