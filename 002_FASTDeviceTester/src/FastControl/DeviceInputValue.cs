@@ -88,10 +88,9 @@ namespace FastControl
         {
             get
             {
-                // "##" on the hour prints nothing for hour 0, so events just after midnight start
-                // with ':'. Minutes, seconds and milliseconds are zero-padded, for example
-                // 9:05:07.042.
-                string ret = string.Format("{0:##}:{1:00}:{2:00}.{3:000}",
+                // The hour has at least one digit, so hour 0 prints "0". Minutes, seconds and
+                // milliseconds are zero-padded, for example 9:05:07.042.
+                string ret = string.Format("{0:0}:{1:00}:{2:00}.{3:000}",
                     this.eventTime.Hour, 
                     this.eventTime.Minute,
                     this.eventTime.Second,
