@@ -25,8 +25,20 @@ namespace FastBasic
         public static RoutedEvent CickBtnRestoreEvent= EventManager.RegisterRoutedEvent("CickBtnRestore", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(BasicWindow));
         
 
+        private static Style basicWindowStyle;
+
         public BasicWindow()
         {
+            // BasicWindowStyle.xaml holds the template with the parts looked up below. A style
+            // set on the window in XAML replaces it.
+            if (basicWindowStyle == null)
+            {
+                ResourceDictionary styles = (ResourceDictionary)Application.LoadComponent(new Uri("/FastBasic;component/src/basicwindowstyle.xaml", UriKind.Relative));
+                basicWindowStyle = (Style)styles["BasicWindowStyle"];
+                basicWindowStyle.Seal();
+            }
+            this.Style = basicWindowStyle;
+
             this.Loaded += new RoutedEventHandler(win_Loaded);
             this.SourceInitialized += new EventHandler(win_SourceInitialized);
 
@@ -426,8 +438,7 @@ namespace FastBasic
         }
 
         /// <summary>
-        /// The bool backing fields default to false. Because of that, the close, minimize and
-        /// maximize buttons stay collapsed until their properties are set to true.
+        /// The close, minimize and maximize buttons show unless their properties are set to false.
         /// </summary>
         private bool _HideTitleIcon;
         public bool HideTitleIcon
@@ -444,7 +455,7 @@ namespace FastBasic
             }
         }
 
-        private bool _HasCloseButton;
+        private bool _HasCloseButton = true;
         public bool HasCloseButton
         { 
             get { return _HasCloseButton; }
@@ -459,7 +470,7 @@ namespace FastBasic
             }
         }
 
-        private bool _HasMinimizeButton;
+        private bool _HasMinimizeButton = true;
         public bool HasMinimizeButton
         {
             get { return _HasMinimizeButton; }
@@ -474,7 +485,7 @@ namespace FastBasic
             }
         }
 
-        private bool _HasMaximizeButton; 
+        private bool _HasMaximizeButton = true; 
         public bool HasMaximizeButton
         {
             get { return _HasMaximizeButton; }
