@@ -1634,955 +1634,954 @@ internal unsafe partial class Module1
         [SuppressUnmanagedCodeSecurity]
         public static extern unsafe void* EncodePointer([In] void* Ptr);
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
-        internal static extern uint _wmainCRTStartup();
+        // Runs the program's entry, as the C runtime's start did in the native image
+        internal static uint _wmainCRTStartup() { TmService.TmWinService.Main(); return 0; }
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* memmove([In, Out] void* p0, [In] void* p1, [In] uint p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int recvfrom([In] uint p0, [In, Out] sbyte* p1, [In] int p2, [In] int p3, [In] sockaddr* p4, [In, Out] int* p5);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int recv([In] uint p0, [Out] sbyte* p1, [In] int p2, [In] int p3);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint LockWait([In] CLock* p0, [In] sbyte* p1, [In] uint p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint accept([In] uint p0, [In, Out] sockaddr* p1, [In, Out] int* p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int getsockopt([In] uint p0, [In] int p1, [In] int p2, [In, Out] sbyte* p3, [In, Out] int* p4);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int CloseHandle([In] void* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint WaitForMultipleObjects([In] uint p0, [In, Out] void** p1, [In] int p2, [In] uint p3);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint LockRelease([In] CLock* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int closesocket([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int shutdown([In] uint p0, [In] int p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="??2@YAPAXI@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* @new([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int listen([In] uint p0, [In] int p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int bind([In] uint p0, [In, Out] sockaddr* p1, [In] int p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int setsockopt([In] uint p0, [In] int p1, [In] int p2, [In] sbyte* p3, [In] int p4);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern uint socket([In] int p0, [In] int p1, [In] int p2);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void LockDestroy([In] CLock* p0);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe CLock* LockConstruct([In, Out] CLock* p0, [In, Out] void** p1, [In, Out] sbyte* p2, [MarshalAs(UnmanagedType.U1)] [In] bool p3, [MarshalAs(UnmanagedType.U1)] [In] bool p4, [In] uint p5);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int WSAStartup([In] ushort p0, [Out] WSAData* p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("TmServiceNative.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int LockClose([Out] void** p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int WSACleanup();
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("TmServiceNative.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int LockOpen([Out] void** p0, [In] sbyte* p1, [In] enLockType_t p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern uint GetLastError();
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="??3@YAXPAX@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void delete([In] void* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int FreeLibrary([In] HINSTANCE__* p0);
         
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe HINSTANCE__* LoadLibraryA([In] sbyte* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int strcat_s([In, Out] sbyte* p0, [In] uint p1, [In] sbyte* p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint GetSystemDirectoryA([In, Out] sbyte* p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* strchr([In] sbyte* p0, [In] int p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe hostent* gethostbyaddr([In] sbyte* p0, [In] int p1, [In] int p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe servent* getservbyport([In] int p0, [In] sbyte* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern ushort ntohs([In] ushort p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* inet_ntoa([In] in_addr p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern uint htonl([In] uint p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("WS2_32.dll", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe servent* getservbyname([In] sbyte* p0, [In] sbyte* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern ushort htons([In] ushort p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint strtoul([In] sbyte* p0, [Out] sbyte** p1, [In] int p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int WSAGetLastError();
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int strncpy_s([In, Out] sbyte* p0, [In] uint p1, [In] sbyte* p2, [In] uint p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe hostent* gethostbyname([In] sbyte* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint inet_addr([In] sbyte* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int strcpy_s([Out] sbyte* p0, [In] uint p1, [In] sbyte* p2);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* calloc([In] uint p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void free([In] void* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("WS2_32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void WSASetLastError([In] int p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* malloc([In] uint p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int fclose([In] _iobuf* p0);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("MSVCP100.dll", EntryPoint="?_Orphan_all@_Container_base0@std@@QAEXXZ", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void OrphanAll([In, Out] std._Container_base0* p0);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("MSVCR100.dll", EntryPoint="??0exception@std@@QAE@ABV01@@Z", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe std.exception* ExceptionConstruct([In, Out] std.exception* p0, [In] std.exception* p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCP100.dll", EntryPoint="?_Xlength_error@std@@YAXPBD@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void ThrowStdError([In] sbyte* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* _recalloc([In] void* p0, [In] uint p1, [In] uint p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("USER32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int MessageBoxW([In] HWND__* p0, [In] char* p1, [In] char* p2, [In] uint p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void TMUnInitialize();
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void TMInitialize();
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("TmServiceNative.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int SetNativeMode([MarshalAs(UnmanagedType.U1)] [In] bool p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern sbyte TMHelperGetKeyAscii([In] byte p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe byte TMHelperGetKeyCodeForName([In] char* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* TMHelperGetKeyName([In] byte p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterGetReportsMode([In] uint p0, [Out] enFilterReportsMode* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterDeleteUsbDeviceCalibrationData([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMHidDeleteHidDeviceCalibrationData();
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMHidSetGameOEMName([In] uint p0, [In] char* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMHidGetGameOEMName([In] uint p0, [Out] char* p1, [In] uint p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMHidGetDeviceInfo([In] uint p0, [Out] char* p1, [In] uint p2, [Out] enTmDeviceType_t* p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint TMFilterGetPresentDevices([Out] uint* p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint TMFilterUsbGetPresentDevices([Out] uint* p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint TMHidGetPresentDevices([Out] uint* p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern enTmDeviceType_t TmFilterGetDeviceTypeBySerialNo([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern uint TMFilterGetFilterSerialNoForUsb([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterUsbSetLEDValue([In] uint p0, [In] byte p1, [In] byte p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterUsbGetLEDValue([In] uint p0, [Out] byte* p1, [Out] byte* p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterUsbSetDeadZoneValue([In] uint p0, [In] byte p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterUsbGetDeadZoneValue([In] uint p0, [Out] byte* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterUsbGetFirmwareVersion([In] uint p0, [Out] char* p1, [In] uint p2, [Out] char* p3, [In] uint p4);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterGetWarthogJoystickHandle([In] uint p0, [Out] uint* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterGetFeature([In] uint p0, [Out] uint* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int FindNextFileW([In] void* p0, [Out] _WIN32_FIND_DATAW* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("SHLWAPI.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int PathAppendW([In, Out] char* p0, [In] char* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("SHLWAPI.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int PathIsDirectoryW([In] char* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMHidGetDeviceHidCapabilities([In] uint p0, [Out] _stHidInputData* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern uint TMHidGetDeviceByType([In] enTmDeviceType_t p0, [In] int p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterGetDeviceHidPhysicalCapabilities([In] uint p0, [Out] _stHidPhysicalInputData* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterGetDeviceHidCapabilities([In] uint p0, [Out] _stHidInputData* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterUsbGetHidDeviceData([In] uint p0, [Out] char* p1, [In] uint p2, [Out] char* p3, [In] uint p4, [Out] char* p5, [In] uint p6, [Out] char* p7, [In] uint p8, [Out] bool* p9, [Out] bool* p10);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern uint TMFilterGetUsbSerialNoForFilter([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TmCommonSetLogging([In] int p0, [In] char* p1, [In] int p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterEnableDisableHidDevice([In] uint p0, [MarshalAs(UnmanagedType.U1)] [In] bool p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMHidClearInput([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMHidUnPlugAllDevices([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void TMHidRefreshDevices();
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterSetReportsMode([In] uint p0, [In] enFilterReportsMode p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterUsbAddFilter([In] uint p0, [In] int p1, [In] int p2, [In] uint p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterUsbUpdatePresentHidDevices();
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMHidUnPlugDevice([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMHidPlugKeyboard([Out] uint* p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMHidPlugGame([Out] uint* p0, [In] uint p1, [MarshalAs(UnmanagedType.U1)] [In] bool p2, [Out] byte* p3, [In] uint p4);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMHidPlugMouse([Out] uint* p0, [In] int p1, [In] uint p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int SetCurrentDirectoryW([In] char* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("SHLWAPI.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int PathRemoveFileSpecW([In, Out] char* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int DisconnectNamedPipe([In] void* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int ConnectNamedPipe([In] void* p0, [In] _OVERLAPPED* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int WriteFile([In] void* p0, [In] void* p1, [In] uint p2, [Out] uint* p3, [In] _OVERLAPPED* p4);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int CancelIo([In] void* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int GetOverlappedResult([In] void* p0, [In] _OVERLAPPED* p1, [Out] uint* p2, [In] int p3);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("TmServiceNative.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int OpenSharedObject([In, Out] sbyte* p0, [Out] void** p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* CreateNamedPipeW([In] char* p0, [In] uint p1, [In] uint p2, [In] uint p3, [In] uint p4, [In] uint p5, [In] uint p6, [In] _SECURITY_ATTRIBUTES* p7);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("ADVAPI32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int ConvertStringSecurityDescriptorToSecurityDescriptorW([In] char* p0, [In] uint p1, [Out] void** p2, [Out] uint* p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* CreateEventW([In] _SECURITY_ATTRIBUTES* p0, [In] int p1, [In] int p2, [In] char* p3);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint wcscspn([In] char* p0, [In] char* p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint wcsspn([In] char* p0, [In] char* p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int _wcsicmp([In] char* p0, [In] char* p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* wcsstr([In] char* p0, [In] char* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int ReadFile([In] void* p0, [Out] void* p1, [In] uint p2, [Out] uint* p3, [In] _OVERLAPPED* p4);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint WaitForSingleObject([In] void* p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int SetEvent([In] void* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int InterlockedDecrement([In, Out] int* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int InterlockedIncrement([In, Out] int* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* FindFirstFileW([In] char* p0, [Out] _WIN32_FIND_DATAW* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int lstrlenA([In] sbyte* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void __CxxUnregisterExceptionObject([In] void* p0, [In] int p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int __CxxQueryExceptionSize();
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxDetectRethrow([In] void* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxRegisterExceptionObject([In] void* p0, [In] void* p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxExceptionFilter([In] void* p0, [In] void* p1, [In] int p2, [In] void* p3);
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
-        internal static extern unsafe HINSTANCE__* GetModuleInstance([In] ATL.CAtlBaseModule* p0, [In] int p1);
+        // The instance handle follows the structure's size at +0
+        internal static unsafe HINSTANCE__* GetModuleInstance([In] ATL.CAtlBaseModule* p0, [In] int p1) => *(HINSTANCE__**)((byte*)p0 + 4);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe HRSRC__* FindResourceExW([In] HINSTANCE__* p0, [In] char* p1, [In] char* p2, [In] ushort p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe HRSRC__* FindResourceW([In] HINSTANCE__* p0, [In] char* p1, [In] char* p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint SizeofResource([In] HINSTANCE__* p0, [In] HRSRC__* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* LockResource([In] void* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* LoadResource([In] HINSTANCE__* p0, [In] HRSRC__* p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void DeleteCriticalSection([In, Out] _RTL_CRITICAL_SECTION* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint wcsnlen([In] char* p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int wcscpy_s([Out] char* p0, [In] uint p1, [In] char* p2);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int memmove_s([In] void* p0, [In] uint p1, [In] void* p2, [In] uint p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("MSVCR100.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void _CxxThrowException([In] void* p0, [In] _s__ThrowInfo* p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int wcscat_s([In, Out] char* p0, [In] uint p1, [In] char* p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int lstrlenW([In] char* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int WideCharToMultiByte([In] uint p0, [In] uint p1, [In] char* p2, [In] int p3, [Out] sbyte* p4, [In] int p5, [In] sbyte* p6, [Out] int* p7);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int MultiByteToWideChar([In] uint p0, [In] uint p1, [In] sbyte* p2, [In] int p3, [Out] char* p4, [In] int p5);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int memcpy_s([In] void* p0, [In] uint p1, [In] void* p2, [In] uint p3);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int wmemcpy_s([In] char* p0, [In] uint p1, [In] char* p2, [In] uint p3);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("MSVCR100.dll", EntryPoint="??1exception@std@@UAE@XZ", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void ExceptionDestroy([In, Out] std.exception* p0);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("MSVCR100.dll", EntryPoint="??0exception@std@@QAE@ABQBD@Z", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe std.exception* ExceptionConstruct([In, Out] std.exception* p0, [Out] sbyte** p1);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         [return: MarshalAs(UnmanagedType.U1)]
         internal static extern unsafe bool VarIsSet([In, Out] sVar* p0);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int VarGetInt([In, Out] sVar* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int mbstowcs_s([Out] uint* p0, [Out] char* p1, [In] uint p2, [In] sbyte* p3, [In] uint p4);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int vsprintf_s([In, Out] sbyte* p0, [In] uint p1, [In] sbyte* p2, [In] sbyte* p3);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("TmServiceNative.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void NativeTrace([In] sbyte* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("SHLWAPI.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int PathFileExistsW([In] char* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("SHLWAPI.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int PathIsRelativeW([In] char* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int _wtoi([In] char* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMHelperWaitPendingInstallEvents([In] uint p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint fread([In] void* p0, [In] uint p1, [In] uint p2, [In] _iobuf* p3);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int ftell([In] _iobuf* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int fseek([In] _iobuf* p0, [In] int p1, [In] int p2);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int _wfopen_s([Out] _iobuf** p0, [In] char* p1, [In] char* p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int ResetEvent([In] void* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterInitSelectedUsbDevice([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void Sleep([In] uint p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* strstr([In] sbyte* p0, [In] sbyte* p1);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         [return: MarshalAs(UnmanagedType.U1)]
         internal static extern unsafe bool InterpreterRun([In, Out] sInterpreter* p0, [In] sVar* p1);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sVar* InterpreterDefine([In, Out] sInterpreter* p0, [In] sbyte* p1, [In] void* p2, [In] sInterpreter.TMap p3, [In] sVar* p4);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("USER32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int GetCursorPos([Out] tagPOINT* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterSetTimer([In] int p0, [In] void* p1, [In] int p2, [In] int p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern byte TMHelperGetHatForDegree([In] short p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMHidSendCommand([In] uint p0, [In] enHidUserCommands p1, [In] void* p2, [In] uint p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterSetLEDValue([In] uint p0, [In] byte p1, [In] byte p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMFilterGetLEDValue([In] uint p0, [Out] byte* p1, [Out] byte* p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TMHidGetCurrentInput([In] uint p0, [Out] _stHidInputData* p1, [MarshalAs(UnmanagedType.U1)] [In] bool p2, [MarshalAs(UnmanagedType.U1)] [In] bool p3, [MarshalAs(UnmanagedType.U1)] [In] bool p4);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* InterpreterFormatError([In] sInterpreter* p0, [In] sInterpreter.ErrMsg p1, [Out] sbyte* p2, [In] int p3);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe byte TMFilterIsTimerValid([In] int p0, [Out] _unHidInputData* p1);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void InterpreterStop([In, Out] sInterpreter* p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("TmDriver.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int TMFilterRemoveTimer([In] int p0);
 
-        [DllImport("", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
+        [DllImport("TmServiceNative.dll", CallingConvention=CallingConvention.ThisCall, SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sInterpreter* InterpreterConstruct([In] sInterpreter* p0, [In] int p1, [In] int p2);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint FormatMessageW([In] uint p0, [In] void* p1, [In] uint p2, [In] uint p3, [Out] char* p4, [In] uint p5, [In] sbyte** p6);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int vswprintf_s([In, Out] char* p0, [In] uint p1, [In] char* p2, [In] sbyte* p3);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int _vscwprintf([In] char* p0, [In] sbyte* p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* wcsrchr([In] char* p0, [MarshalAs(UnmanagedType.U2)] [In] char p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="??_U@YAPAXI@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* AllocateArray([In] uint p0);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe HINSTANCE__* LoadLibraryW([In] char* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint strnlen([In] sbyte* p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int _itoa_s([In] int p0, [Out] sbyte* p1, [In] uint p2, [In] int p3);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int _strupr_s([In, Out] sbyte* p0, [In] uint p1);
 
-        [DllImport("", SetLastError=true)]
+        [DllImport("KERNEL32.dll", SetLastError=true)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* LocalFree([In] void* p0);
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
-        internal static extern unsafe void* _getFiberPtrId();
+        internal static unsafe void* _getFiberPtrId() => (void*)Thread.CurrentThread.ManagedThreadId;
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void _amsg_exit([In] int p0);
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
-        internal static extern void __security_init_cookie();
+        // Managed code has no stack cookie to set up
+        internal static void __security_init_cookie() { }
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void _cexit();
         
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __FrameUnwindFilter([Out] _EXCEPTION_POINTERS* p0);
 
-        [DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="?terminate@@YAXXZ", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void terminate();

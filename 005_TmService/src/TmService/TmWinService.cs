@@ -60,6 +60,29 @@ namespace TmService
             return m_bTimedOut;
         }
 
+        // Start the thread
+        public void Start()
+        {
+            m_threadStart = m_startFunc;
+            m_hThread = new Thread( m_threadStart );
+            m_hThread.Start();
+        }
+
+        // Start the thread, and wait asynchronously up to the timeout for its end
+        public void StartAsync()
+        {
+            Start();
+            Thread thread = m_hThread;
+            m_bTimedOut = false;
+            m_threadAsyncStart = delegate()
+            {
+                m_bTimedOut = !thread.Join( (int)m_timeout );
+                m_endFunc( m_bTimedOut );
+            };
+            m_hThreadAsync = new Thread( m_threadAsyncStart );
+            m_hThreadAsync.Start();
+        }
+
 
         // Stop the thread asynchronously
         public bool StopAsync()
@@ -189,7 +212,7 @@ namespace TmService
                 Module1.delete(interp);
             }
             m_interp = null;
-            Module1.apm(m_hMsgPipeMutex);
+            Module1.LockClose(m_hMsgPipeMutex);
             IContainer components = this.components;
             if (components != null)
             {
@@ -203,6 +226,7 @@ namespace TmService
         {
             Module1.SetEvent(m_hStopEvent);
             m_servicethread.Join();
+            m_statusthread.Join();
             
             // Uninitialize the Tm plugins system.
             Module1.TMUnInitialize();
@@ -388,7 +412,7 @@ namespace TmService
         unsafe protected void SendKeyAscii(_stServiceRequest* cReq)
         {
             cReq->param1 = Module1.TMHelperGetKeyAscii((byte)cReq->param1);
-            ReplyToClientEx(m_hCmdPipe, cReq, 0, enCommandId.CMD_GET_KEYNAME);
+            ReplyToClientEx(m_hCmdPipe, cReq, 0, enCommandId.CMD_GET_KEY_ASCII);
         }
 
         unsafe protected void SendDeadZones(_stServiceRequest* cReq)
@@ -397,7 +421,7 @@ namespace TmService
             float* value = (float*)(deadzones + 1);
             for( uint i = 0; i < deadzones->nbValues; ++i, ++value )
             {
-                *(float *)value = Module1.aje(
+                *(float *)value = Module1.ApplyAxisCurve(
                     *(float *)value,
                     deadzones->xmin, deadzones->xcenter, deadzones->xmax,
                     deadzones->deadzone, deadzones->newcenter);
