@@ -15,6 +15,14 @@ namespace ScriptEditor
     /// </summary>
     public class EditorBox : ICSharpCode.AvalonEdit.TextEditor
     {
+        /// <summary>
+        /// Slots of Parameters.Settings.colors.
+        /// </summary>
+        public enum ColorSettings
+        {
+            defaultText = 7
+        }
+
         public bool IsSaved
         {
             get

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.ComponentModel;
-using FastBasicColorizer;
 using System.Windows.Controls;
 
 namespace ScriptEditor

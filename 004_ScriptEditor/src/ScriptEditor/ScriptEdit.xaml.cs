@@ -315,7 +315,7 @@ namespace ScriptEditor
 
                             if (suffix < filenameIndex)
                             {
-                                totalLength -= elements[++suffix].Length - 1; // shrink suffix until it touches the longest directory name
+                                totalLength -= elements[suffix++].Length - 1; // shrink suffix until it touches the longest directory name
                             }
 
                             // Once only the file name and the first folder are left, the result
@@ -825,7 +825,10 @@ namespace ScriptEditor
             {
                 runDelegateParam = compileDelegateParam;
                 runDelegate = new RunCallbackDelegate(RunScript);
-                bwRunWorker.RunWorkerAsync();
+                // A start request still in progress is left to finish; starting the worker again
+                // would throw.
+                if (bwRunWorker.IsBusy == false)
+                    bwRunWorker.RunWorkerAsync();
 
 
             }
@@ -1751,6 +1754,9 @@ namespace ScriptEditor
             // Respects the enabled state that UpdateScriptButtons set.
             if (MenuCompile.IsEnabled == false)
                 return;
+            // A compile still running is left to finish; starting the worker again would throw.
+            if (bwCompileWorker.IsBusy)
+                return;
 
             if (crtFiles.Count == 0)
                 return;
@@ -1818,8 +1824,10 @@ namespace ScriptEditor
             StatusActionItem.Content = FastBasic.Properties.Resources.ids_se_StatusActionItem7_Text;
             // Makes the compile completion handler start bwRunWorker after a successful compile.
             bRunAfterCompile = true;
+            // A compile still running chains the run itself when it succeeds, since
+            // bRunAfterCompile is set; starting the worker again would throw.
             if (bwCompileWorker.IsBusy)
-                bwCompileWorker.CancelAsync();
+                return;
 
             compileDelegateParam = GetFileToRun();
             compileDelegate = new CompileCallbackDelegate(CompileScript);
@@ -2166,8 +2174,9 @@ namespace ScriptEditor
 
         private bool SaveFileAs(FileProperties file, out string newFileName, out string newFilePath)
         {
-            // On cancel, the out values hold the file's current name and path and the result is
-            // false. On OK, FileMode.Create replaces any existing file.
+            // On cancel, or when the file cannot be opened, the out values hold the file's current
+            // name and path and the result is false. On OK, FileMode.Create replaces any existing
+            // file.
             FileStream fs = null;
             newFilePath = file.FilePath;
 
@@ -2188,6 +2197,9 @@ namespace ScriptEditor
                 catch (Exception ex)
                 {
                     FastMessageBox.Show(this, ex.Message, FastBasic.Properties.Resources.ids_se_ErrorTitle4_Text.ToUpper(), FastMessageBoxButton.OK, FastMessageBoxImage.Error);
+                    newFilePath = file.FilePath;
+                    newFileName = file.FileName;
+                    return false;
                 }
                 if (fs != null)
                 {
