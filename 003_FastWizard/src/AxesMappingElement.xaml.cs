@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using FastBasic.Properties;
-using FastWizard.Model;
 
 namespace FastWizard
 {

@@ -9,7 +9,6 @@ using System.IO;
 
 using FastControl;
 using FastBasic;
-using Stuff;
 
 namespace FastWizard
 {
@@ -49,6 +48,12 @@ namespace FastWizard
                 // Called after the firmware, deadzone and LED flags are set, so the button
                 // reflects them.
                 image.UpdateHardwareSettingButton();
+                image.ShowQuickLinks = true;
+                image.ClickTestController += new RoutedEventHandler(OnClickTestController);
+                image.ClickCalibrateController += new RoutedEventHandler(OnClickCalibrateController);
+                image.ClickBasicConfiguration += new RoutedEventHandler(OnClickBtnNewConfiguration);
+                image.ClickAdvancedConfiguration += new RoutedEventHandler(OnClickBtnNewConfiguration);
+                image.ClickPrintMap += new RoutedEventHandler(OnClickPrintMap);
 
                 image.HorizontalAlignment = HorizontalAlignment.Left;
                 image.VerticalAlignment = VerticalAlignment.Stretch;
@@ -81,6 +86,9 @@ namespace FastWizard
 
             WindowNewConfiguration wndCreateNewConfig = new WindowNewConfiguration();
             wndCreateNewConfig.Owner = TargetLauncher.AppWindow;
+            // A tile's advanced configuration link opens the dialog on the Advanced type.
+            if (e.RoutedEvent == ControllerQuickLinksEvents.ClickAdvancedConfigurationEvent)
+                wndCreateNewConfig.ComboConfigurationType.SelectedIndex = 1;
 
             // Only an explicit true continues. False or null, as when the dialog is closed, leaves
             // everything unchanged.
@@ -160,6 +168,30 @@ namespace FastWizard
 
             // clear the project path to not change the behaviour for subsequent launches of profiles
             Parameters.ClearProjectPath();
+        }
+
+        // A tile's test link starts the device tester, its calibrate link the game controllers
+        // panel, as the script wait dialog does.
+        private void OnClickTestController(object sender, RoutedEventArgs e) {
+            string fileName = Parameters.ExePath + "TARGETDeviceAnalyzer.exe";
+            StartProcess(fileName, FastBasic.Properties.Resources.ids_fw_swd_ErrorMessage_Text + "\n" + fileName);
+        }
+
+        private void OnClickCalibrateController(object sender, RoutedEventArgs e) {
+            StartProcess("joy.cpl", FastBasic.Properties.Resources.ids_fw_swd_Error2Message_Text);
+        }
+
+        private void StartProcess(string fileName, string errorMessage) {
+            try {
+                Process.Start(fileName);
+            } catch (System.SystemException) {
+                FastMessageBox.Show(TargetLauncher.AppWindow, errorMessage, FastBasic.Properties.Resources.ids_fw_mw_QuestionTitle_Text.ToUpper(), FastMessageBoxButton.OK, FastMessageBoxImage.Error);
+            }
+        }
+
+        // Prints the map of the current configuration.
+        private void OnClickPrintMap(object sender, RoutedEventArgs e) {
+            Parameters.Commands.Print(null);
         }
 
         private void OnBnClickGoFlyNow(object sender, RoutedEventArgs e) {

@@ -117,7 +117,8 @@ namespace FastWizard
         private void OnClickTestController(object sender, RoutedEventArgs e)
         {
             // This re-raises the inner button's click as the shared quick-link event, with this
-            // card as the source.
+            // card as the source; the inner event stops here, so a parent gets each click once.
+            e.Handled = true;
             RoutedEventArgs args = new RoutedEventArgs(ControllerQuickLinksEvents.ClickTestControllerEvent);
             this.RaiseEvent(args);
         }
@@ -127,6 +128,7 @@ namespace FastWizard
         // ---------------------------------------------------------------------------------------
         private void OnClickCalibrateController(object sender, RoutedEventArgs e)
         {
+            e.Handled = true;
             RoutedEventArgs args = new RoutedEventArgs(ControllerQuickLinksEvents.ClickCalibrateControllerEvent);
             this.RaiseEvent(args);
         }
@@ -136,6 +138,7 @@ namespace FastWizard
         // ---------------------------------------------------------------------------------------
         private void OnClickConfigureAxes(object sender, RoutedEventArgs e)
         {
+            e.Handled = true;
             RoutedEventArgs args = new RoutedEventArgs(ControllerQuickLinksEvents.ClickConfigureAxesEvent);
             this.RaiseEvent(args);
         }
@@ -145,6 +148,7 @@ namespace FastWizard
         // ---------------------------------------------------------------------------------------
         private void OnClickBasicConfiguration(object sender, RoutedEventArgs e)
         {
+            e.Handled = true;
             RoutedEventArgs args = new RoutedEventArgs(ControllerQuickLinksEvents.ClickBasicConfigurationEvent);
             this.RaiseEvent(args);
         }
@@ -154,7 +158,9 @@ namespace FastWizard
         // ---------------------------------------------------------------------------------------
         private void OnClickAdvancedConfiguration(object sender, RoutedEventArgs e)
         {
+            e.Handled = true;
             RoutedEventArgs args = new RoutedEventArgs(ControllerQuickLinksEvents.ClickAdvancedConfigurationEvent);
+            this.RaiseEvent(args);
         }
 
         // ---------------------------------------------------------------------------------------
@@ -162,7 +168,9 @@ namespace FastWizard
         // ---------------------------------------------------------------------------------------
         private void OnClickDownloadConfiguration(object sender, RoutedEventArgs e)
         {
+            e.Handled = true;
             RoutedEventArgs args = new RoutedEventArgs(ControllerQuickLinksEvents.ClickDownloadConfigurationEvent);
+            this.RaiseEvent(args);
         }
 
         // ---------------------------------------------------------------------------------------
@@ -170,6 +178,7 @@ namespace FastWizard
         // ---------------------------------------------------------------------------------------
         private void OnClickPrintMap(object sender, RoutedEventArgs e)
         {
+            e.Handled = true;
             RoutedEventArgs args = new RoutedEventArgs(ControllerQuickLinksEvents.ClickPrintMapEvent);
             this.RaiseEvent(args);
         }
@@ -179,7 +188,9 @@ namespace FastWizard
         // ---------------------------------------------------------------------------------------
         private void OnClickShowSpecifications(object sender, RoutedEventArgs e)
         {
+            e.Handled = true;
             RoutedEventArgs args = new RoutedEventArgs(ControllerQuickLinksEvents.ClickShowControllerSpecificationsEvent);
+            this.RaiseEvent(args);
         }
 
         // ---------------------------------------------------------------------------------------
@@ -212,7 +223,7 @@ namespace FastWizard
             // before this runs.
             AssociatedController.RequestFirmware();
             if (AssociatedController.FirmwareSerialNo != null)
-                FirmwareVersion = FastBasic.Properties.Resources.ids_fw_ci_Fw_Text + " " + AssociatedController.FirmwareSerialNo + "   " + FastBasic.Properties.Resources.ids_fw_ci_Sn_Text + " " + AssociatedController.FirmwareVersion;
+                FirmwareVersion = FastBasic.Properties.Resources.ids_fw_ci_Fw_Text + " " + AssociatedController.FirmwareVersion + "   " + FastBasic.Properties.Resources.ids_fw_ci_Sn_Text + " " + AssociatedController.FirmwareSerialNo;
         }
 
 		// ---------------------------------------------------------------------------------------
@@ -234,7 +245,7 @@ namespace FastWizard
 		{
 			get
 			{
-				return false;
+				return QuickLinks.Visibility == Visibility.Visible;
 			}
 			set
 			{
@@ -247,6 +258,7 @@ namespace FastWizard
 					if (ShowRadio == true)
 						ShowRadio = false;
 				}
+				QuickLinks.Visibility = (value == true) ? Visibility.Visible : Visibility.Collapsed;
 			}
         }
 

@@ -325,6 +325,9 @@ namespace FastWizard
             public AxisResponseParams Clone()
             {
                 AxisResponseParams clone = new AxisResponseParams();
+                clone.CurveType = this.CurveType;
+                clone.XPos = this.XPos;
+                clone.YPos = this.YPos;
                 clone.Center = this.Center;
                 clone.Lower = this.Lower;
                 clone.Upper = this.Upper;
@@ -485,6 +488,7 @@ namespace FastWizard
             clone.Comment = this.Comment;
             clone.GroupName = this.GroupName;
             clone.Delay = this.Delay;
+            clone.IsSequence = this.IsSequence;
             // A fresh list holds the layers, so editing the clone's layers leaves this command's
             // layers unchanged.
             clone.Layers = new HidLayerKeyList();
@@ -492,7 +496,7 @@ namespace FastWizard
             clone.Events = this.Events.CloneListAndEvents();
             // The clone keeps the same identity, so CompareTo treats it as the same command.
             clone.Identifier = this.Identifier;
-            clone.ResponseParams = this.ResponseParams;
+            clone.ResponseParams = this.ResponseParams == null ? null : this.ResponseParams.Clone();
             clone.triggerRange = triggerRange.Clone();
         }
         object ICloneable.Clone()

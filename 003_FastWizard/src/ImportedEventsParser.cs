@@ -93,7 +93,8 @@ namespace FastWizard
             // mix of whitespace therefore becomes one space before the name is split off.
             while (text.IndexOf("  ") != -1) 
                 text = text.Replace("  "," ");
-            text = text.TrimStart("define ".ToCharArray());
+            text = text.TrimStart(' ');
+            if (text.StartsWith("define ")) text = text.Substring("define ".Length);
             text = text.TrimEnd("\t ".ToCharArray());
 
             int pos = text.IndexOf(' ');
@@ -152,7 +153,7 @@ namespace FastWizard
             if (commandStr.IndexOf("CHAIN")==0)
             {
                 string chainStr = commandStr;
-                chainStr = chainStr.TrimStart("CHAIN( \t".ToCharArray());
+                chainStr = chainStr.Substring("CHAIN".Length).TrimStart("( \t".ToCharArray());
                 chainStr = chainStr.TrimEnd(") \t".ToCharArray());
                 // All whitespace is removed inside a chain, so step and delay tokens may be spaced
                 // freely.
@@ -220,14 +221,14 @@ namespace FastWizard
                 pEvent = null;
                 nameXml = bindings[i];
                 code=0;
-                // "USB[hh]" gives a raw keyboard code in hex. Convert.ToByte accepts only 0 to FF.
-                // A value outside that range or bad hex leaves pEvent null, so the binding falls
-                // back to the null event.
+                // "USB[n]" gives a raw keyboard code in decimal, as the script writer writes it.
+                // Convert.ToByte accepts only 0 to 255. A value outside that range or a bad number
+                // leaves pEvent null, so the binding falls back to the null event.
                 if (bindings[i].Contains("USB["))
                 {
-                    nameXml = bindings[i].TrimStart("USB[".ToCharArray());
+                    nameXml = bindings[i].Substring(bindings[i].IndexOf("USB[") + "USB[".Length);
                     nameXml = nameXml.TrimEnd(']');
-                    try { code = Convert.ToByte(nameXml, 16);
+                    try { code = Convert.ToByte(nameXml, 10);
                         pEvent = new HidEvent(HidEvent.enHidType.Keyboard,HidEvent.enControlType.Button,code);
                     }
                     catch (Exception) { code = 0;}
@@ -319,7 +320,7 @@ namespace FastWizard
         static bool bDefinesDictionaryInitialized = InitializeDefinesDictionary();
         private static bool InitializeDefinesDictionary()
         {
-            // Keyboard entries use the same code space as "USB[hh]" bindings.
+            // Keyboard entries use the same code space as "USB[n]" bindings.
             definesDictionary.Add("ESC", new HidEvent(HidEvent.enHidType.Keyboard, HidEvent.enControlType.Button,41));
             definesDictionary.Add("F1", new HidEvent(HidEvent.enHidType.Keyboard, HidEvent.enControlType.Button,58));
             definesDictionary.Add("F2", new HidEvent(HidEvent.enHidType.Keyboard, HidEvent.enControlType.Button,59));

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Forms;
 
-using FASTWIZARDGLOBALDEFINE;
 using System.Reflection;
 using System.IO;
 
@@ -48,23 +47,23 @@ namespace FastWizard
             // The window starts on the overview; the editor stays hidden until a switch request.
             CommandGUI.Visibility = System.Windows.Visibility.Hidden;
 
-            FastWizardGlobals.Parameters.Commands.CommandsWindow = this;
-            FastWizardGlobals.Parameters.Commands.CommandsBase = CommandCenter;
+            Parameters.Commands.CommandsWindow = this;
+            Parameters.Commands.CommandsBase = CommandCenter;
         }
 
         private void SetTitleFileName()
         {
             // Null and empty paths both hide the label and keep its old content.
-            if ((FastWizardGlobals.Parameters.Project.filePath == null) ||
-                (FastWizardGlobals.Parameters.Project.filePath == ""))
+            if ((Parameters.Project.filePath == null) ||
+                (Parameters.Project.filePath == ""))
             {
                 TextFileName.Visibility = System.Windows.Visibility.Hidden;
                 return;
             }
-            TextFileName.ToolTip = FastWizardGlobals.Parameters.Project.filePath;
+            TextFileName.ToolTip = Parameters.Project.filePath;
             // Only the name is shown, e.g. "dir\proj.ext" gives "proj.ext"; the tooltip keeps the
             // full path.
-            TextFileName.Content = Path.GetFileName(FastWizardGlobals.Parameters.Project.filePath);
+            TextFileName.Content = Path.GetFileName(Parameters.Project.filePath);
             TextFileName.Visibility = System.Windows.Visibility.Visible;
         }
 
@@ -138,10 +137,10 @@ namespace FastWizard
         private void OnClose(Object sender, RoutedEventArgs e)
         {
             // Without a project path the window closes without asking to save.
-            if ((FastWizardGlobals.Parameters.Project.filePath != null) &&
-                (FastWizardGlobals.Parameters.Project.filePath != ""))
+            if ((Parameters.Project.filePath != null) &&
+                (Parameters.Project.filePath != ""))
             {
-                String projectname = FastWizardGlobals.Parameters.Project.filePath;
+                String projectname = Parameters.Project.filePath;
                 projectname = Path.GetFileName(projectname);
                 FastBasic.FastMessageBoxResult result =
                     FastBasic.FastMessageBox.Show(TargetLauncher.AppWindow,
@@ -180,7 +179,7 @@ namespace FastWizard
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            FastWizardGlobals.Parameters.AppInitialized = true;
+            Parameters.AppInitialized = true;
         }
 
         public virtual new void Show()

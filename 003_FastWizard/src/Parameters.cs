@@ -197,6 +197,9 @@ namespace FastWizard
 
 			public void RemoveBadConfigFileEntries(List<int> indexes)
 			{
+				// From the highest index down, so each removal leaves the lower indexes in place.
+				indexes.Sort();
+				indexes.Reverse();
 				foreach (int index in indexes)
 				{
 					ConfigFilesList.RemoveAt(index);

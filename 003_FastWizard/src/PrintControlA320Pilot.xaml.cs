@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using System.Windows;
 
 using FastControl;
-using Stuff;
 
 namespace FastWizard
 {

@@ -8,7 +8,6 @@ using System.Windows.Documents.Serialization;
 using System.Printing;
 using Microsoft.Win32;
 using FastWizard;
-using Microsoft.Expression.Shapes;
 
 namespace FastWizard
 {

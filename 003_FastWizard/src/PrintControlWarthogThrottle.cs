@@ -1,5 +1,3 @@
-using FScoreNewAPI;
-using SharpDXFastSim;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -280,7 +280,7 @@ namespace FastWizard
         public override DocumentPage GetPage(int pageNumber)
         {
             // Select the appropriate part of the Grid
-            Grid page = _gridList[Math.Min(_GridsNumber, pageNumber)];
+            Grid page = _gridList[Math.Min(_GridsNumber - 1, pageNumber)];
             Grid currentMonth = page;            
             // The live grid is scaled and laid out again each time its page is requested, and it
             // becomes the page visual itself.

@@ -563,8 +563,8 @@ namespace FastWizard
         if (!bEventMatch)
         {
           //Ignore event type if one is null event when comparing commands
-          if ((cmd1.Events[i].typeEvent == HidEvent.enEventType.Null)
-            || (cmd2.Events[i].typeEvent == HidEvent.enEventType.Null))
+          if ((cmd1.Events[i].typeEvent == HidEvent.enEventType.Unknown)
+            || (cmd2.Events[i].typeEvent == HidEvent.enEventType.Unknown))
             bEventMatch = (cmd1.Events[i].CompareToNoEventType(cmd2.Events[i]) == 0);
         }
         match &= bEventMatch;

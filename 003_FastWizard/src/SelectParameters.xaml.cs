@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-using LaunchTarget;
 using FastControl;
 
 using FastBasic;

@@ -49,9 +49,17 @@ namespace FastWizard
                 _current = this;
 
             // initialize parameters
-             Parameters.ParametersInit();
+             // ParametersInit returns true even after a failed start; IsShuttingDown tells it.
+             bool initialized = Parameters.ParametersInit() && !Parameters.IsShuttingDown;
 
              InitializeComponent();
+
+             // A failed start (no service) ends here, without the GUI.
+             if (!initialized)
+             {
+                this.Close();
+                return;
+             }
 
              this.Width = 0;
              this.Height = 0;
@@ -186,7 +194,7 @@ namespace FastWizard
                     FastMessageBox.Show(null, FastBasic.Properties.Resources.ids_fw_tl_Error3Message_Text, FastBasic.Properties.Resources.ids_fw_mw_QuestionTitle_Text.ToUpper(), FastMessageBoxButton.OK, FastMessageBoxImage.Error);
                     return;
             }
-            Parameters.Commands.RunProject(null, AD);
+            Parameters.Commands.RunProject(AD.ConfigurationPath, AD);
         }
         private void LoadConfiguration(string strPath)
         {
@@ -195,6 +203,7 @@ namespace FastWizard
             {
                 FastMessageBox.Show(null, FastBasic.Properties.Resources.ids_fw_tl_Error4Message_Text, FastBasic.Properties.Resources.ids_fw_mw_QuestionTitle_Text.ToUpper(), FastMessageBoxButton.OK, FastMessageBoxImage.Error);
                 this.Close();
+                return;
             }
             Parameters.Commands.LoadProject(strPath, false);
         }
@@ -204,6 +213,7 @@ namespace FastWizard
             {
                 FastMessageBox.Show(null, FastBasic.Properties.Resources.ids_fw_tl_Error4Message_Text, FastBasic.Properties.Resources.ids_fw_mw_QuestionTitle_Text.ToUpper(), FastMessageBoxButton.OK, FastMessageBoxImage.Error);
                 this.Close(); 
+                return;
             }
 
             // The comparison is case-sensitive; other extensions are ignored.

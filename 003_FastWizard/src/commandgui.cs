@@ -99,6 +99,8 @@ namespace FastWizard
             ParametersAdvanced.AddHidElementSource(EventsView);
             EventsView.AddHidElementSource(ParametersAdvanced);
             AxesResponse.AddHidElementSource(AxesMapping);
+            ControllerModel.Drop += (s, e) => OnDropSelectControl(e);
+            EventsView.Drop += (s, e) => OnDropSelectEvents(e);
             HideAll();
 
             // Switch to the None state; all items should be hidden.

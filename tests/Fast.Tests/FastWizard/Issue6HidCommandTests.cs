@@ -1,0 +1,28 @@
+using FastWizard;
+using Xunit;
+
+namespace Fast.Tests.FastWizard
+{
+    public class Issue6HidCommandTests
+    {
+        [Fact]
+        public void CloneKeepsTheSequenceAndItsOwnResponseCurve()
+        {
+            HidCommand command = new HidCommand();
+            command.IsSequence = true;
+            command.ResponseParams.CurveType = 2;
+            command.ResponseParams.XPos = 30;
+            command.ResponseParams.YPos = 70;
+            command.ResponseParams.Zoom = 5;
+
+            HidCommand clone = command.Clone();
+            clone.ResponseParams.XPos = 10;
+
+            Assert.True(clone.IsSequence);
+            Assert.Equal(2, clone.ResponseParams.CurveType);
+            Assert.Equal(70, clone.ResponseParams.YPos);
+            Assert.Equal(5, clone.ResponseParams.Zoom);
+            Assert.Equal(30, command.ResponseParams.XPos);
+        }
+    }
+}
