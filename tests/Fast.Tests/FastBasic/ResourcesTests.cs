@@ -12,13 +12,13 @@ namespace Fast.Tests.FastBasic
         [Fact]
         public void EveryStringTheProgramsReadHasAText()
         {
-            // The names are read from the wizard's and the editor's sources, so a name added there
-            // without a resx entry fails here.
+            // The names are read from the sources and XAML of FastBasic and the programs, so a name
+            // added or bound there without a resx entry fails here.
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Fast.sln")))
                 root = Path.GetDirectoryName(root);
 
-            string[] names = new[] { "003_FastWizard", "004_ScriptEditor" }
+            string[] names = new[] { "001_FastBasic", "002_FASTDeviceTester", "003_FastWizard", "004_ScriptEditor" }
                 .SelectMany(d => Directory.GetFiles(Path.Combine(root, d), "*.*", SearchOption.AllDirectories))
                 .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !f.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"Resources\.(ids_\w+)").Cast<Match>().Select(m => m.Groups[1].Value))
