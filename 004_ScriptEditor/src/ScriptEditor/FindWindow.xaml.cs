@@ -46,7 +46,7 @@ namespace ScriptEditor
                 index = text.IndexOf(find, 0, Comparison);
             if (index < 0)
             {
-                LabelResult.Content = "\"" + find + "\" not found";
+                LabelResult.Content = "\"" + find + "\" " + FastBasic.Properties.Resources.ids_se_fw_Info1Message_Text;
                 return false;
             }
 
@@ -91,7 +91,7 @@ namespace ScriptEditor
             }
             if (count > 0)
                 editor.IsSaved = false;
-            LabelResult.Content = count.ToString() + " replaced";
+            LabelResult.Content = count.ToString() + " " + FastBasic.Properties.Resources.ids_se_fw_Info2Message_Text;
         }
 
         private void OnClickClose(object sender, RoutedEventArgs e)
