@@ -283,12 +283,7 @@ namespace FastWizard
         /// </summary>
         public void SetButtonsCamera(CameraPosition[] positions)
         {
-            foreach (ButtonElement3D element in _buttons)
-            {
-                int slot = PartNumber(element) - 1;
-                if (positions != null && slot < positions.Length)
-                    element.Camera = positions[slot];
-            }
+            SetCameras(_buttons, positions);
         }
 
         public void SetHatCamera(CameraPosition position)
@@ -299,7 +294,12 @@ namespace FastWizard
 
         public void SetAxesCamera(CameraPosition[] positions)
         {
-            foreach (ButtonElement3D element in _axes)
+            SetCameras(_axes, positions);
+        }
+
+        private void SetCameras(List<ButtonElement3D> elements, CameraPosition[] positions)
+        {
+            foreach (ButtonElement3D element in elements)
             {
                 int slot = PartNumber(element) - 1;
                 if (positions != null && slot < positions.Length)

@@ -195,7 +195,6 @@ namespace FASTDeviceTester
             textHoriz = crtPoint.X.ToString();
             textVert = crtPoint.Y.ToString();            
 
-            PathFigure pathFig = new PathFigure();
             pathFig.StartPoint = graphPoints[0];
 
             if (!bDrawLines)

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using WPF = System.Windows.Input;
 using System.Xml.Xsl;
 using System.Xml.Serialization;
-using TARGETDeviceAnalyzer;
 using System.Printing;
 
 

@@ -2,8 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Device;
-using DeviceUI;
 
 namespace FASTDeviceTester
 {

@@ -32,6 +32,7 @@ namespace FASTDeviceTester
 
             private TmHidRaw.TmHRReadDeviceValuesDelegate delegateValues;
             private GCHandle TmHRValuesCallbackhandle;
+            private bool _bPolling;
 
             /// <summary>
             /// Get this device id.
@@ -287,6 +288,7 @@ namespace FASTDeviceTester
             {                
                 // The callback is registered again before polling is switched on.
                 TmHidRaw.TmHRSetReadDeviceValuesCallback(_deviceId, delegateValues, IntPtr.Zero);
+                _bPolling = true;
                 return TmHidRaw.TmHRSetPolling(_deviceId, 1);
             }
 
@@ -296,6 +298,7 @@ namespace FASTDeviceTester
             /// <returns>Teminate code.</returns>
             private uint StopInputThread()
             {
+                _bPolling = false;
                 return TmHidRaw.TmHRSetPolling(_deviceId, 0);
             }
 
@@ -305,9 +308,8 @@ namespace FASTDeviceTester
             /// <returns></returns>
             private bool GetInputThreadState()
             {
-                // Always false, so the IsRunning setter always starts polling when given true and
-                // never stops it when given false.
-                return false;
+                // Polling is on from StartInputThread until StopInputThread.
+                return _bPolling;
             }
         }
         #endregion

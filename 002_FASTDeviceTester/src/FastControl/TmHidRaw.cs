@@ -123,6 +123,88 @@ namespace FastControl
             string deviceName = Marshal.PtrToStringAuto(ptrDevName);
             return deviceName;
         }
+
+        /// <summary>
+        /// The game, filter and virtual device lists come back as native arrays of device indexes,
+        /// read by ReadDevicesIds. A failed call gives an empty array.
+        /// </summary>
+        unsafe public static UInt32 TmHRGetDevicesListEx(out uint[] devicesIds)
+        {
+            UInt32 res;
+            IntPtr ptrDevices = (IntPtr)null;
+            UInt32 numDevs = 0;
+            res = TmHRGetDevicesList(out ptrDevices, out numDevs);
+            devicesIds = ReadDevicesIds(res, ptrDevices, numDevs);
+            return res;
+        }
+
+        unsafe public static UInt32 TmHRFilterGetDevicesListEx(out uint[] devicesIds)
+        {
+            UInt32 res;
+            IntPtr ptrDevices = (IntPtr)null;
+            UInt32 numDevs = 0;
+            res = TmHRFilterGetDevicesList(out ptrDevices, out numDevs);
+            devicesIds = ReadDevicesIds(res, ptrDevices, numDevs);
+            return res;
+        }
+
+        unsafe public static UInt32 TmHRDirectInputGetVirtualDevicesListEx(out uint[] devicesIds)
+        {
+            UInt32 res;
+            IntPtr ptrDevices = (IntPtr)null;
+            UInt32 numDevs = 0;
+            res = TmHRDirectInputGetVirtualDevicesList(out ptrDevices, out numDevs);
+            devicesIds = ReadDevicesIds(res, ptrDevices, numDevs);
+            return res;
+        }
+
+        /// <summary>
+        /// Copies numDevs consecutive DeviceIndexStructure records, then releases the native array
+        /// with TmHRFree. On a non-zero result nothing is read or freed.
+        /// </summary>
+        private static uint[] ReadDevicesIds(UInt32 res, IntPtr ptrDevices, UInt32 numDevs)
+        {
+            if (res != 0) return new uint[0];
+            uint[] devicesIds = new uint[numDevs];
+            IntPtr ptr = ptrDevices;
+            for (int i = 0; i < (int)numDevs; i++)
+            {
+                DeviceIndexStructure dis = new DeviceIndexStructure();
+                Marshal.PtrToStructure(ptr, dis);
+                devicesIds[i] = dis.devIndex;
+                ptr += Marshal.SizeOf(dis);
+            }
+            TmHRFree(ptrDevices);
+            return devicesIds;
+        }
+
+        /// <summary>
+        /// Each native DeviceCapabilityStructure becomes a DeviceCapability, then the array is
+        /// released with TmHRFree. A failed call gives an empty array and frees nothing.
+        /// </summary>
+        unsafe public static UInt32 TmHRGetDeviceCapabilitiesEx(UInt32 deviceId, out DeviceCapability[] capabilities)
+        {
+            UInt32 res;
+            IntPtr ptrCapab = (IntPtr)null;
+            UInt32 numCap = 0;
+            res = TmHRGetDeviceCapabilities(deviceId, out ptrCapab, out numCap);
+            if (res != 0)
+            {
+                capabilities = new DeviceCapability[0];
+                return res;
+            }
+            capabilities = new DeviceCapability[numCap];
+            IntPtr ptr = ptrCapab;
+            for (int i = 0; i < (int)numCap; i++)
+            {
+                DeviceCapabilityStructure dcs = new DeviceCapabilityStructure();
+                Marshal.PtrToStructure(ptr, dcs);
+                capabilities[i] = new DeviceCapability(dcs);
+                ptr += Marshal.SizeOf(dcs);
+            }
+            TmHRFree(ptrCapab);
+            return res;
+        }
     }
 
 
