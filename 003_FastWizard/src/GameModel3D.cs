@@ -119,11 +119,7 @@ namespace FastWizard
             _root.Children.Add(body);
 
             Rect3D bounds = model.Bounds;
-            foreach (ButtonElement3D part in _buttons)
-                bounds.Union(part.Transform.TransformBounds(part.Content.Bounds));
-            foreach (ButtonElement3D part in _hats)
-                bounds.Union(part.Transform.TransformBounds(part.Content.Bounds));
-            foreach (ButtonElement3D part in _axes)
+            foreach (ButtonElement3D part in AllParts())
                 bounds.Union(part.Transform.TransformBounds(part.Content.Bounds));
 
             Point3D center = new Point3D(0, 0, 0);

@@ -93,7 +93,6 @@ namespace FastWizard
             // mix of whitespace therefore becomes one space before the name is split off.
             while (text.IndexOf("  ") != -1) 
                 text = text.Replace("  "," ");
-            text = text.TrimStart(' ');
             if (text.StartsWith("define ")) text = text.Substring("define ".Length);
             text = text.TrimEnd("\t ".ToCharArray());
 

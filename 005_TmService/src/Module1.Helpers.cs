@@ -177,7 +177,7 @@ internal unsafe partial class Module1
 
         /// <summary>
         /// Runs the script whose path field7C holds and returns when it ends. A script that
-        /// cannot run reports the interpreter's error through the error output.
+        /// cannot run writes the interpreter's error to the native trace.
         /// </summary>
         internal static void akn(CInterpreterWrapper* pThis)
         {

@@ -29,14 +29,7 @@ namespace ICSharpCode.AvalonEdit
             view.SetBinding(ForegroundProperty, new Binding("Foreground") { Source = this });
             view.SetBinding(FontFamilyProperty, new Binding("FontFamily") { Source = this });
             view.SetBinding(FontSizeProperty, new Binding("FontSize") { Source = this });
-            textArea.DocumentTextChanged += delegate
-            {
-                if (TextChanged != null)
-                    TextChanged(this, EventArgs.Empty);
-            };
         }
-
-        public event EventHandler TextChanged;
 
         public TextArea TextArea
         {
@@ -61,11 +54,6 @@ namespace ICSharpCode.AvalonEdit
         public string Text
         {
             get { return Document.Text; }
-            set
-            {
-                Document.Text = value;
-                CaretOffset = 0;
-            }
         }
 
         public int CaretOffset
@@ -77,13 +65,11 @@ namespace ICSharpCode.AvalonEdit
         public int SelectionStart
         {
             get { return textArea.TextView.SelectionStart; }
-            set { textArea.TextView.SelectionStart = value; }
         }
 
         public int SelectionLength
         {
             get { return textArea.TextView.SelectionLength; }
-            set { textArea.TextView.SelectionLength = value; }
         }
 
         /// <summary>The selected text; setting it replaces the selection.</summary>
@@ -156,16 +142,6 @@ namespace ICSharpCode.AvalonEdit
             get { return Document.UndoStack.CanRedo; }
         }
 
-        public bool Undo()
-        {
-            return Document.UndoStack.Undo();
-        }
-
-        public bool Redo()
-        {
-            return Document.UndoStack.Redo();
-        }
-
         public void Copy()
         {
             textArea.TextView.Copy();
@@ -217,14 +193,6 @@ namespace ICSharpCode.AvalonEdit
             using (StreamWriter writer = new StreamWriter(stream, Encoding ?? new UTF8Encoding(false), 4096, true))
             {
                 writer.Write(Document.Text);
-            }
-        }
-
-        public void Save(string fileName)
-        {
-            using (FileStream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
-            {
-                Save(stream);
             }
         }
 

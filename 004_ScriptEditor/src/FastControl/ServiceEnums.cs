@@ -29,9 +29,7 @@ namespace FastControl
     public enum enTmDeviceType_t : int
     {
         enTmDeviceUnknown = 0,
-        enTmDeviceUSB,
-        enTmDeviceFilter,
-        enTmDeviceVirtual
+        enTmDeviceUSB
     }
 
     /// <summary>
@@ -39,7 +37,5 @@ namespace FastControl
     /// </summary>
     public enum enFilterReportsMode_t : int
     {
-        enFilterReportsModeNormal = 0,
-        enFilterReportsModeBlocked
     }
 }

@@ -15,7 +15,7 @@ namespace ScriptEditor
     /// loaded by the static initializer, because the EditorBox in ScriptEdit.xaml reads it during
     /// InitializeComponent, before Initialize runs.
     /// </summary>
-    public class Parameters
+    public static class Parameters
     {
         public class CDropSettings
         {
@@ -148,7 +148,7 @@ namespace ScriptEditor
                     }
                 }
 
-                // A store without a folder list starts with the current source directory.
+                // A new store, with no options yet, starts with the current source directory.
                 string folders = FileMgmt.HKEY_OPTIONS + "\\Folders";
                 FilesPathList.Clear();
                 foreach (string name in mgmtFile.GetChildrenNames(folders))
@@ -218,7 +218,7 @@ namespace ScriptEditor
             /// </summary>
             public void SetEditorHighlighting()
             {
-                HighlightingDefinition def = new HighlightingDefinition("FastScript");
+                HighlightingDefinition def = new HighlightingDefinition();
                 def.AddSpan(@"/\*", @"\*/", new HighlightingColor { Name = "Comment2", Foreground = colors[3] });
                 def.AddRule(@"//.*", new HighlightingColor { Name = "Comment", Foreground = colors[2] });
                 def.AddRule(@"""(?:[^""\\]|\\.)*""?", new HighlightingColor { Name = "String", Foreground = colors[4] });

@@ -284,12 +284,7 @@ namespace TmService
         // Send interpreter output to the client: its type, then the text and its terminator
         unsafe protected int SendClientOutput(sbyte* message, enTmOutputType_t type)
         {
-            sbyte* end = message;
-            while( *end != 0 )
-            {
-                ++end;
-            }
-            uint length = (uint)(end - message) + 1;
+            uint length = (uint)Module1.lstrlenA( message ) + 1;
             uint size = sizeof( int ) + length;
             byte* buffer = (byte*)Marshal.AllocHGlobal( (int)size );
             *(int*)buffer = (int)type;

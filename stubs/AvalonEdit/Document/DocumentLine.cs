@@ -19,7 +19,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public int Length
         {
             get { return EndOffset - StartOffset; }
-            set { EndOffset = StartOffset + value; }
         }
 
         int ISegment.Offset
@@ -34,27 +33,20 @@ namespace ICSharpCode.AvalonEdit.Document
     /// </summary>
     public class DocumentLine : ISegment
     {
-        internal DocumentLine(int lineNumber, int offset, int length, int delimiterLength)
+        internal DocumentLine(int lineNumber, int offset, int length)
         {
             LineNumber = lineNumber;
             Offset = offset;
             Length = length;
-            DelimiterLength = delimiterLength;
         }
 
         public int LineNumber { get; private set; }
         public int Offset { get; private set; }
         public int Length { get; private set; }
-        public int DelimiterLength { get; private set; }
 
         public int EndOffset
         {
             get { return Offset + Length; }
-        }
-
-        public int TotalLength
-        {
-            get { return Length + DelimiterLength; }
         }
     }
 
@@ -71,10 +63,5 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public int Line { get; private set; }
         public int Column { get; private set; }
-
-        public override string ToString()
-        {
-            return string.Format("(Line {0} Col {1})", Line, Column);
-        }
     }
 }

@@ -7,7 +7,7 @@ namespace ICSharpCode.AvalonEdit.Document
 {
     /// <summary>
     /// The text of one editor. Every change goes through Replace, which records it on the undo
-    /// stack and raises Changed and TextChanged.
+    /// stack and raises Changed.
     /// </summary>
     public class TextDocument
     {
@@ -19,13 +19,7 @@ namespace ICSharpCode.AvalonEdit.Document
             UndoStack = new UndoStack(this);
         }
 
-        public TextDocument(string text) : this()
-        {
-            this.text = text ?? "";
-        }
-
         public event EventHandler<DocumentChangeEventArgs> Changed;
-        public event EventHandler TextChanged;
 
         public UndoStack UndoStack { get; private set; }
 
@@ -33,11 +27,6 @@ namespace ICSharpCode.AvalonEdit.Document
         {
             get { return text; }
             set { Replace(0, text.Length, value); }
-        }
-
-        public int TextLength
-        {
-            get { return text.Length; }
         }
 
         public string GetText(int offset, int length)
@@ -48,16 +37,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public string GetText(ISegment segment)
         {
             return GetText(segment.Offset, segment.Length);
-        }
-
-        public void Insert(int offset, string newText)
-        {
-            Replace(offset, 0, newText);
-        }
-
-        public void Remove(int offset, int length)
-        {
-            Replace(offset, length, "");
         }
 
         public void Replace(ISegment segment, string newText)
@@ -77,8 +56,6 @@ namespace ICSharpCode.AvalonEdit.Document
             UndoStack.Push(change);
             if (Changed != null)
                 Changed(this, change);
-            if (TextChanged != null)
-                TextChanged(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -97,12 +74,12 @@ namespace ICSharpCode.AvalonEdit.Document
                         if (text[i] == '\r' || text[i] == '\n')
                         {
                             int delimiter = (text[i] == '\r' && i + 1 < text.Length && text[i + 1] == '\n') ? 2 : 1;
-                            lines.Add(new DocumentLine(lines.Count + 1, start, i - start, delimiter));
+                            lines.Add(new DocumentLine(lines.Count + 1, start, i - start));
                             i += delimiter - 1;
                             start = i + 1;
                         }
                     }
-                    lines.Add(new DocumentLine(lines.Count + 1, start, text.Length - start, 0));
+                    lines.Add(new DocumentLine(lines.Count + 1, start, text.Length - start));
                 }
                 return lines.AsReadOnly();
             }
@@ -137,12 +114,6 @@ namespace ICSharpCode.AvalonEdit.Document
         {
             DocumentLine line = GetLineByOffset(offset);
             return new TextLocation(line.LineNumber, offset - line.Offset + 1);
-        }
-
-        public int GetOffset(int line, int column)
-        {
-            DocumentLine documentLine = GetLineByNumber(line);
-            return documentLine.Offset + Math.Min(Math.Max(column, 1) - 1, documentLine.Length);
         }
     }
 

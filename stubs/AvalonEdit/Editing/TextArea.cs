@@ -51,8 +51,6 @@ namespace ICSharpCode.AvalonEdit.Editing
         /// </summary>
         public event TextCompositionEventHandler TextModified;
 
-        internal event EventHandler DocumentTextChanged;
-
         public TextView TextView { get; private set; }
         public Caret Caret { get; private set; }
         public TextEditorOptions Options { get; private set; }
@@ -176,8 +174,6 @@ namespace ICSharpCode.AvalonEdit.Editing
             }
             lineNumbers.InvalidateMeasure();
             lineNumbers.InvalidateVisual();
-            if (DocumentTextChanged != null)
-                DocumentTextChanged(this, EventArgs.Empty);
         }
     }
 
@@ -197,21 +193,6 @@ namespace ICSharpCode.AvalonEdit.Editing
         {
             get { return textArea.TextView.CaretIndex; }
             set { textArea.TextView.CaretIndex = value; }
-        }
-
-        public TextLocation Location
-        {
-            get { return textArea.Document.GetLocation(Offset); }
-        }
-
-        public int Line
-        {
-            get { return Location.Line; }
-        }
-
-        public int Column
-        {
-            get { return Location.Column; }
         }
 
         internal void OnPositionChanged()

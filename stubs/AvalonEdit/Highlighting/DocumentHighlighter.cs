@@ -17,13 +17,11 @@ namespace ICSharpCode.AvalonEdit.Highlighting
 
     public class HighlightedLine
     {
-        public HighlightedLine(DocumentLine documentLine)
+        public HighlightedLine()
         {
-            DocumentLine = documentLine;
             Sections = new List<HighlightedSection>();
         }
 
-        public DocumentLine DocumentLine { get; private set; }
         public IList<HighlightedSection> Sections { get; private set; }
     }
 
@@ -40,11 +38,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
             this.definition = definition;
         }
 
-        public TextDocument Document
-        {
-            get { return document; }
-        }
-
         /// <summary>The sections on the line, cut to the line's text (its line break left out).</summary>
         public HighlightedLine HighlightLine(DocumentLine line)
         {
@@ -53,7 +46,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting
                 highlightedText = document.Text;
                 sections = Highlight(highlightedText);
             }
-            HighlightedLine result = new HighlightedLine(line);
+            HighlightedLine result = new HighlightedLine();
             // the sections are in order and apart: find the first that ends after the line start
             int low = 0, high = sections.Count;
             while (low < high)

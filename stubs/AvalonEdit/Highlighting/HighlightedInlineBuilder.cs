@@ -17,11 +17,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
             colors = new HighlightingColor[text.Length];
         }
 
-        public string Text
-        {
-            get { return text; }
-        }
-
         /// <summary>Gives the characters from offset (in this text) on the colour; a later call wins.</summary>
         public void SetHighlighting(int offset, int length, HighlightingColor color)
         {
@@ -46,8 +41,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
                         run.Foreground = new SolidColorBrush(color.Foreground.Value);
                     if (color.FontWeight.HasValue)
                         run.FontWeight = color.FontWeight.Value;
-                    if (color.FontStyle.HasValue)
-                        run.FontStyle = color.FontStyle.Value;
                 }
                 runs.Add(run);
                 start = i;

@@ -12,8 +12,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
 {
     public interface IHighlightingDefinition
     {
-        string Name { get; }
-
         /// <summary>Rules matched inside a line.</summary>
         IList<HighlightingRule> Rules { get; }
 
@@ -27,12 +25,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         public string Name { get; set; }
         public Color? Foreground { get; set; }
         public FontWeight? FontWeight { get; set; }
-        public FontStyle? FontStyle { get; set; }
-
-        public override string ToString()
-        {
-            return Name ?? base.ToString();
-        }
     }
 
     public class HighlightingRule
@@ -55,39 +47,37 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     /// </summary>
     public class HighlightingDefinition : IHighlightingDefinition
     {
-        public HighlightingDefinition(string name)
+        public HighlightingDefinition()
         {
-            Name = name;
             Rules = new List<HighlightingRule>();
             Spans = new List<HighlightingSpan>();
         }
 
-        public string Name { get; private set; }
         public IList<HighlightingRule> Rules { get; private set; }
         public IList<HighlightingSpan> Spans { get; private set; }
 
-        private static Regex Create(string pattern, bool ignoreCase)
+        private static Regex Create(string pattern)
         {
-            return new Regex(pattern, RegexOptions.CultureInvariant | (ignoreCase ? RegexOptions.IgnoreCase : RegexOptions.None));
+            return new Regex(pattern, RegexOptions.CultureInvariant);
         }
 
-        public void AddRule(string pattern, HighlightingColor color, bool ignoreCase = false)
+        public void AddRule(string pattern, HighlightingColor color)
         {
-            Rules.Add(new HighlightingRule { Regex = Create(pattern, ignoreCase), Color = color });
+            Rules.Add(new HighlightingRule { Regex = Create(pattern), Color = color });
         }
 
         /// <summary>One rule for whole words out of words; nothing when the list is empty.</summary>
-        public void AddKeywords(IEnumerable<string> words, HighlightingColor color, bool ignoreCase = false)
+        public void AddKeywords(IEnumerable<string> words, HighlightingColor color)
         {
             string[] list = words.Where(w => string.IsNullOrEmpty(w) == false).Distinct()
                 .OrderByDescending(w => w.Length).Select(Regex.Escape).ToArray();
             if (list.Length > 0)
-                AddRule(@"\b(?:" + string.Join("|", list) + @")\b", color, ignoreCase);
+                AddRule(@"\b(?:" + string.Join("|", list) + @")\b", color);
         }
 
         public void AddSpan(string beginPattern, string endPattern, HighlightingColor color)
         {
-            Spans.Add(new HighlightingSpan { Begin = Create(beginPattern, false), End = Create(endPattern, false), Color = color });
+            Spans.Add(new HighlightingSpan { Begin = Create(beginPattern), End = Create(endPattern), Color = color });
         }
     }
 }
