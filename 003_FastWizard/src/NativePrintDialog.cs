@@ -32,7 +32,8 @@ namespace FastWizard
             dlg.MinPage = MinPage;
             dlg.MaxPage = MaxPage;
             dlg.UserPageRangeEnabled = PageRangeEnabled;
-            dlg.PageRange = PageRange;
+            if (PageRange.PageFrom >= 1 && PageRange.PageTo >= 1)
+                dlg.PageRange = PageRange;
             dlg.PageRangeSelection = PageRangeSelection;
 
             if (dlg.ShowDialog() != true)
