@@ -302,7 +302,7 @@ namespace FastWizard
         private void RunScriptFile(AssociationData data)
         {
         	if (System.IO.File.Exists(data.ConfigurationPath))
-				Parameters.Commands.Run(data.ConfigurationPath, null);
+				Parameters.Commands.Run(data.ConfigurationPath, data);
         	else
         		FastBasic.FastMessageBox.Show(TargetLauncher.AppWindow,
 			                               FastBasic.Properties.Resources.ids_fw_fnc_Error1Message_Text,

@@ -194,7 +194,15 @@ namespace FastWizard
                     FastMessageBox.Show(null, FastBasic.Properties.Resources.ids_fw_tl_Error3Message_Text, FastBasic.Properties.Resources.ids_fw_mw_QuestionTitle_Text.ToUpper(), FastMessageBoxButton.OK, FastMessageBoxImage.Error);
                     return;
             }
-            Parameters.Commands.RunProject(AD.ConfigurationPath, AD);
+            // A script association runs as it is, a configuration is first compiled to a script.
+            if (System.IO.Path.GetExtension(AD.ConfigurationPath) == ".tmc")
+            {
+                Parameters.Commands.Run(AD.ConfigurationPath, AD);
+            }
+            else if (System.IO.Path.GetExtension(AD.ConfigurationPath) == ".fcf")
+            {
+                Parameters.Commands.RunProject(AD.ConfigurationPath, AD);
+            }
         }
         private void LoadConfiguration(string strPath)
         {

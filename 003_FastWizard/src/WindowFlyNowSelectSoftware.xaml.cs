@@ -163,8 +163,7 @@ namespace FastWizard
                 return;
             }
 
-            // The game file must exist even for a .tmc association, although a script association
-            // is run with no game data and does not launch the game.
+            // The game file must exist for either kind of association: both launch the game.
             if (System.IO.File.Exists(data.GamePath) == false)
             {
                 FastMessageBox.Show(this, "Cannot launch " + data.GamePath + ". Please check your settings.", "TARGET Warning", FastMessageBoxButton.OK, FastMessageBoxImage.Warning);
@@ -175,8 +174,8 @@ namespace FastWizard
             // the window still closes.
             if (System.IO.Path.GetExtension(data.ConfigurationPath) == ".tmc")
             {
-                // Scripts run as they are. Projects are first compiled to a script and then launch
-                // the game from the association.
+                // Scripts run as they are, projects are first compiled to a script; both then
+                // launch the game from the association.
                 RunScriptFile(data);
             }
             else if (System.IO.Path.GetExtension(data.ConfigurationPath) == ".fcf")
@@ -191,7 +190,7 @@ namespace FastWizard
         {
             if (System.IO.File.Exists(data.ConfigurationPath))
             {
-                Parameters.Commands.Run(data.ConfigurationPath, null);
+                Parameters.Commands.Run(data.ConfigurationPath, data);
             }
             else
             {
