@@ -159,6 +159,7 @@ namespace FastWizard {
         private void OnBnClickAddAssociation(object sender, RoutedEventArgs e) {
             if (CheckElements()) {
                 GetGameEntry(out gameExe, out gameParams);
+                gameWorkingDir = TextWorkingPath.Text;
                 
                 if (gameWorkingDir == null)
                     gameWorkingDir = System.IO.Path.GetDirectoryName(gameExe);
