@@ -189,9 +189,13 @@ namespace FastWizard
             }
         }
 
-        // Prints the map of the current configuration.
+        // Prints the map of the clicked tile's controller: the configuration holds just that
+        // controller, selected as the New path selects it, and is cleared again afterwards.
         private void OnClickPrintMap(object sender, RoutedEventArgs e) {
+            Parameters.Project.Clear();
+            Parameters.Project.AddDevice(((ControllerImage)sender).AssociatedController);
             Parameters.Commands.Print(null);
+            Parameters.Commands.UnloadProject();
         }
 
         private void OnBnClickGoFlyNow(object sender, RoutedEventArgs e) {
