@@ -215,6 +215,8 @@ namespace FastWizard
             }else{
                 wndFlyNowSoftware.ShowDialog();
             }
+            // The association list below the button is rebuilt, as either window may have changed it.
+            FlyNowHost.Content = new FlyNowControl();
         }
 
         private void OnBnClickGarbenixJoysticks(object sender, RoutedEventArgs e) {
