@@ -161,7 +161,7 @@ namespace FastWizard {
                 GetGameEntry(out gameExe, out gameParams);
                 gameWorkingDir = TextWorkingPath.Text;
                 
-                if (gameWorkingDir == null)
+                if (string.IsNullOrEmpty(gameWorkingDir))
                     gameWorkingDir = System.IO.Path.GetDirectoryName(gameExe);
                 
                 int assocIndex = TargetAssociationIndex;
