@@ -37,7 +37,10 @@ namespace FASTDeviceTester
                 DisplayAxis axisCtrl = control as DisplayAxis;
                 axisCtrl.ValueMin = (int)cap.ValueMin;
                 axisCtrl.ValueMax = (int)cap.ValueMax;                
+                axisCtrl.LabelAxisName.Content = cap.ToString();
             }
+            else if (control is DisplayButton)
+                (control as DisplayButton).ButtonNumber.Text = cap.ToString();
             // Dictionary.Add throws if the same capability is added twice.
             hidControls.Add(cap, control);
             
