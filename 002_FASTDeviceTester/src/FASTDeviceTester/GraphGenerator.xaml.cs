@@ -82,8 +82,10 @@ namespace FASTDeviceTester
         public GraphGenerator()
         {
             InitializeComponent();
-            // Upper bound for the points selector, whose value becomes AxesGraph.DisplayLength.
+            // Bounds and start for the points selector, whose value becomes AxesGraph.DisplayLength.
+            PointsNmbrSelector.ValueMin = 1;
             PointsNmbrSelector.ValueMax = 8100;
+            PointsNmbrSelector.Value = AxesGraph.DisplayLength;
 
             ReInit();
         }
