@@ -194,10 +194,11 @@ internal unsafe partial class Module1
                 SetCurrentVar(null);
         }
 
-        // Stops the running script at its next break check; with bWait, until its run has ended
+        // Stops the running script; with bWait, until its run has ended
         internal static void akh(CInterpreterWrapper* pThis, bool bWait)
         {
                 pThis->bBreak = 1;
+                InterpreterStop(&pThis->interp);
                 while (bWait && pThis->field7C != 0)
                     Sleep(10);
         }
