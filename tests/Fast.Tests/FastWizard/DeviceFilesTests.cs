@@ -18,9 +18,10 @@ namespace Fast.Tests.FastWizard
                 ProjectFileMgmt dev = new ProjectFileMgmt("DevicesConfiguration");
                 Assert.True(dev.LoadFile(file), file);
 
-                // HidUsbParameters parses every token of every button group with uint.Parse.
+                // HidUsbParameters parses every token of every button group with uint.Parse;
+                // generic.dev has none, as nothing of it but its serial is used.
                 int groups = dev.GetChildrenNumber("ButtonGroups");
-                Assert.True(groups > 0, file);
+                Assert.True(groups > 0 || file.EndsWith("generic.dev"), file);
                 for (int i = 1; i <= groups; i++)
                     foreach (string token in dev.ReadFileString("ButtonGroups", "Group" + i, "").Split(' '))
                         uint.Parse(token);
