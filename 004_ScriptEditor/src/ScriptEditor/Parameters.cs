@@ -246,8 +246,8 @@ namespace ScriptEditor
 
             /// <summary>
             /// Puts path at the top of the recent files. A path already listed moves to the top
-            /// only when update is true, otherwise it keeps its place. Returns true when the list
-            /// changed.
+            /// only when update is true, otherwise it keeps its place. Returns true when the path
+            /// is added or moved to the top; a path already first counts as moved.
             /// </summary>
             public bool RecentFileAdd(string path, bool update)
             {
@@ -255,10 +255,10 @@ namespace ScriptEditor
                     return false;
 
                 int index = RecentFiles.IndexOf(path);
-                if (index == 0 || (index > 0 && !update))
+                if (index >= 0 && !update)
                     return false;
 
-                if (index > 0)
+                if (index >= 0)
                     RecentFiles.RemoveAt(index);
                 RecentFiles.Insert(0, path);
 

@@ -2122,7 +2122,7 @@ namespace ScriptEditor
 
         private void AddRecentFile(string path, bool bUpdate)
         {
-            // The list control is rebuilt only when RecentFileAdd reports a change.
+            // The list control is rebuilt only when RecentFileAdd puts the path at the top.
             bool bAdded = Parameters.Settings.RecentFileAdd(path, bUpdate);
             if (bAdded == true)
             {
