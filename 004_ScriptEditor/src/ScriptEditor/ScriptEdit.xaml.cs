@@ -1636,11 +1636,8 @@ namespace ScriptEditor
 
         private void PrintFile(int index)
         {
-            // The file must exist on disk: opening the stream throws for a missing file, or for a
-            // new one with a null path. The printed text itself comes from the editor, unsaved
-            // changes included.
-            FileStream rtStream = new FileStream(crtFiles[index].FilePath, FileMode.Open, FileAccess.Read);
-
+            // The printed text comes from the editor, unsaved changes included; a new file with
+            // no path prints as well.
             FlowDocument flowDocument = CreateFlowDocumentForEditor(crtFiles[index].AssociatedEditor);
             flowDocument.LineHeight = 1.0;
 
@@ -1674,7 +1671,6 @@ namespace ScriptEditor
                 //Send DocumentPaginator to the printer:
                 xpsdw.Write(paginator);
             }
-            rtStream.Close();
         }
         #region END OF EDIT MENU EVETS END
         private void OnMenuEditCopy(object sender, ExecutedRoutedEventArgs e)
