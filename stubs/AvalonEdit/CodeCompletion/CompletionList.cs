@@ -100,6 +100,16 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             return true;
         }
 
+        // An item that takes no focus doesn't select itself on a click: the list selects the one
+        // under the mouse, before a double-click inserts it.
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonDown(e);
+            ListBoxItem item = ContainerFromElement((DependencyObject)e.OriginalSource) as ListBoxItem;
+            if (item != null)
+                SelectedItem = ItemContainerGenerator.ItemFromContainer(item);
+        }
+
         protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
         {
             base.OnMouseDoubleClick(e);
