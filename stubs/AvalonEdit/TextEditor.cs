@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -24,9 +25,10 @@ namespace ICSharpCode.AvalonEdit
         {
             textArea = new TextArea();
             AddVisualChild(textArea);
-            // the box shows the text in the editor's font and colour
+            // the box takes the editor's font, and its caret the editor's colour, which the
+            // highlight layer also draws the plain text in
             TextView view = textArea.TextView;
-            view.SetBinding(ForegroundProperty, new Binding("Foreground") { Source = this });
+            view.SetBinding(TextBoxBase.CaretBrushProperty, new Binding("Foreground") { Source = this });
             view.SetBinding(FontFamilyProperty, new Binding("FontFamily") { Source = this });
             view.SetBinding(FontSizeProperty, new Binding("FontSize") { Source = this });
         }

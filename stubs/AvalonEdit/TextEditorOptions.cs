@@ -1,5 +1,5 @@
 // Stand-in for AvalonEdit's TextEditorOptions. ConvertTabsToSpaces and IndentationSize act on the
-// Tab key; the marks for line ends, spaces and tabs are kept but not drawn (the text stays plain).
+// Tab key; the HighlightLayer draws the marks for line ends, spaces and tabs.
 namespace ICSharpCode.AvalonEdit
 {
     public class TextEditorOptions

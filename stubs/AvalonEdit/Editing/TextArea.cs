@@ -20,6 +20,7 @@ namespace ICSharpCode.AvalonEdit.Editing
         private TextDocument document;
         private readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
         private readonly LineNumberMargin lineNumbers;
+        private readonly HighlightLayer highlightLayer;
         private bool updatingView;
         private bool updatingDocument;
         internal bool inTextInput;
@@ -34,7 +35,8 @@ namespace ICSharpCode.AvalonEdit.Editing
             DockPanel panel = new DockPanel();
             DockPanel.SetDock(lineNumbers, Dock.Left);
             panel.Children.Add(lineNumbers);
-            panel.Children.Add(TextView);
+            highlightLayer = new HighlightLayer(this);
+            panel.Children.Add(new Grid { Children = { TextView, highlightLayer } });
             Child = panel;
             TextView.TextChanged += OnViewTextChanged;
             TextView.SelectionChanged += delegate { Caret.OnPositionChanged(); };
@@ -90,6 +92,7 @@ namespace ICSharpCode.AvalonEdit.Editing
                 services.Remove(serviceType);
             else
                 services[serviceType] = service;
+            highlightLayer.InvalidateVisual();
         }
 
         internal void RaiseTextEntering(TextCompositionEventArgs e)
@@ -233,18 +236,10 @@ namespace ICSharpCode.AvalonEdit.Editing
         protected override void OnRender(DrawingContext drawingContext)
         {
             TextView view = textArea.TextView;
-            int first = view.GetFirstVisibleLineIndex();
-            if (first < 0)
-                return;
-            TextDocument document = textArea.Document;
-            int lineNumber = document.GetLineByOffset(view.GetCharacterIndexFromLineIndex(first)).LineNumber;
-            for (; lineNumber <= document.LineCount; lineNumber++)
+            foreach (DocumentLine line in view.GetVisibleLines())
             {
-                Rect rect = view.GetRectFromCharacterIndex(document.GetLineByNumber(lineNumber).Offset);
-                if (rect.IsEmpty || rect.Top > view.ActualHeight)
-                    break;
-                FormattedText text = Format(lineNumber.ToString(CultureInfo.InvariantCulture));
-                drawingContext.DrawText(text, new Point(ActualWidth - text.Width - 4, rect.Top));
+                FormattedText text = Format(line.LineNumber.ToString(CultureInfo.InvariantCulture));
+                drawingContext.DrawText(text, new Point(ActualWidth - text.Width - 4, view.GetRectFromCharacterIndex(line.Offset).Top));
             }
         }
     }
