@@ -153,7 +153,8 @@ namespace FastWizard
             {
                 string chainStr = commandStr;
                 chainStr = chainStr.Substring("CHAIN".Length).TrimStart("( \t".ToCharArray());
-                chainStr = chainStr.TrimEnd(") \t".ToCharArray());
+                chainStr = chainStr.TrimEnd(" \t".ToCharArray());
+                if (chainStr.EndsWith(")")) chainStr = chainStr.Remove(chainStr.Length - 1);
                 // All whitespace is removed inside a chain, so step and delay tokens may be spaced
                 // freely.
                 chainStr = chainStr.Replace("\t", "");
