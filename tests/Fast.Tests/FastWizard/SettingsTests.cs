@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Fast.Tests.FastWizard
 {
-    public class Issue6SettingsTests
+    public class SettingsTests
     {
         [Fact]
         public void BadConfigFileEntriesAreRemovedWhateverTheirOrder()

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Fast.Tests.FastWizard
 {
-    public class Issue6HidCommandTests
+    public class HidCommandTests
     {
         [Fact]
         public void CloneKeepsTheSequenceAndItsOwnResponseCurve()

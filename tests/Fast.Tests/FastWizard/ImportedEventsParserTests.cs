@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Fast.Tests.FastWizard
 {
-    public class Issue6ImportedEventsParserTests
+    public class ImportedEventsParserTests
     {
         [Fact]
         public void DefinesChainsAndUsbCodesBecomeGroupedCommands()
