@@ -291,7 +291,8 @@ namespace FastBasic
                     {
                         WindowState = WindowState.Maximized;
                         (btnMaximize as Button).Visibility = Visibility.Collapsed;
-                        (btnRestore as Button).Visibility = Visibility.Visible;
+                        if (btnRestore is Button)
+                            (btnRestore as Button).Visibility = Visibility.Visible;
                     }
             }
         }
