@@ -36,6 +36,7 @@ namespace FASTDeviceTester
             };
 
             foreach (Grid gr in PovPositions) gr.Visibility = Visibility.Hidden;
+            PovPositions[AdjustValue(_position)].Visibility = Visibility.Visible;
 
             Position = 0;
         }
