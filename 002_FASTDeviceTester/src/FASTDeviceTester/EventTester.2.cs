@@ -175,6 +175,28 @@ namespace FASTDeviceTester
 				return;
 			}
 
+			//remove outdated dev
+			for (int i = HidDisplayDevicesTreeList.Count - 1; i >= 0; i--)
+			{
+				DisplayDeviceTree dev = HidDisplayDevicesTreeList[i];
+				bool bFound = false;
+				for (int j = 0; j < devicesIds.Length; j++)
+				{
+					if (dev.DeviceId == devicesIds[j])
+					{
+						bFound = true;
+						break;
+					}
+				}
+				if (!bFound)
+				{
+					RemoveDeviceFromTree(dev);
+					HidDisplayDevicesTreeList.RemoveAt(i);
+					dev.IsMonitoring = false;
+					dev.CleanUp();
+				}
+			}
+
 			for (int i = 0; i < devicesIds.Length; i++)
 			{
 				if (GetDeviceTreebyId(devicesIds[i]) == null)
