@@ -28,6 +28,8 @@ namespace FastBasic
     private object delegateResult;
     public object WorkerReturn { get { return delegateResult; }}
 
+    private Exception workerError;
+
     private BackgroundWorker bw = new BackgroundWorker();
 
     public WaitDialog()
@@ -85,13 +87,15 @@ namespace FastBasic
         Animation.StopAnimate();
       }
 
-      // Always true; callers read HasBeenCancelled and WorkerReturn instead.
+      if (workerError != null)
+        throw workerError;
+      // Always true when it returns; callers read HasBeenCancelled and WorkerReturn instead.
       return true;
     }
 
     /// <summary>
     /// Raised on the UI thread that called RunWorkerAsync, which is why Close can be called
-    /// directly. On error the dialog just closes and WorkerReturn stays null.
+    /// directly. On error the dialog closes and ShowDialog rethrows the error.
     /// </summary>
     private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
@@ -102,6 +106,7 @@ namespace FastBasic
 
       else if (e.Error != null)
       {
+        workerError = e.Error;
         Close();
       }
       else

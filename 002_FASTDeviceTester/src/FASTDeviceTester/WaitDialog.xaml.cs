@@ -63,6 +63,8 @@ namespace FASTDeviceTester
 
 		private object delegateResult;
 
+		private Exception workerError;
+
 		/// <summary>
 		/// Readonly property that contains the return value of the wait delegate.
 		/// Will return null if the delegate has not finished or returned no value.
@@ -163,7 +165,9 @@ namespace FASTDeviceTester
 				base.ShowDialog();	// show dialog will not return until dialog closes
   				Animation.StopAnimate();
 			}
-			// Always true, whatever the outcome. Callers read HasBeenCancelled and WorkerReturn
+			if (workerError != null)
+				throw workerError;
+			// Always true when it returns. Callers read HasBeenCancelled and WorkerReturn
 			// instead.
 			return true;
 		}
@@ -179,8 +183,9 @@ namespace FASTDeviceTester
 			}
 			else if( e.Error != null ) 
 			{
-				// An exception from the wait delegate lands here and is not rethrown. The dialog
-				// just closes, and WorkerReturn stays null.
+				// An exception from the wait delegate lands here. It is kept and rethrown by
+				// ShowDialog once the dialog has closed.
+				workerError = e.Error;
 				this.Close();				
 			}
 			else
