@@ -29,23 +29,22 @@ namespace FastControl
         }
 
         /// <summary>
-        /// When the usage pages match, only usage is compared and ControlNo is ignored. When the
-        /// pages differ, entries are ordered by ControlNo first and then by page.
+        /// Entries are ordered by page, then by usage, and then by ControlNo.
         /// </summary>
         public int CompareTo(DeviceHidEntry other)
         {
             if (usagePage.CompareTo(other.usagePage) == 0)
             {
+                if (usage.CompareTo(other.usage) == 0)
+                {
+                    return ControlNo.CompareTo(other.ControlNo);
+                }
+
                 return usage.CompareTo(other.usage);
             }
             else
             {
-                if (ControlNo.CompareTo(other.ControlNo) == 0)
-                {
-                    return usagePage.CompareTo(other.usagePage);
-                }
-
-                return ControlNo.CompareTo(other.ControlNo);
+                return usagePage.CompareTo(other.usagePage);
             }
        }
 

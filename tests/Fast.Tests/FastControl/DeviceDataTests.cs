@@ -35,9 +35,11 @@ namespace Fast.Tests.FastControl
         [Fact]
         public void OrderingRules()
         {
-            // Same page: by usage; other pages: by ControlNo, then page; values: by raw value.
+            // By page, then usage, then ControlNo; values: by raw value.
             Assert.True(Capability(UsagePage.GENERIC, 48, 5).CompareTo(Capability(UsagePage.GENERIC, 49, 0)) < 0);
-            Assert.True(Capability(UsagePage.BUTTON, 1, 0).CompareTo(Capability(UsagePage.GENERIC, 48, 1)) < 0);
+            Assert.True(Capability(UsagePage.BUTTON, 1, 0).CompareTo(Capability(UsagePage.GENERIC, 48, 1)) > 0);
+            Assert.True(Capability(UsagePage.GENERIC, 54, 0).CompareTo(Capability(UsagePage.GENERIC, 54, 1)) < 0);
+            Assert.True(Capability(UsagePage.GENERIC, 54, 1).CompareTo(Capability(UsagePage.SIMULATION, 187, 0)) < 0);
             Assert.True(Capability(UsagePage.GENERIC, 48, 0).CompareTo(Capability(UsagePage.BUTTON, 1, 0)) < 0);
             Assert.True(Value(UsagePage.BUTTON, 1, 0, 2).CompareTo(Value(UsagePage.GENERIC, 48, 0, 7)) < 0);
         }
