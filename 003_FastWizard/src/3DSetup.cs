@@ -193,7 +193,7 @@ namespace FastWizard
 					strRetVal += "DX" + typeIndex;
 					break;
 				case enControlType.Axis:
-					strRetVal += GameAxisNames [typeIndex];
+					strRetVal += GetAxisNameByIndex (typeIndex);
 					break;
 				case enControlType.Hat:
 					// Hat positions are 1-based (1..8, 0 = middle) while GameHatNames is 0-based,

@@ -17,6 +17,7 @@ namespace Fast.Tests.FastWizard
         {
             Assert.Equal("DX3", Game(HidEvent.enControlType.Button, 3).ToString());
             Assert.Equal("RX", Game(HidEvent.enControlType.Axis, 3).ToString());
+            Assert.Equal("12", Game(HidEvent.enControlType.Axis, 12).ToString());
             // Hat positions are 1-based; the middle (0) has no name.
             Assert.Equal("DXHATRIGHT", Game(HidEvent.enControlType.Hat, 3).ToString());
             Assert.Equal("POV?", Game(HidEvent.enControlType.Hat, 0).ToString());
