@@ -121,7 +121,7 @@ namespace FastWizard
         imgDrag.VerticalAlignment = VerticalAlignment.Top;
         imgDrag.ToolTip = FastBasic.Properties.Resources.ids_fw_axes_DragAxisImage_ToolTip;
 
-        imgDrag.MouseLeftButtonDown += DragAxisImage_MouseLeftButtonDown;
+        imgDrag.PreviewMouseLeftButtonDown += DragAxisImage_MouseLeftButtonDown;
         imgDrag.MouseLeftButtonUp += DragAxisImage_MouseLeftButtonUp;
         imgDrag.MouseMove += DragAxisImage_MouseMove;
 
@@ -280,7 +280,7 @@ namespace FastWizard
           if (cmb.SelectedIndex == -1)
           {
             img.IsEnabled = false;
-            img.MouseLeftButtonDown -= DragAxisImage_MouseLeftButtonDown;
+            img.PreviewMouseLeftButtonDown -= DragAxisImage_MouseLeftButtonDown;
             img.MouseLeftButtonUp -= DragAxisImage_MouseLeftButtonUp;
             img.MouseMove -= DragAxisImage_MouseMove;
             img.ToolTip = FastBasic.Properties.Resources.ids_fw_axes_imgGridArrows_ToolTip;
@@ -425,7 +425,7 @@ namespace FastWizard
       {
         img.IsEnabled = true;
         img.ToolTip = FastBasic.Properties.Resources.ids_fw_axes_DragAxisImage_ToolTip;
-        img.MouseLeftButtonDown += DragAxisImage_MouseLeftButtonDown;
+        img.PreviewMouseLeftButtonDown += DragAxisImage_MouseLeftButtonDown;
         img.MouseLeftButtonUp += DragAxisImage_MouseLeftButtonUp;
         img.MouseMove += DragAxisImage_MouseMove;
       }
@@ -433,7 +433,7 @@ namespace FastWizard
       {
         img.IsEnabled = false;
         img.ToolTip = FastBasic.Properties.Resources.ids_fw_axes_imgGridArrows_ToolTip;
-        img.MouseLeftButtonDown -= DragAxisImage_MouseLeftButtonDown;
+        img.PreviewMouseLeftButtonDown -= DragAxisImage_MouseLeftButtonDown;
         img.MouseLeftButtonUp -= DragAxisImage_MouseLeftButtonUp;
         img.MouseMove -= DragAxisImage_MouseMove;
         RaiseEvent(new RoutedEventArgs(ResetMappingEvent));
