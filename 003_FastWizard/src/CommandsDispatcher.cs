@@ -148,9 +148,9 @@ namespace FastWizard
                 // success.
                 Parameters.Settings.AddConfigFileToList(project.ConfigurationFilePath);
             }
-            // A canceled save returns before the running script is stopped and before the project
-            // path is cleared.
-            if (project.SaveCanceled)
+            // A canceled or failed save returns before the running script is stopped and before
+            // the project path is cleared.
+            if (project.SaveCanceled || !ret)
             {
                 return false;
             }
