@@ -81,7 +81,7 @@ namespace FastWizard
 			KeysDictionary.Add(0x002, new KeyInfo(0X1E, true, new String[] { "1", "&" }, new String[] { "'1'", "'&'" }));
 			KeysDictionary.Add(0x003, new KeyInfo(0X1F, true, new String[] { "2", "é" }, new String[] { "'2'", "'é'" }));
 			KeysDictionary.Add(0x004, new KeyInfo(0X20, true, new String[] { "3", "\"" }, new String[] { "'3'", "'\\\"'" }));
-			KeysDictionary.Add(0x005, new KeyInfo(0X21, true, new String[] { "4", "'" }, new String[] { "'4'", "'''" }));
+			KeysDictionary.Add(0x005, new KeyInfo(0X21, true, new String[] { "4", "'" }, new String[] { "'4'", "'\\''" }));
 			KeysDictionary.Add(0x006, new KeyInfo(0X22, true, new String[] { "5", "(" }, new String[] { "'5'", "'('" }));
 			KeysDictionary.Add(0x007, new KeyInfo(0X23, true, new String[] { "6", "-" }, new String[] { "'6'", "'-'" }));
 			KeysDictionary.Add(0x008, new KeyInfo(0X24, true, new String[] { "7", "è" }, new String[] { "'7'", "'è'" }));

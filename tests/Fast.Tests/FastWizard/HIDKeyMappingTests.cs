@@ -29,6 +29,7 @@ namespace Fast.Tests.FastWizard
             Assert.Equal("z", HIDKeyMapping.GetKeyNameFromUSBCode(0x1D));
             Assert.Equal("y", HIDKeyMapping.GetKeyNameFromUSBCode(0x1D, Parameters.KeyboardLayout.QWERTZ));
             Assert.Equal("'y'", HIDKeyMapping.GetKeyScriptId(0x1D, Parameters.KeyboardLayout.QWERTZ));
+            Assert.Equal("'\\''", HIDKeyMapping.GetKeyScriptId(0x21, Parameters.KeyboardLayout.AZERTY));
             Assert.Equal("F1", HIDKeyMapping.GetKeyScriptId(0x3A));
             // Keys without a script id, and unknown keys, are written by USB code.
             Assert.Equal("USB[100]", HIDKeyMapping.GetKeyScriptId(0x64, Parameters.KeyboardLayout.AZERTY));
