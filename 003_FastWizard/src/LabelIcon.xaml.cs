@@ -28,7 +28,7 @@ namespace FastWizard
         public string ImageToolTip{
             get
             {
-                return LabelImage.ToolTip.ToString();
+                return LabelImage.ToolTip == null ? null : LabelImage.ToolTip.ToString();
             }
             set
             {
