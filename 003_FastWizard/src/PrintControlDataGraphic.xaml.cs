@@ -64,15 +64,15 @@ namespace FastWizard
             else
                 bndMax -= sizeBorders;
 
-            // A card no wider than the minimum is pinned to it; a wider one takes the maximum as
-            // its minimum.
+            // A card no wider than the minimum is pinned to it; a wider one is capped at the
+            // maximum.
             if (this.ActualWidth <= bndMin)
             {
                 this.MinWidth = bndMin;
             }
             else
             {
-                this.MinWidth = bndMax;
+                this.MaxWidth = bndMax;
             }
                 
         }
