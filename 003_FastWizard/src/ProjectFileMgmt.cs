@@ -140,7 +140,7 @@ namespace FastWizard
                     if (filedialogSave.ShowDialog()==true)
                     {
                         _fileName = filedialogSave.FileName;
-                        SaveDocument(_fileName,bRetry);
+                        if (!SaveDocument(_fileName,bRetry)) return false;
                         Parameters.Settings.ConfigFileLocation = System.IO.Path.GetDirectoryName(filedialogSave.FileName); 
                         return true;
                     }
