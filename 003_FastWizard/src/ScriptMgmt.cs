@@ -176,8 +176,8 @@ namespace FastWizard
                 string ioButtonName = "0";
                 string upButtonName = "0";
                 string downButtonName = "0";
-                string ioFlag = "";
-                string udFlag = "";
+                string ioFlag = "0";
+                string udFlag = "0";
                 string toggleFlags = "";
 
                 // Device and button names stay "0" when an event is unassigned, and the device
@@ -307,7 +307,7 @@ namespace FastWizard
                             axmap2Cmd = rotateCmd;
                         }
 
-                        if (axmap1Cmd != null && axmap2Cmd != null)
+                        if (axmap1Cmd != null && axmap2Cmd != null && axmap1Cmd.Events.Count != 0 && axmap2Cmd.Events.Count != 0)
                         {
                             if (axmap1Cmd.ResponseParams.Rotate != 0)                            
                             {
