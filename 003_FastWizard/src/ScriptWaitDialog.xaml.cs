@@ -172,15 +172,15 @@ namespace FastWizard
         {
             // These flags are set before Close is called, so a cancel click or a failed task
             // always lets the window close.
-            if (cancelled == true || workerFailed)
+            if (cancelled == true || workerFailed || (cancelDelegate == null && CancelButton.IsEnabled))
             {
-                //Allow closure after cancel or after a failed task
+                //Allow closure after cancel, after a failed task, or after a task without cancel callback is done
                 e.Cancel = false;
                 base.OnClosing(e);
                 return;
             }
             // The Cancel button is enabled only after the task completes without error, so until
-            // then, and always when no cancel callback was given, a close request is refused.
+            // then a close request is refused; without a cancel callback the window then closes itself.
             // Otherwise the cancel callback decides, and only its true allows the close.
             if ((CancelButton.Visibility != Visibility.Visible) || (!CancelButton.IsEnabled))
             {
@@ -226,6 +226,12 @@ namespace FastWizard
 
 				//We're done, run the game if there's any provided callback
                 RunGame();
+
+                //Without a cancel callback there is no way to close the dialog, so close it now
+                if (cancelDelegate == null)
+                {
+                    this.Close();
+                }
             }
         }
 		
