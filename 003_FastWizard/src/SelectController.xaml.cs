@@ -257,7 +257,8 @@ namespace FastWizard
         /// <param name="e"></param>
         private void OnClickBtnPan(object sender, RoutedEventArgs e)
         {
-            SelectedModel.AutoRotateToggle();
+            if (SelectedModel != null)
+                SelectedModel.AutoRotateToggle();
         }
 
         /// <summary>
@@ -337,7 +338,13 @@ namespace FastWizard
             SelectedModelGridIndex += 1;
 
             if (SelectedModel != null)
+            {
                 TextController.Text = SelectedModel.DeviceName;
+                if (SliderChangeController.Value != SelectedModelGridIndex)
+                    SliderChangeController.Value = SelectedModelGridIndex;
+                else
+                    SendSelectedModelName(SelectedModel.DeviceName);
+            }
         }
 
 
