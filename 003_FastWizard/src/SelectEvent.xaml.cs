@@ -1078,7 +1078,7 @@ namespace FastWizard
       HidCommand cmd = item1.DataContext as HidCommand;
       HidEvent ev = Parameters.Project.EvMapGetCommandKey(cmd);
       int evind = Parameters.Project.EvMapGetIndex(ev, cmd);
-      if (evind == Parameters.Project.EventMapping.Count - 1)
+      if (evind == Parameters.Project.EventMapping[ev].Count - 1)
         return;
       
       // Moving down is a remove followed by an insert one place lower.
