@@ -1272,6 +1272,9 @@ namespace FastWizard
             IOLayerControlText.Visibility = Visibility.Collapsed;
             ULayerControlText.Visibility = Visibility.Collapsed;
             DLayerControlText.Visibility = Visibility.Collapsed;
+            IOLayerControlText.ClearValue(FrameworkElement.DataContextProperty);
+            ULayerControlText.ClearValue(FrameworkElement.DataContextProperty);
+            DLayerControlText.ClearValue(FrameworkElement.DataContextProperty);
 
             if (!Parameters.Project.Layers[HidLayer.enLayers.I].IsEmpty)
             {
