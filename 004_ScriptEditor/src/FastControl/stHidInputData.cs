@@ -12,13 +12,13 @@ namespace FastControl
         /// ByValArray fields have a fixed length when marshalled: buttons 256, axis 32, hat 8. The
         /// field order here is the native layout order.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256, ArraySubType = UnmanagedType.LPArray)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256, ArraySubType = UnmanagedType.I2)]
         public short[] buttons;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32, ArraySubType = UnmanagedType.LPArray)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32, ArraySubType = UnmanagedType.I2)]
         public short[] axis;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8, ArraySubType = UnmanagedType.LPArray)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8, ArraySubType = UnmanagedType.I2)]
         public short[] hat;
 
         public ushort index;
