@@ -218,6 +218,10 @@ namespace ScriptEditor
 
             // A new window and the full sorted list are built on every change. The list order
             // comes from MyCompletionData.CompareTo.
+            if (completionWindow != null && completionWindow.IsVisible)
+            {
+                completionWindow.Close();
+            }
             completionWindow = new CompletionWindow(TextArea);
             IList<ICompletionData> data = completionWindow.CompletionList.CompletionData;
 
