@@ -24,7 +24,13 @@ namespace ScriptEditor
         {
             if (bSaveOnDestroy)
             {
-                SaveToFile(null);
+                try
+                {
+                    SaveToFile(null);
+                }
+                catch
+                {
+                }
             }
         }
 
