@@ -436,8 +436,8 @@ namespace ScriptEditor
 			String strEncoderExt = "";
 			for (int i = 0; i < info.Length; i++)
 			{
-				strEncoderExt += "*." + info[i].FormatDescription + "*;";
-				filter += "*." + info[i].FormatDescription + "* , ";
+				strEncoderExt += info[i].FilenameExtension + ";";
+				filter += info[i].FilenameExtension + " , ";
 			}
 			filter = filter.TrimEnd(" , ".ToCharArray());
 			filter += ")|";
