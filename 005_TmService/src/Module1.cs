@@ -1535,13 +1535,13 @@ internal unsafe partial class Module1
                                     (*__pexit_list_size) = size + (512u < size ? 512u : size);
                                 } catch (OutOfMemoryException) {
                                     // Fallback when the large growth fails: add room for only two
-                                    // more entries (8 bytes). The size is still advanced by 4
-                                    // entries here, so the recorded size can run ahead of the
-                                    // bytes allocated.
+                                    // more entries (8 bytes). The size is advanced by the same 2
+                                    // entries here, so the recorded size matches the bytes
+                                    // allocated.
                                     var grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)((*__pexit_list_size) * 4 + 8)));
                                     end = (delegate*<void>*)((byte*)end + ((byte*)grown.ToPointer() - (byte*)begin));
                                     begin = (delegate*<void>*)grown.ToPointer();
-                                    (*__pexit_list_size) = (*__pexit_list_size) + 4;
+                                    (*__pexit_list_size) = (*__pexit_list_size) + 2;
                                 }
                             }
                             (*end) = func;
