@@ -439,7 +439,7 @@ namespace FastWizard
                     return false;
                 // Only bit 0x100 of the first event's typeIndex is tested, and only after the
                 // event is known to be an LED.
-                return (Events[0].typeIndex & 0x100u) != 0;
+                return (Events[0].typeIndex & HidEvent.LEDIntensityFlag) != 0;
             }
         }
         public List<HidEventList> SplitEvents

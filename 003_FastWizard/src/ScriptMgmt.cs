@@ -1127,7 +1127,7 @@ namespace FastWizard
             ledString += "LED" + "(" + devName + ", ";
             // Bit 0x100 of typeIndex selects an intensity command, whose low 8 bits hold the
             // level, so 0x180 gives "LED(dev, LED_INTENSITY, 128)".
-            if ((ev.typeIndex & 256u) != 0)
+            if ((ev.typeIndex & HidEvent.LEDIntensityFlag) != 0)
             {
                 uint intensityValue = ev.typeIndex & 0xFF;
                 ledString += "LED_INTENSITY" + ", " + intensityValue + ")";

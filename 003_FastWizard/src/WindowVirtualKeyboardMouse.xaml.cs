@@ -238,7 +238,7 @@ namespace FastWizard
             // KeyCode 0x100 (256) marks an LED stack's Intensity button. The slider level goes
             // into the low byte and the button number is not part of the name. Example: slider at
             // 3 gives code 0x100 | 3 = 0x103 (259) named "LEDI3(Throttle)".
-            if ((keyUSBCode & 0x100) != 0)
+            if ((keyUSBCode & HidEvent.LEDIntensityFlag) != 0)
             {
                 // The slider is looked up in the clicked button's own stack, so each device's
                 // Intensity button reads its own slider. The sliders snap to 0..5, so the 0xFF
