@@ -508,12 +508,12 @@ namespace FastWizard
 
             string childPath = XMLPath(nodeToRead, childName);
 
-            fileHidEvent.typeHid = (HidEvent.enHidType)ReadFileInt(childPath, "Type", (int)0);
-            fileHidEvent.typeControl = (HidEvent.enControlType)ReadFileInt(childPath, "Action", (int)0);
-            fileHidEvent.typeIndex = (uint)ReadFileInt(childPath, "Button", (int)0);
-            fileHidEvent.typeEvent = (HidEvent.enEventType)ReadFileInt(childPath, "Specific", (int)0);
+            fileHidEvent.typeHid = (HidEvent.enHidType)ReadFileInt(childPath, "Type", 0);
+            fileHidEvent.typeControl = (HidEvent.enControlType)ReadFileInt(childPath, "Action", 0);
+            fileHidEvent.typeIndex = (uint)ReadFileInt(childPath, "Button", 0);
+            fileHidEvent.typeEvent = (HidEvent.enEventType)ReadFileInt(childPath, "Specific", 0);
             fileHidEvent.typeContent = ReadFile(childPath, "Content", null);
-            fileHidEvent.deviceNumber = ReadFileInt(childPath, "DeviceNumber", (int)-1);
+            fileHidEvent.deviceNumber = ReadFileInt(childPath, "DeviceNumber", -1);
             return fileHidEvent;
  
         }
@@ -528,7 +528,7 @@ namespace FastWizard
 
             // Count gives the number of HidEvent0..HidEvent{Count-1} children read, e.g. 2 reads
             // HidEvent0 and HidEvent1.
-            hidCount = (uint)ReadFileInt(childPath, "Count", (int)0);
+            hidCount = (uint)ReadFileInt(childPath, "Count", 0);
 
             for ( uint i = 0; i < hidCount; i++ )
             {
@@ -551,7 +551,7 @@ namespace FastWizard
             }
             uint dicCount = 0;
 
-            dicCount = (uint)ReadFileInt(addNode, "KeyCount", (int)0);
+            dicCount = (uint)ReadFileInt(addNode, "KeyCount", 0);
 
             for (uint i = 0; i < dicCount; i++)
             {
