@@ -299,7 +299,7 @@ namespace FastWizard
 			get {
 				// typeIndex and deviceNumber are ignored, so the extended null event also counts
 				// as a null event; typeContent must be null.
-				return (typeHid == enHidType.Unknown && typeEvent == enEventType.Down && typeControl == enControlType.Unknown && typeContent == (object)null);
+				return (typeHid == enHidType.Unknown && typeEvent == enEventType.Down && typeControl == enControlType.Unknown && typeContent == null);
 			}
 		}
 		
@@ -311,7 +311,7 @@ namespace FastWizard
 		
 		public bool IsNullEventSeparator {
 			get {
-				return (typeHid == enHidType.Unknown && typeEvent == enEventType.Unknown && typeControl == enControlType.Unknown && typeContent == (object)null);
+				return (typeHid == enHidType.Unknown && typeEvent == enEventType.Unknown && typeControl == enControlType.Unknown && typeContent == null);
 			}
 		}
 
@@ -344,7 +344,7 @@ namespace FastWizard
 		{
 			// Goes through operator ==, which casts to object before comparing, so this doesn't
 			// loop back into Equals.
-			if (other == (HidEvent)null)
+			if (other == null)
 				return false;
 			if (this.typeHid == other.typeHid && this.typeControl == other.typeControl && this.typeIndex == other.typeIndex && this.typeEvent == other.typeEvent && this.deviceNumber == other.deviceNumber)
 				return true;
@@ -354,7 +354,7 @@ namespace FastWizard
 		
 		public override bool Equals (object obj)
 		{
-			if (obj == (object)null)
+			if (obj == null)
 				return base.Equals (obj);
 
 			// A non-null argument that is not a HidEvent throws InvalidCastException rather than
