@@ -249,17 +249,17 @@ namespace FastWizard
         /// </summary>
         public static ScriptWaitDialog ShowWaitDialog(WaitCallbackDelegate waitCb, object[] waitCbParam, Window owner)
         {
-            return ShowWaitDialog(waitCb, waitCbParam, (CancelCallbackDelegate)null, owner, (string)null);
+            return ShowWaitDialog(waitCb, waitCbParam, null, owner, null);
         }
 
         public static ScriptWaitDialog ShowWaitDialog(WaitCallbackDelegate waitCb, object[] waitCbParam, Window owner, string waitText)
         {
-            return ShowWaitDialog(waitCb, waitCbParam, (CancelCallbackDelegate)null, owner, waitText);
+            return ShowWaitDialog(waitCb, waitCbParam, null, owner, waitText);
         }
 
         public static ScriptWaitDialog ShowWaitDialog(WaitCallbackDelegate waitCb, object[] waitCbParam, CancelCallbackDelegate cancelCb, Window owner)
         {
-            return ShowWaitDialog(waitCb, waitCbParam, cancelCb, owner, (string)null);
+            return ShowWaitDialog(waitCb, waitCbParam, cancelCb, owner, null);
         }
 
         public static ScriptWaitDialog ShowWaitDialog(WaitCallbackDelegate waitCb, object[] waitCbParam, Window owner, string waitText, CancelCallbackDelegate cancelCb, UIElement output)
