@@ -11,7 +11,7 @@ namespace FASTDeviceTester
 		/// <summary>
 		/// The all-ones id is passed to the base when no device id is given.
 		/// </summary>
-		public DisplayDeviceTree() : base(0xFFFFFFFF)
+		public DisplayDeviceTree() : base(Device.INVALID_DEVICE_ID)
 		{
 			InitializeComponent();
 		}
