@@ -208,7 +208,7 @@ namespace FastWizard
                 WindowFlyNowAddAssociation wndAddAssociation = new WindowFlyNowAddAssociation();
                 wndAddAssociation.Owner = TargetLauncher.AppWindow;
 
-                if (true == (bool?)wndAddAssociation.ShowDialog()) {
+                if (true == wndAddAssociation.ShowDialog()) {
                     wndFlyNowSoftware.AddAssociationItemInList();
                     wndFlyNowSoftware.ShowDialog();
                 }

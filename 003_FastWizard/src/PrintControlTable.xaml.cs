@@ -79,7 +79,7 @@ namespace FastWizard
                 fakeEvents.Add(eventDown.Clone());
 
                 newPrintControl = new PrintControlDataTable();
-                newPrintControl.BuildPrintControlContent((HidEventList)fakeEvents, _associatedProject);
+                newPrintControl.BuildPrintControlContent(fakeEvents, _associatedProject);
 
 				// Checked before the Add so only rows already on the page count. If a new page
 				// opens, this control becomes its first row.

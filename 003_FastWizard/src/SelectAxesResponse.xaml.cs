@@ -229,10 +229,10 @@ namespace FastWizard {
             crtAxis = ev;
             // Rotation is offered only for the axis whose event name is "JOYX".
             if (ev.Name == "JOYX") {
-                ((UIElement)ModifRotate).Visibility = Visibility.Visible;
+                ModifRotate.Visibility = Visibility.Visible;
                 LabelRotate.Visibility = Visibility.Visible;
             } else {
-                ((UIElement)ModifRotate).Visibility = Visibility.Collapsed;
+                ModifRotate.Visibility = Visibility.Collapsed;
                 LabelRotate.Visibility = Visibility.Collapsed;
             }
 

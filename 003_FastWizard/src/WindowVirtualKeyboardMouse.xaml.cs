@@ -25,7 +25,7 @@ namespace FastWizard
             InitializeComponent();
             // An Owner is needed for WindowStartupLocation="CenterOwner" in the XAML to take
             // effect.
-            Owner = (Window)TargetLauncher.AppWindow;
+            Owner = TargetLauncher.AppWindow;
 
             // Handlers and the KeyboardButtons list must be set up before InitLanguageKeys, which
             // rewrites the captions of the same buttons.
@@ -616,13 +616,13 @@ namespace FastWizard
             if (CheckUSBCodes.IsChecked.Value)
             {
                 TextKeyCommand.CheckUSBCodes = true;
-                ((UIElement)this.ValueAddKey).IsEnabled = true;
+                this.ValueAddKey.IsEnabled = true;
                 BtnAddKey.IsEnabled = true;
             }
             else
             {
                 TextKeyCommand.CheckUSBCodes = false;
-                ((UIElement)this.ValueAddKey).IsEnabled = false;
+                this.ValueAddKey.IsEnabled = false;
                 BtnAddKey.IsEnabled = false;
             }
 
