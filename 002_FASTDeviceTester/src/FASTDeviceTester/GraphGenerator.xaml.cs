@@ -267,7 +267,7 @@ namespace FASTDeviceTester
                 // Measure and Arrange again at the saved screen size and origin 0,0, or the grid
                 // keeps the page layout.
                 grid.Measure(sz);
-                grid.Arrange(new Rect(new Point(0, 0), (Size)sz));
+                grid.Arrange(new Rect(new Point(0, 0), sz));
             }
         }
         /// <summary>

@@ -5,7 +5,7 @@ namespace FastControl
     public class DeviceCapability : DeviceHidEntry, IComparable<DeviceCapability>
     {
         /// <summary>
-        /// Copied from the native structure and narrowed to a byte.
+        /// Copied from the native structure.
         /// </summary>
         public byte bAbsolute;
         public Int64 ValueMin;
@@ -19,7 +19,7 @@ namespace FastControl
         {
             this.usage = devSt.usage;
             this.usagePage = devSt.usagePage;
-            this.bAbsolute = (byte)devSt.bAbsolute;
+            this.bAbsolute = devSt.bAbsolute;
             this.ValueMin = devSt.ValueMin;
             this.ValueMax = devSt.ValueMax;
             this.ControlNo = devSt.ControlNo;

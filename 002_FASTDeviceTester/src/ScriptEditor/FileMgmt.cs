@@ -204,7 +204,7 @@ namespace ScriptEditor
 						//we have found a good node
 						tmpNode = childNodeList[it];
 						childNodeList = childNodeList[it].ChildNodes;
-						nRetNo = (int)childNodeList.Count;
+						nRetNo = childNodeList.Count;
 						break;
 					};
 				}
@@ -396,7 +396,7 @@ namespace ScriptEditor
 			// we found the required node ( we use the last tag, assume it implicitly )
 			{
 				string[] retString = new string[childNodeList.Count];
-				for ( int it = 0; it < (int)childNodeList.Count; it++ )
+				for ( int it = 0; it < childNodeList.Count; it++ )
 				{
 					retString[it] = childNodeList[it].Name;
 				}
