@@ -23,10 +23,10 @@ namespace FastWizard {
         public WindowFlyNowAddAssociation() {
             this.InitializeComponent();
             
-            imgWarnTitle.Source = (System.Windows.Media.ImageSource)FastBasic.FastMessageBox.GetSystemImageBitmapSource(FastBasic.FastMessageBoxImage.Exclamation);
-            imgWarnGame.Source = (System.Windows.Media.ImageSource)FastBasic.FastMessageBox.GetSystemImageBitmapSource(FastBasic.FastMessageBoxImage.Exclamation);
-            imgWarnConfig.Source = (System.Windows.Media.ImageSource)FastBasic.FastMessageBox.GetSystemImageBitmapSource(FastBasic.FastMessageBoxImage.Exclamation);
-            imgWarnWorking.Source = (System.Windows.Media.ImageSource)FastBasic.FastMessageBox.GetSystemImageBitmapSource(FastBasic.FastMessageBoxImage.Exclamation);
+            imgWarnTitle.Source = FastBasic.FastMessageBox.GetSystemImageBitmapSource(FastBasic.FastMessageBoxImage.Exclamation);
+            imgWarnGame.Source = FastBasic.FastMessageBox.GetSystemImageBitmapSource(FastBasic.FastMessageBoxImage.Exclamation);
+            imgWarnConfig.Source = FastBasic.FastMessageBox.GetSystemImageBitmapSource(FastBasic.FastMessageBoxImage.Exclamation);
+            imgWarnWorking.Source = FastBasic.FastMessageBox.GetSystemImageBitmapSource(FastBasic.FastMessageBoxImage.Exclamation);
 
             imgWarnTitle.Visibility = System.Windows.Visibility.Hidden;
             imgWarnGame.Visibility = System.Windows.Visibility.Hidden;
@@ -314,7 +314,7 @@ namespace FastWizard {
         public bool LoadAssociation(AssociationData asoc) {
             int index = -1;
             for (int i = 0; i < Parameters.GameAssociations.AssociationsList.Count; i++) {
-                if ((object)Parameters.GameAssociations.AssociationsList[i] == (object)asoc) {
+                if (Parameters.GameAssociations.AssociationsList[i] == asoc) {
                     index = i;
                     break;
                 }
