@@ -118,8 +118,7 @@ namespace FastBasic
     private void bw_DoWork(object sender, DoWorkEventArgs e)
     {
       // perform the work
-      object result = waitDelegate(waitDelegateParam);
-      delegateResult = result;
+      delegateResult = waitDelegate(waitDelegateParam);
     }
 
     // method for showing the dialog

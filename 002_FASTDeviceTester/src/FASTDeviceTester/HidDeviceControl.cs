@@ -87,8 +87,7 @@ namespace FASTDeviceTester
         protected void UpdateControl(DeviceInputValue val, HidUserControl hidControl)
         {
             // Recording and logging happen only when the control reports that its value changed.
-            bool b = hidControl.UpdateValue(val);
-            if (b)
+            if (hidControl.UpdateValue(val))
             {
                 RecordEvent(val);
                 LogEvent(val, hidControl.RecordSelected);

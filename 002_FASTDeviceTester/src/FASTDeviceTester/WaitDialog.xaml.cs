@@ -198,8 +198,7 @@ namespace FASTDeviceTester
 		private void bw_DoWork(object sender, DoWorkEventArgs e)
 		{
 			// Runs on a thread-pool thread, so the delegate must not touch UI elements.
-			object o = waitDelegate(waitDelegateParam) ;
-			delegateResult = o;
+			delegateResult = waitDelegate(waitDelegateParam) ;
 		}
 
 

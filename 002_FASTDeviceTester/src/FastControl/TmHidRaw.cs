@@ -90,7 +90,7 @@ namespace FastControl
         public static bool TmHRIsDeviceVirtualEx(UInt32 devId)
         {
             byte bVal = 0;
-            UInt32 res = TmHRIsDeviceVirtual(devId, out bVal);
+            TmHRIsDeviceVirtual(devId, out bVal);
             return bVal != 0;
         }
 
