@@ -68,9 +68,9 @@ namespace FastWizard
         public override string ToString()
         {
             string str = "";
-            foreach (HidLayer.enLayers I in this)
+            foreach (HidLayer.enLayers layer in this)
             {
-                str = str + I.ToString();
+                str = str + layer.ToString();
             }
             return str;
         }
