@@ -242,7 +242,7 @@ namespace FASTDeviceTester
                 PrintCapabilities capabilities = printDlg.PrintQueue.GetPrintCapabilities(printDlg.PrintTicket);
 
                 // Get the scale of the print wrt to screen of WPF visual
-                System.Windows.Media.Transform transform2 = grid.RenderTransform;
+                System.Windows.Media.Transform originalTransform = grid.RenderTransform;
                 // Fit the smaller ratio so both sides fit the page. For example, with an area of
                 // 700x1000 and a grid of 350x400, the ratios are 2.0 and 2.5, so the scale is 2.0.
                 double scale = Math.Min(capabilities.PageImageableArea.ExtentWidth / grid.ActualWidth, capabilities.PageImageableArea.ExtentHeight / grid.ActualHeight);
@@ -253,17 +253,17 @@ namespace FASTDeviceTester
                 // Keep the current size of the grid
                 Size sz = new Size(grid.ActualWidth, grid.ActualHeight);
                 // Update the layout of the visual to the printer page size
-                Size sz2 = new Size(capabilities.PageImageableArea.ExtentWidth, capabilities.PageImageableArea.ExtentHeight);
-                grid.Measure(sz2);
+                Size pageSize = new Size(capabilities.PageImageableArea.ExtentWidth, capabilities.PageImageableArea.ExtentHeight);
+                grid.Measure(pageSize);
                 // Arranged at the imageable origin so the printed visual starts inside the
                 // printer's margins.
-                grid.Arrange(new Rect(new Point(capabilities.PageImageableArea.OriginWidth, capabilities.PageImageableArea.OriginHeight), sz2));
+                grid.Arrange(new Rect(new Point(capabilities.PageImageableArea.OriginWidth, capabilities.PageImageableArea.OriginHeight), pageSize));
 
                 // Print the grid (on graph)
                 printDlg.PrintVisual(grid, "Test Graph");
 
                 // Restore the transform and layout used on screen
-                grid.RenderTransform = transform2;
+                grid.RenderTransform = originalTransform;
                 // Measure and Arrange again at the saved screen size and origin 0,0, or the grid
                 // keeps the page layout.
                 grid.Measure(sz);
