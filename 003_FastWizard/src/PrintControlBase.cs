@@ -105,7 +105,7 @@ namespace FastWizard
         {
             Grid parentGrid = this.Content as Grid;
             Grid GridSubHeader = null;
-            Grid GridButta = null;
+            Grid GridButtons = null;
             Grid GridHats = null;
             Grid GridAxes = null;
 
@@ -118,25 +118,25 @@ namespace FastWizard
                 {
                     Grid grd = key as Grid;
                     GridSubHeader = grd.Children[0] as Grid;
-                    GridButta = grd.Children[1] as Grid;
+                    GridButtons = grd.Children[1] as Grid;
                     GridHats = grd.Children[2] as Grid;
                     GridAxes = grd.Children[3] as Grid;
 
                     // The three lists persist across sections. Graphics in a later section
                     // therefore continue the capability indexes of the earlier ones instead of
                     // restarting at zero.
-                    BuildControlsText(GridButta, ButtonsList, HidEvent.enControlType.Button);
+                    BuildControlsText(GridButtons, ButtonsList, HidEvent.enControlType.Button);
                     BuildControlsText(GridHats, HatList, HidEvent.enControlType.Hat);
                     BuildControlsText(GridAxes, AxesList, HidEvent.enControlType.Axis);
 
                     // Hiding must follow the text build, because it reads HasText on each graphic.
-                    HideEmptyBorderGroups(GridButta);
+                    HideEmptyBorderGroups(GridButtons);
                     HideEmptyBorderGroups(GridHats);
                     HideEmptyBorderGroups(GridAxes);
 
                     // Row trimming runs last and covers every Border, including ones just
                     // collapsed.
-                    HideButtonGroupsEvents(GridButta);
+                    HideButtonGroupsEvents(GridButtons);
                     HideButtonGroupsEvents(GridHats);
                     HideButtonGroupsEvents(GridAxes);
 
