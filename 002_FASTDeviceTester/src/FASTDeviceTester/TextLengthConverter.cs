@@ -20,8 +20,8 @@ namespace FASTDeviceTester
 			{
 				strNumbers += "0";
 			}
-			Font boldFont = new Font("Arial", 8.25F, FontStyle.Regular);
-			return TextRenderer.MeasureText(strNumbers, boldFont).Width + 4;
+			Font font = new Font("Arial", 8.25F, FontStyle.Regular);
+			return TextRenderer.MeasureText(strNumbers, font).Width + 4;
 		}
 
 		public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
