@@ -52,7 +52,7 @@ internal unsafe partial class Module1
         /// The load stages after the default domain's: the domain's exit list, then the unload
         /// handler. Each stage sets its message first, as Initialize reports it.
         /// </summary>
-        internal static void aod(b.LanguageSupport* hThis)
+        internal static void aod(CrtImplementationDetails.LanguageSupport* hThis)
         {
                 InitializeDefaultAppDomain(hThis);
                 SetHandleTarget((ig*)hThis, "The C++ module failed to load during appdomain initialization.\n");

@@ -11,17 +11,17 @@ internal unsafe partial class Module1
         [FixedAddressValueType]
         internal static int UnloadGuard;
         [FixedAddressValueType]
-        internal static b.Progress.State LoadProgress;
+        internal static CrtImplementationDetails.Progress.State LoadProgress;
         [FixedAddressValueType]
         internal static bool IsInitialized;
         [FixedAddressValueType]
-        internal static b.Progress.State InitProgress;
+        internal static CrtImplementationDetails.Progress.State InitProgress;
         [FixedAddressValueType]
         internal static int HasUnloadHandler;
         [FixedAddressValueType]
-        internal static b.Progress.State RegisterProgress;
+        internal static CrtImplementationDetails.Progress.State RegisterProgress;
         [FixedAddressValueType]
-        internal static b.Progress.State ExitProgress;
+        internal static CrtImplementationDetails.Progress.State ExitProgress;
         [FixedAddressValueType]
         internal static uint __exit_list_size_app_domain;
         [FixedAddressValueType]
@@ -1123,22 +1123,22 @@ internal unsafe partial class Module1
         
         internal static void ThrowNestedModuleLoadException([In] System.Exception innerException, [In] System.Exception nestedException)
         {
-                throw new b.ModuleLoadExceptionHandlerException(("A nested exception occurred after the primary exception that caused " + "the C++ module to fail to load.\n"), innerException, nestedException);
+                throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException(("A nested exception occurred after the primary exception that caused " + "the C++ module to fail to load.\n"), innerException, nestedException);
         }
         
         internal static void ThrowModuleLoadException([In] string errorMessage)
         {
-                throw new b.ModuleLoadException(errorMessage);
+                throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
         }
         
         internal static void ThrowModuleLoadException([In] string errorMessage, [In] System.Exception innerException)
         {
-                throw new b.ModuleLoadException(errorMessage, innerException);
+                throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
         }
         
         internal static void RegisterModuleUninitializer([In] EventHandler handler)
         {
-                b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+                CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
         }
         
         /// <summary>
@@ -1195,26 +1195,26 @@ internal unsafe partial class Module1
         
         internal static void ResetRegisterProgress()
         {
-                RegisterProgress = b.Progress.State.NotStarted;
+                RegisterProgress = CrtImplementationDetails.Progress.State.NotStarted;
         }
         
         internal static void ResetInitProgress()
         {
-                InitProgress = b.Progress.State.NotStarted;
+                InitProgress = CrtImplementationDetails.Progress.State.NotStarted;
         }
         
         internal static void ResetExitProgress()
         {
-                ExitProgress = b.Progress.State.NotStarted;
+                ExitProgress = CrtImplementationDetails.Progress.State.NotStarted;
         }
         
         internal static void ResetLoadProgress()
         {
-                LoadProgress = b.Progress.State.NotStarted;
+                LoadProgress = CrtImplementationDetails.Progress.State.NotStarted;
         }
         
         [SecurityCritical]
-        internal static unsafe void InitializeDefaultAppDomain([In] b.LanguageSupport* hThis)
+        internal static unsafe void InitializeDefaultAppDomain([In] CrtImplementationDetails.LanguageSupport* hThis)
         {
                 SetHandleTarget((ig*)hThis, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
                 anp();
@@ -1222,7 +1222,7 @@ internal unsafe partial class Module1
         
         [System.Diagnostics.DebuggerStepThrough]
         [SecurityCritical]
-        internal static unsafe void InitializeUninitializer([In] b.LanguageSupport* hThis)
+        internal static unsafe void InitializeUninitializer([In] CrtImplementationDetails.LanguageSupport* hThis)
         {
                 SetHandleTarget((ig*)hThis, "The C++ module failed to load during registration for the unload events.\n");
                 RegisterModuleUninitializer(new EventHandler(DomainUnload));
@@ -1277,7 +1277,7 @@ internal unsafe partial class Module1
         [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
         [SecurityCritical]
         [System.Diagnostics.DebuggerStepThrough]
-        internal static unsafe void Cleanup([In] b.LanguageSupport* hThis, [In] System.Exception innerException)
+        internal static unsafe void Cleanup([In] CrtImplementationDetails.LanguageSupport* hThis, [In] System.Exception innerException)
         {
                 try {
                         var flag = Interlocked.Decrement(ref ade) == 0;
@@ -1292,14 +1292,14 @@ internal unsafe partial class Module1
         }
         
         [SecurityCritical]
-        internal static unsafe b.LanguageSupport* LanguageSupportConstruct([In, Out] b.LanguageSupport* hThis)
+        internal static unsafe CrtImplementationDetails.LanguageSupport* LanguageSupportConstruct([In, Out] CrtImplementationDetails.LanguageSupport* hThis)
         {
                 AllocateHandle((ig*)hThis);
                 return hThis;
         }
         
         [SecurityCritical]
-        internal static unsafe void LanguageSupportDestroy([In, Out] b.LanguageSupport* hThis)
+        internal static unsafe void LanguageSupportDestroy([In, Out] CrtImplementationDetails.LanguageSupport* hThis)
         {
                 FreeHandle((ig*)hThis);
         }
@@ -1312,7 +1312,7 @@ internal unsafe partial class Module1
         [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
         [SecurityCritical]
         [System.Diagnostics.DebuggerStepThrough]
-        internal static unsafe void Initialize([In] b.LanguageSupport* hThis)
+        internal static unsafe void Initialize([In] CrtImplementationDetails.LanguageSupport* hThis)
         {
                 var flag = false;
                 RuntimeHelpers.PrepareConstrainedRegions();
@@ -1603,7 +1603,7 @@ internal unsafe partial class Module1
         [System.Diagnostics.DebuggerStepThrough]
         internal static ModuleHandle GetThisModuleHandle()
         {
-                return typeof(b.ThisModule).Module.ModuleHandle;
+                return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
         }
         
         [SecurityCritical]

@@ -471,7 +471,9 @@ namespace a
     }
 }
 
-namespace b
+// The C++/CLI runtime's <CrtImplementationDetails>, named without the angle brackets that C#
+// does not allow
+namespace CrtImplementationDetails
 {
     internal class Progress
     {
