@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Configuration.Install;
 using System.Linq;
 
-namespace tst 
+namespace TmService
 {
     [RunInstaller(true)]
     public class ProjectInstaller : Installer
