@@ -30,13 +30,13 @@ namespace TmService
             }
         }
 
-        protected override void Dispose(bool disposisng)
+        protected override void Dispose(bool disposing)
         {
-            if (disposisng && components != null) 
+            if (disposing && components != null) 
             {
                 components.Dispose();
             }
-            base.Dispose(disposisng);
+            base.Dispose(disposing);
         }
 
         #region Component Designer generated code
