@@ -1020,12 +1020,12 @@ internal unsafe partial class Module1
         /// The destination is a fixed 1024-byte message buffer. Text that does not fit is handled
         /// by the secure CRT rules, not silently cut.
         /// </summary>
-        internal static unsafe int FormatMessageBuffer([Out] a.ht* _Dest, [In] sbyte* _Format, [In] sbyte* _Args)
+        internal static unsafe int FormatMessageBuffer([Out] MessageBuffer* _Dest, [In] sbyte* _Format, [In] sbyte* _Args)
         {
                 return vsprintf_s((sbyte*)_Dest, 1024u, _Format, _Args);
         }
         
-        internal static unsafe int CopyMessageBufferN([Out] a.ht* _Dest, [In] sbyte* _Source, [In] uint _Count)
+        internal static unsafe int CopyMessageBufferN([Out] MessageBuffer* _Dest, [In] sbyte* _Source, [In] uint _Count)
         {
                 return strncpy_s((sbyte*)_Dest, 1024u, _Source, _Count);
         }
@@ -1033,17 +1033,17 @@ internal unsafe partial class Module1
         /// <summary>
         /// Path buffers are 260 bytes, one MAX_PATH.
         /// </summary>
-        internal static unsafe int CopyPathBufferN([Out] a.dq* _Dest, [In] sbyte* _Source, [In] uint _Count)
+        internal static unsafe int CopyPathBufferN([Out] PathBuffer* _Dest, [In] sbyte* _Source, [In] uint _Count)
         {
                 return strncpy_s((sbyte*)_Dest, 260u, _Source, _Count);
         }
         
-        internal static unsafe int AppendMessageBuffer([Out] a.ht* _Dest, [In] sbyte* _Source)
+        internal static unsafe int AppendMessageBuffer([Out] MessageBuffer* _Dest, [In] sbyte* _Source)
         {
                 return strcat_s((sbyte*)_Dest, 1024u, _Source);
         }
         
-        internal static unsafe int CopyMessageBuffer([Out] a.ht* _Dest, [In] sbyte* _Source)
+        internal static unsafe int CopyMessageBuffer([Out] MessageBuffer* _Dest, [In] sbyte* _Source)
         {
                 return strcpy_s((sbyte*)_Dest, 1024u, _Source);
         }
@@ -1052,7 +1052,7 @@ internal unsafe partial class Module1
         /// The destination holds 32 bytes, enough for any int in radix 2 with its sign and
         /// terminator.
         /// </summary>
-        internal static unsafe int FormatInteger([In] int _Value, [Out] a.bd* _Dest, [In] int _Radix)
+        internal static unsafe int FormatInteger([In] int _Value, [Out] IntegerTextBuffer* _Dest, [In] int _Radix)
         {
                 return _itoa_s(_Value, (sbyte*)_Dest, 32u, _Radix);
         }

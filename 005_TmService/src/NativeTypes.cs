@@ -453,22 +453,21 @@ namespace ATL
     }
 }
 
-namespace a
+// Fixed char arrays: a message, a path (MAX_PATH) and the text of an integer
+
+[StructLayout(LayoutKind.Sequential, Size = 1024)]
+internal struct MessageBuffer
 {
-    [StructLayout(LayoutKind.Sequential, Size = 1024)]
-    internal struct ht
-    {
-    }
+}
 
-    [StructLayout(LayoutKind.Sequential, Size = 260)]
-    internal struct dq
-    {
-    }
+[StructLayout(LayoutKind.Sequential, Size = 260)]
+internal struct PathBuffer
+{
+}
 
-    [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal struct bd
-    {
-    }
+[StructLayout(LayoutKind.Sequential, Size = 32)]
+internal struct IntegerTextBuffer
+{
 }
 
 // The C++/CLI runtime's <CrtImplementationDetails>, named without the angle brackets that C#
