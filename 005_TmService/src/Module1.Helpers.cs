@@ -55,7 +55,7 @@ internal unsafe partial class Module1
         internal static void aod(CrtImplementationDetails.LanguageSupport* hThis)
         {
                 InitializeDefaultAppDomain(hThis);
-                SetHandleTarget((ig*)hThis, "The C++ module failed to load during appdomain initialization.\n");
+                SetHandleTarget((gcroot*)hThis, "The C++ module failed to load during appdomain initialization.\n");
                 _initatexit_app_domain();
                 ada = true;
                 InitializeUninitializer(hThis);

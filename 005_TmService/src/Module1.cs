@@ -1216,7 +1216,7 @@ internal unsafe partial class Module1
         [SecurityCritical]
         internal static unsafe void InitializeDefaultAppDomain([In] CrtImplementationDetails.LanguageSupport* hThis)
         {
-                SetHandleTarget((ig*)hThis, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+                SetHandleTarget((gcroot*)hThis, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
                 anp();
         }
         
@@ -1224,7 +1224,7 @@ internal unsafe partial class Module1
         [SecurityCritical]
         internal static unsafe void InitializeUninitializer([In] CrtImplementationDetails.LanguageSupport* hThis)
         {
-                SetHandleTarget((ig*)hThis, "The C++ module failed to load during registration for the unload events.\n");
+                SetHandleTarget((gcroot*)hThis, "The C++ module failed to load during registration for the unload events.\n");
                 RegisterModuleUninitializer(new EventHandler(DomainUnload));
         }
         
@@ -1294,14 +1294,14 @@ internal unsafe partial class Module1
         [SecurityCritical]
         internal static unsafe CrtImplementationDetails.LanguageSupport* LanguageSupportConstruct([In, Out] CrtImplementationDetails.LanguageSupport* hThis)
         {
-                AllocateHandle((ig*)hThis);
+                AllocateHandle((gcroot*)hThis);
                 return hThis;
         }
         
         [SecurityCritical]
         internal static unsafe void LanguageSupportDestroy([In, Out] CrtImplementationDetails.LanguageSupport* hThis)
         {
-                FreeHandle((ig*)hThis);
+                FreeHandle((gcroot*)hThis);
         }
         
         /// <summary>
@@ -1317,7 +1317,7 @@ internal unsafe partial class Module1
                 var flag = false;
                 RuntimeHelpers.PrepareConstrainedRegions();
                 try {
-                        SetHandleTarget((ig*)hThis, "The C++ module failed to load.\n");
+                        SetHandleTarget((gcroot*)hThis, "The C++ module failed to load.\n");
                         RuntimeHelpers.PrepareConstrainedRegions();
                         try {
                         } finally {
@@ -1330,11 +1330,11 @@ internal unsafe partial class Module1
                             Cleanup(hThis, ex2);
                         // The message thrown is whatever the handle target holds last. Each stage
                         // sets its own text first, so a failure reports the stage it happened in.
-                        ThrowModuleLoadException(GetHandleTarget((ig*)hThis), ex2);
+                        ThrowModuleLoadException(GetHandleTarget((gcroot*)hThis), ex2);
                 } catch {
                         if (flag)
                             Cleanup(hThis, null);
-                        ThrowModuleLoadException(GetHandleTarget((ig*)hThis), (System.Exception)null);
+                        ThrowModuleLoadException(GetHandleTarget((gcroot*)hThis), (System.Exception)null);
                 }
         }
         
@@ -1344,7 +1344,7 @@ internal unsafe partial class Module1
         /// </summary>
         [SecuritySafeCritical]
         [System.Diagnostics.DebuggerStepThrough]
-        internal static unsafe ig* AllocateHandle([Out] ig* __result0)
+        internal static unsafe gcroot* AllocateHandle([Out] gcroot* __result0)
         {
                 var px1 = (IntPtr)GCHandle.Alloc((object)null);
                 (*(void**)__result0) = px1.ToPointer();
@@ -1353,7 +1353,7 @@ internal unsafe partial class Module1
         
         [SecurityCritical]
         [System.Diagnostics.DebuggerStepThrough]
-        internal static unsafe void FreeHandle([In, Out] ig* pThis)
+        internal static unsafe void FreeHandle([In, Out] gcroot* pThis)
         {
                 var px1 = new IntPtr(*(void**)pThis);
                 var gCHandle = (GCHandle)px1;
@@ -1363,7 +1363,7 @@ internal unsafe partial class Module1
         
         [SecurityCritical]
         [System.Diagnostics.DebuggerStepThrough]
-        internal static unsafe ig* SetHandleTarget([In, Out] ig* pThis, [In] string T0)
+        internal static unsafe gcroot* SetHandleTarget([In, Out] gcroot* pThis, [In] string T0)
         {
                 {
                     var px1 = new IntPtr(*(void**)pThis);
@@ -1374,7 +1374,7 @@ internal unsafe partial class Module1
         }
         
         [SecuritySafeCritical]
-        internal static unsafe string GetHandleTarget([In] ig* pThis)
+        internal static unsafe string GetHandleTarget([In] gcroot* pThis)
         {
                 var px1 = new IntPtr(*(void**)pThis);
                 var gCHandle = (GCHandle)px1;

@@ -128,7 +128,7 @@ internal struct CGameSocket
 }
 
 // Holds a GCHandle as a native pointer
-internal unsafe struct ig
+internal unsafe struct gcroot
 {
     public void* handle;
 }
@@ -482,7 +482,7 @@ namespace CrtImplementationDetails
         }
     }
 
-    // Holds the load message in a GCHandle (ig)
+    // Holds the load message in a GCHandle (gcroot)
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     internal struct LanguageSupport
     {
