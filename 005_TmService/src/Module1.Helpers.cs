@@ -350,7 +350,7 @@ internal unsafe partial class Module1
         // Frees every node and the head; the map is then empty
         internal static void ala(std.IntMap* pThis)
         {
-                var head = *(std.hn._Node**)((byte*)pThis + 4);
+                var head = *(std.Tree._Node**)((byte*)pThis + 4);
                 if (head == null)
                     return;
                 IntMapErase(pThis, *IntMapRoot(pThis));
@@ -360,7 +360,7 @@ internal unsafe partial class Module1
         }
 
         // Moves the iterator to the next key
-        internal static void amf(std.hq* pThis)
+        internal static void amf(std.TreeIterator* pThis)
         {
                 var node = IteratorNode(pThis);
                 if (*NodeIsNil(node) != 0)
@@ -370,16 +370,16 @@ internal unsafe partial class Module1
                     while (*NodeIsNil(*NodeLeft(node)) == 0)
                         node = *NodeLeft(node);
                 } else {
-                    std.hn._Node* parent;
+                    std.Tree._Node* parent;
                     while (*NodeIsNil(parent = *NodeParent(node)) == 0 && node == *NodeRight(parent))
                         node = parent;
                     node = parent;
                 }
-                *(std.hn._Node**)pThis = node;
+                *(std.Tree._Node**)pThis = node;
         }
 
         // Moves the iterator to the previous key; from the end, to the last one
-        internal static void amw(std.hq* pThis)
+        internal static void amw(std.TreeIterator* pThis)
         {
                 var node = IteratorNode(pThis);
                 if (*NodeIsNil(node) != 0)
@@ -389,13 +389,13 @@ internal unsafe partial class Module1
                     while (*NodeIsNil(*NodeRight(node)) == 0)
                         node = *NodeRight(node);
                 } else {
-                    std.hn._Node* parent;
+                    std.Tree._Node* parent;
                     while (*NodeIsNil(parent = *NodeParent(node)) == 0 && node == *NodeLeft(parent))
                         node = parent;
                     if (*NodeIsNil(node) == 0)
                         node = parent;
                 }
-                *(std.hn._Node**)pThis = node;
+                *(std.Tree._Node**)pThis = node;
         }
 
         // CString data. The string manager at +0 is called through its table: Allocate at 0,

@@ -636,7 +636,7 @@ internal unsafe partial class Module1
                 return (*(int*)n);
         }
         
-        internal static unsafe void ReleaseMapHolder([In] std.hd* pThis)
+        internal static unsafe void ReleaseMapHolder([In] std.MapHolder* pThis)
         {
                 ala((std.IntMap*)pThis);
         }
@@ -889,7 +889,7 @@ internal unsafe partial class Module1
                 *(int*)((byte*)pThis + 4) += 4;
         }
         
-        internal static unsafe void DeviceVectorTidy([In] std.he* pThis)
+        internal static unsafe void DeviceVectorTidy([In] std.DeviceVector* pThis)
         {
                 if ( (*(int*)pThis) != 0 ) {
                     OrphanAll((std._Container_base0*)pThis);
@@ -903,7 +903,7 @@ internal unsafe partial class Module1
         /// <summary>
         /// The end iterator is the head sentinel stored at +4.
         /// </summary>
-        internal static unsafe std.hg* IntMapEnd([In, Out] std.IntMap* pThis, [Out] std.hg* __result0)
+        internal static unsafe std.TreeEndIterator* IntMapEnd([In, Out] std.IntMap* pThis, [Out] std.TreeEndIterator* __result0)
         {
                 (*(int*)__result0) = *(int*)((byte*)pThis + 4);
                 return __result0;
@@ -920,37 +920,37 @@ internal unsafe partial class Module1
         /// flag at +21 marks the sentinel, which is never freed. The left pointer is read before
         /// the node is deleted.
         /// </summary>
-        internal static unsafe void IntMapErase([In] std.IntMap* pThis, [In] std.hn._Node* _Rootnode)
+        internal static unsafe void IntMapErase([In] std.IntMap* pThis, [In] std.Tree._Node* _Rootnode)
         {
                 for ( var _Pnode = _Rootnode;; ) {
                     var _Pnodel = _Pnode;
                     if ( (*(sbyte*)((byte*)_Pnodel + 21)) != (sbyte)0 )
                         break;
-                    IntMapErase(pThis, (*(std.hn._Node**)((byte*)_Pnodel + 8)));
-                    _Pnode = (*(std.hn._Node**)_Pnodel);
+                    IntMapErase(pThis, (*(std.Tree._Node**)((byte*)_Pnodel + 8)));
+                    _Pnode = (*(std.Tree._Node**)_Pnodel);
                     delete((void*)_Rootnode);
                     _Rootnode = _Pnode;
                 }
         }
         
-        internal static unsafe std.hn._Node** IntMapRightmost([In] std.IntMap* pThis)
+        internal static unsafe std.Tree._Node** IntMapRightmost([In] std.IntMap* pThis)
         {
                 // The head node's right link holds the rightmost node and its parent link holds
                 // the root, which is why both read through the head at +4.
-                return (std.hn._Node**)((byte*)(*(std.hn._Node**)((byte*)pThis + 4)) + 8);
+                return (std.Tree._Node**)((byte*)(*(std.Tree._Node**)((byte*)pThis + 4)) + 8);
         }
         
-        internal static unsafe std.hn._Node** IntMapRoot([In] std.IntMap* pThis)
+        internal static unsafe std.Tree._Node** IntMapRoot([In] std.IntMap* pThis)
         {
-                return (std.hn._Node**)((byte*)(*(std.hn._Node**)((byte*)pThis + 4)) + 4);
+                return (std.Tree._Node**)((byte*)(*(std.Tree._Node**)((byte*)pThis + 4)) + 4);
         }
         
-        internal static unsafe void FreeNodeHolder([In] std.ho* pThis)
+        internal static unsafe void FreeNodeHolder([In] std.NodeHolder* pThis)
         {
                 delete((*(void**)((byte*)pThis + 4)));
         }
         
-        internal static unsafe uint* NodeKey([In] std.hn._Node* _Pnode)
+        internal static unsafe uint* NodeKey([In] std.Tree._Node* _Pnode)
         {
                 return (uint*)((byte*)_Pnode + 12);
         }
@@ -960,14 +960,14 @@ internal unsafe partial class Module1
         /// keys.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool LessThan([In] std.hc* pThis, [In] uint* _Left, [In] uint* _Right)
+        internal static unsafe bool LessThan([In] std.KeyLess* pThis, [In] uint* _Left, [In] uint* _Right)
         {
                 return (*(uint*)_Left) < (*(uint*)_Right);
         }
         
-        internal static unsafe std.hn._Node* IteratorNode([In] std.hq* pThis)
+        internal static unsafe std.Tree._Node* IteratorNode([In] std.TreeIterator* pThis)
         {
-                return (*(std.hn._Node**)pThis);
+                return (*(std.Tree._Node**)pThis);
         }
         
         internal static unsafe void DeallocateHandleBlock([In] std.AssignableBlockD* pThis, [In] HINSTANCE__** _Ptr, [In] uint count)
@@ -980,39 +980,39 @@ internal unsafe partial class Module1
                 delete((void*)_Ptr);
         }
         
-        internal static unsafe sbyte* NodeIsNil([In, Out] std.hn._Node* _Pnode)
+        internal static unsafe sbyte* NodeIsNil([In, Out] std.Tree._Node* _Pnode)
         {
                 return (sbyte*)((byte*)_Pnode + 21);
         }
         
-        internal static unsafe std.hn._Node** NodeLeft([In] std.hn._Node* _Pnode)
+        internal static unsafe std.Tree._Node** NodeLeft([In] std.Tree._Node* _Pnode)
         {
-                return (std.hn._Node**)_Pnode;
+                return (std.Tree._Node**)_Pnode;
         }
         
-        internal static unsafe std.hn._Node** NodeParent([In] std.hn._Node* _Pnode)
+        internal static unsafe std.Tree._Node** NodeParent([In] std.Tree._Node* _Pnode)
         {
-                return (std.hn._Node**)((byte*)_Pnode + 4);
+                return (std.Tree._Node**)((byte*)_Pnode + 4);
         }
         
-        internal static unsafe std.hn._Node** NodeRight([In] std.hn._Node* _Pnode)
+        internal static unsafe std.Tree._Node** NodeRight([In] std.Tree._Node* _Pnode)
         {
-                return (std.hn._Node**)((byte*)_Pnode + 8);
+                return (std.Tree._Node**)((byte*)_Pnode + 8);
         }
         
-        internal static unsafe void DeallocateNode([In] std.hs* pThis, [In] std.hn._Node* _Ptr, [In] uint count)
+        internal static unsafe void DeallocateNode([In] std.NodeAllocator* pThis, [In] std.Tree._Node* _Ptr, [In] uint count)
         {
                 delete((void*)_Ptr);
         }
         
-        internal static unsafe sbyte* NodeColor([In] std.hn._Node* _Pnode)
+        internal static unsafe sbyte* NodeColor([In] std.Tree._Node* _Pnode)
         {
                 return (sbyte*)((byte*)_Pnode + 20);
         }
         
         internal static unsafe std.MapIterator* AdvanceMapIterator([In, Out] std.MapIterator* pThis)
         {
-                amf((std.hq*)pThis);
+                amf((std.TreeIterator*)pThis);
                 return pThis;
         }
         
@@ -1057,7 +1057,7 @@ internal unsafe partial class Module1
                 return _itoa_s(_Value, (sbyte*)_Dest, 32u, _Radix);
         }
         
-        internal static unsafe uint* PairKey([In] std.hp* _Val)
+        internal static unsafe uint* PairKey([In] std.MapPair* _Val)
         {
                 return (uint*)_Val;
         }
@@ -1072,7 +1072,7 @@ internal unsafe partial class Module1
         /// <summary>
         /// The device records are moved element by element through ana, not with memmove.
         /// </summary>
-        internal static unsafe CInterpreterWrapper._stUsbSelectedDevices* DeviceVectorUmove([In] std.he* pThis, [In] CInterpreterWrapper._stUsbSelectedDevices* _First, [In] CInterpreterWrapper._stUsbSelectedDevices* _Last, [In] CInterpreterWrapper._stUsbSelectedDevices* _Ptr)
+        internal static unsafe CInterpreterWrapper._stUsbSelectedDevices* DeviceVectorUmove([In] std.DeviceVector* pThis, [In] CInterpreterWrapper._stUsbSelectedDevices* _First, [In] CInterpreterWrapper._stUsbSelectedDevices* _Last, [In] CInterpreterWrapper._stUsbSelectedDevices* _Ptr)
         {
                 var tag = default(std._Nonscalar_ptr_iterator_tag);
                 return ana(_First, _Last, _Ptr, (std.AssignableBlockE*)((byte*)pThis + 12), 0, tag);
@@ -1087,11 +1087,11 @@ internal unsafe partial class Module1
         
         internal static unsafe std.MapIterator* RewindMapIterator([In, Out] std.MapIterator* pThis)
         {
-                amw((std.hq*)pThis);
+                amw((std.TreeIterator*)pThis);
                 return pThis;
         }
         
-        internal static unsafe void ConstructPair([In] std.AssignableBlockF* _Alval, [In, Out] std.hp* _Pdest, [In] std.hp* _Src)
+        internal static unsafe void ConstructPair([In] std.AssignableBlockF* _Alval, [In, Out] std.MapPair* _Pdest, [In] std.MapPair* _Src)
         {
                 var original = _Pdest;
                 var constructed = false;

@@ -105,7 +105,7 @@ internal struct CInterpreterWrapper
     [FieldOffset(84)]
     public std.HandleVector plugins;
     [FieldOffset(100)]
-    public std.he devices;
+    public std.DeviceVector devices;
     [FieldOffset(116)]
     public int absolute;
     [FieldOffset(124)]
@@ -333,11 +333,11 @@ namespace std
     {
     }
 
-    internal struct hc
+    internal struct KeyLess
     {
     }
 
-    internal struct hs
+    internal struct NodeAllocator
     {
     }
 
@@ -364,7 +364,7 @@ namespace std
 
     // The vector of CInterpreterWrapper._stUsbSelectedDevices
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    internal struct he
+    internal struct DeviceVector
     {
     }
 
@@ -375,11 +375,11 @@ namespace std
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
-    internal struct hd
+    internal struct MapHolder
     {
     }
 
-    internal struct hn
+    internal struct Tree
     {
         // left +0, parent +4, right +8, key +12, value +16, color +20, nil flag +21
         [StructLayout(LayoutKind.Sequential, Size = 24)]
@@ -390,24 +390,24 @@ namespace std
 
     // A node holder: allocator +0, node +4
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct ho
+    internal struct NodeHolder
     {
     }
 
     // The pair of key and value
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct hp
+    internal struct MapPair
     {
     }
 
     // The iterators hold the node
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct hq
+    internal struct TreeIterator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct hg
+    internal struct TreeEndIterator
     {
     }
 
