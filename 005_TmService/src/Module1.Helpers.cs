@@ -7,14 +7,14 @@ using System.Threading;
 internal unsafe partial class Module1
 {
         // Start-up and exit state of the module
-        internal static bool ada;
-        internal static bool adb;
-        internal static bool adc;
-        internal static bool adh;
-        internal static int ade;
-        internal static uint adl;
-        internal static delegate*<void>* adm;
-        internal static delegate*<void>* adn;
+        internal static bool InitializedPerProcess;
+        internal static bool UninitializationNeeded;
+        internal static bool InitializedNative;
+        internal static bool InitializedNativeFromCCTOR;
+        internal static int DomainCount;
+        internal static uint __exit_list_size;
+        internal static delegate*<void>* __onexitbegin_m;
+        internal static delegate*<void>* __onexitend_m;
         internal static uint __native_dllmain_reason = uint.MaxValue;
         internal static uint __native_vcclrit_reason = uint.MaxValue;
         internal static __enative_startup_state __native_startup_state;
@@ -57,10 +57,10 @@ internal unsafe partial class Module1
                 InitializeDefaultAppDomain(hThis);
                 SetHandleTarget((gcroot*)hThis, "The C++ module failed to load during appdomain initialization.\n");
                 _initatexit_app_domain();
-                ada = true;
+                InitializedPerProcess = true;
                 InitializeUninitializer(hThis);
                 HasUnloadHandler = 1;
-                adb = true;
+                UninitializationNeeded = true;
         }
 
         internal static void aog()
@@ -89,9 +89,9 @@ internal unsafe partial class Module1
 
         internal static int _atexit_m(delegate*<void> func)
         {
-                fixed (uint* size = &adl)
-                fixed (delegate*<void>** end = &adn)
-                fixed (delegate*<void>** begin = &adm)
+                fixed (uint* size = &__exit_list_size)
+                fixed (delegate*<void>** end = &__onexitend_m)
+                fixed (delegate*<void>** begin = &__onexitbegin_m)
                     return _atexit_helper(func, size, end, begin);
         }
 
@@ -125,8 +125,8 @@ internal unsafe partial class Module1
 
         internal static void _exit_callback()
         {
-                fixed (delegate*<void>** begin = &adm)
-                fixed (delegate*<void>** end = &adn)
+                fixed (delegate*<void>** begin = &__onexitbegin_m)
+                fixed (delegate*<void>** end = &__onexitend_m)
                     RunExitList(begin, end);
         }
 

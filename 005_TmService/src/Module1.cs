@@ -1162,20 +1162,21 @@ internal unsafe partial class Module1
         }
         
         /// <summary>
-        /// True when either startup path is pending: the managed side when ada is not yet set, or
-        /// the native side when adc is not set and the native startup state is still uninitialized.
+        /// True when either startup path is pending: the managed side when InitializedPerProcess is
+        /// not yet set, or the native side when InitializedNative is not set and the native startup
+        /// state is still uninitialized.
         /// </summary>
         [SecuritySafeCritical]
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool NeedsInitialization()
         {
-                return (anl() && !ada) || (anm() && !adc && ((int)__native_startup_state == 0));
+                return (anl() && !InitializedPerProcess) || (anm() && !InitializedNative && ((int)__native_startup_state == 0));
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool NeedsUninitialization()
         {
-                return adb;
+                return UninitializationNeeded;
         }
         
         internal static void ResetHasUnloadHandler()
@@ -1235,27 +1236,27 @@ internal unsafe partial class Module1
         }
         
         /// <summary>
-        /// The C runtime is shut down only when adh records that this domain started it, and the
-        /// startup state is reset so a later load can start it again.
+        /// The C runtime is shut down only when InitializedNativeFromCCTOR records that this domain
+        /// started it, and the startup state is reset so a later load can start it again.
         /// </summary>
         [SecurityCritical]
         internal static unsafe int UninitializeAppDomain([In] void* cookie)
         {
                 _exit_callback();
-                ada = false;
-                if ( adh ) {
+                InitializedPerProcess = false;
+                if ( InitializedNativeFromCCTOR ) {
                     _cexit();
                     __native_startup_state = __enative_startup_state.__uninitialized;
-                    adh = false;
+                    InitializedNativeFromCCTOR = false;
                 }
-                adc = false;
+                InitializedNative = false;
                 return 0;
         }
         
         /// <summary>
         /// UnloadGuard is swapped to 1 so that the exit callbacks run at most once, even if several
-        /// unload events arrive. Only the caller that brings ade to zero runs the final teardown
-        /// aog.
+        /// unload events arrive. Only the caller that brings DomainCount to zero runs the final
+        /// teardown aog.
         /// </summary>
         [PrePrepareMethod]
         [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -1263,7 +1264,7 @@ internal unsafe partial class Module1
         internal static void DomainUnload([In] object source, [In] EventArgs arguments)
         {
                 if ( HasUnloadHandler != 0 && Interlocked.Exchange(ref UnloadGuard, 1) == 0 ) {
-                        var flag = Interlocked.Decrement(ref ade) == 0;
+                        var flag = Interlocked.Decrement(ref DomainCount) == 0;
                         InvokeAppExitCallback();
                         if (flag)
                             aog();
@@ -1280,7 +1281,7 @@ internal unsafe partial class Module1
         internal static unsafe void Cleanup([In] CrtImplementationDetails.LanguageSupport* hThis, [In] System.Exception innerException)
         {
                 try {
-                        var flag = Interlocked.Decrement(ref ade) == 0;
+                        var flag = Interlocked.Decrement(ref DomainCount) == 0;
                         InvokeAppExitCallback();
                         if (flag)
                             aog();
@@ -1321,7 +1322,7 @@ internal unsafe partial class Module1
                         RuntimeHelpers.PrepareConstrainedRegions();
                         try {
                         } finally {
-                                Interlocked.Increment(ref ade);
+                                Interlocked.Increment(ref DomainCount);
                                 flag = true;
                         }
                         aod(hThis);
@@ -1564,7 +1565,7 @@ internal unsafe partial class Module1
         
         /// <summary>
         /// Sets up the process exit list with 128 bytes, which is 32 four-byte entries, matching
-        /// adl = 32. Returns 0 without allocating when the lock could not be set up.
+        /// __exit_list_size = 32. Returns 0 without allocating when the lock could not be set up.
         /// </summary>
         [System.Diagnostics.DebuggerStepThrough]
         [SecurityCritical]
@@ -1574,9 +1575,9 @@ internal unsafe partial class Module1
                 var result = 0;
                 if (InitializeAtExitLock() == flag1) {
                         var p1 = Marshal.AllocHGlobal(128);
-                        adm = (delegate*<void>*)EncodePointer(p1.ToPointer());
-                        adn = adm;
-                        adl = 32u;
+                        __onexitbegin_m = (delegate*<void>*)EncodePointer(p1.ToPointer());
+                        __onexitend_m = __onexitbegin_m;
+                        __exit_list_size = 32u;
                         result = 1;
                 }
                 return result;
