@@ -20,9 +20,9 @@ internal unsafe partial class Module1
         internal static __enative_startup_state __native_startup_state;
 
         // The shared interpreter wrapper, the break state and the current variable
-        internal static CInterpreterWrapper* aba;
-        internal static int abb;
-        internal static sVar* aay;
+        internal static CInterpreterWrapper* SharedInterpreterWrapper;
+        internal static int BreakState;
+        internal static sVar* CurrentVar;
 
         /// <summary>
         /// Throws the HRESULT hr; it never returns.
@@ -140,7 +140,7 @@ internal unsafe partial class Module1
         {
                 *pThis = default(CInterpreterWrapper);
                 InterpreterConstruct(&pThis->interp, (int)outMessage, (int)errMessage);
-                aba = pThis;
+                SharedInterpreterWrapper = pThis;
                 return pThis;
         }
 
@@ -158,8 +158,8 @@ internal unsafe partial class Module1
                 if (pThis->field7C != 0)
                     delete((void*)pThis->field7C);
                 pThis->field7C = 0;
-                if (aba == pThis)
-                    aba = null;
+                if (SharedInterpreterWrapper == pThis)
+                    SharedInterpreterWrapper = null;
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ internal unsafe partial class Module1
         internal static void akn(CInterpreterWrapper* pThis)
         {
                 pThis->bBreak = 0;
-                abb = 0;
+                BreakState = 0;
                 if (pThis->field7C == 0)
                     return;
                 var script = InterpreterDefine(&pThis->interp, (sbyte*)pThis->field7C, null, default(sInterpreter.TMap), null);

@@ -207,12 +207,12 @@ internal unsafe partial class Module1
         }
         
         /// <summary>
-        /// True only when the flag at +80 is set and abb is zero.
+        /// True only when the flag at +80 is set and BreakState is zero.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         internal static unsafe bool IsBreakRequested([In] CInterpreterWrapper* pThis)
         {
-                return *((byte*)pThis + 80) != 0 && abb == 0;
+                return *((byte*)pThis + 80) != 0 && BreakState == 0;
         }
         
         internal static unsafe char* GetBufferPointer([In] ATL.CStringBuffer* pThis)
@@ -643,32 +643,32 @@ internal unsafe partial class Module1
         
         internal static unsafe void SetCurrentVar([In] sVar* obj)
         {
-                aay = obj;
+                CurrentVar = obj;
         }
         
         internal static unsafe int SetDeviceValue([In] int type, [In] int Id, [In] int value, [In] int aux)
         {
-                return aiw(aba, type, Id, value, aux);
+                return aiw(SharedInterpreterWrapper, type, Id, value, aux);
         }
         
         internal static unsafe short GetDeviceValue([In] int type, [In] int Id)
         {
-                return air(aba, type, Id);
+                return air(SharedInterpreterWrapper, type, Id);
         }
         
         internal static unsafe int SetIndexedValue([In] int index, [In] int Id, [In] int value)
         {
-                return ait(aba, index, Id, value);
+                return ait(SharedInterpreterWrapper, index, Id, value);
         }
         
         internal static unsafe int SetDeviceLock([In] int devType, [In] int lockState)
         {
-                return aiv(aba, devType, lockState);
+                return aiv(SharedInterpreterWrapper, devType, lockState);
         }
         
         internal static void RemoveTimer([In] int type)
         {
-                // Re-entering the module from a native callback works on the shared aba instance,
+                // Re-entering the module from a native callback works on SharedInterpreterWrapper,
                 // so these wrappers hold no state of their own.
                 TMFilterRemoveTimer(type);
         }
@@ -766,12 +766,12 @@ internal unsafe partial class Module1
         
         internal static unsafe int GetCurrentMode()
         {
-                return ajg(aba);
+                return ajg(SharedInterpreterWrapper);
         }
         
         internal static unsafe int SetAbsolute(int absolute)
         {
-                return aji(aba, absolute);
+                return aji(SharedInterpreterWrapper, absolute);
         }
         
         /// <summary>
@@ -789,7 +789,7 @@ internal unsafe partial class Module1
         
         internal static unsafe int GetBreakState(sInterpreter* interp)
         {
-                return abb;
+                return BreakState;
         }
         
         internal static unsafe std.StringVector* StringVectorConstruct([Out] std.StringVector* pThis)
