@@ -33,17 +33,17 @@ internal unsafe partial class Module1
         }
 
         // The managed part of the module has its start-up to run; the native code is in the DLLs
-        internal static bool anl()
+        internal static bool HasPerProcess()
         {
                 return true;
         }
 
-        internal static bool anm()
+        internal static bool HasNative()
         {
                 return false;
         }
 
-        internal static void anp()
+        internal static void InitializePerProcess()
         {
                 _initatexit_m();
         }
@@ -52,7 +52,7 @@ internal unsafe partial class Module1
         /// The load stages after the default domain's: the domain's exit list, then the unload
         /// handler. Each stage sets its message first, as Initialize reports it.
         /// </summary>
-        internal static void aod(CrtImplementationDetails.LanguageSupport* hThis)
+        internal static void _Initialize(CrtImplementationDetails.LanguageSupport* hThis)
         {
                 InitializeDefaultAppDomain(hThis);
                 SetHandleTarget((gcroot*)hThis, "The C++ module failed to load during appdomain initialization.\n");
@@ -63,24 +63,24 @@ internal unsafe partial class Module1
                 UninitializationNeeded = true;
         }
 
-        internal static void aog()
+        internal static void UninitializeDefaultDomain()
         {
                 UninitializeAppDomain(null);
         }
 
-        internal static void aot(object value)
+        internal static void StoreLockObject(object value)
         {
                 StartupCookie = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
         }
 
-        internal static object aou()
+        internal static object GetLockObject()
         {
                 if (StartupCookie == null)
                     return null;
                 return GCHandle.FromIntPtr(new IntPtr(StartupCookie)).Target;
         }
 
-        internal static void aov()
+        internal static void FreeLockObject()
         {
                 if (StartupCookie != null)
                     GCHandle.FromIntPtr(new IntPtr(StartupCookie)).Free();
@@ -96,7 +96,7 @@ internal unsafe partial class Module1
         }
 
         // The exit handler that RegisterExitHandler adds ends the lock scope of _initatexit_m
-        internal static void afu()
+        internal static void EndAtExitLockScope()
         {
                 UninitializeAtExitLock();
         }

@@ -170,7 +170,7 @@ internal unsafe partial class Module1
         
         internal static unsafe void RegisterExitHandler()
         {
-                _atexit_m((delegate*<void>)(&afu));
+                _atexit_m((delegate*<void>)(&EndAtExitLockScope));
         }
         
         /// <summary>
@@ -1170,7 +1170,7 @@ internal unsafe partial class Module1
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool NeedsInitialization()
         {
-                return (anl() && !InitializedPerProcess) || (anm() && !InitializedNative && ((int)__native_startup_state == 0));
+                return (HasPerProcess() && !InitializedPerProcess) || (HasNative() && !InitializedNative && ((int)__native_startup_state == 0));
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
@@ -1218,7 +1218,7 @@ internal unsafe partial class Module1
         internal static unsafe void InitializeDefaultAppDomain([In] CrtImplementationDetails.LanguageSupport* hThis)
         {
                 SetHandleTarget((gcroot*)hThis, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-                anp();
+                InitializePerProcess();
         }
         
         [System.Diagnostics.DebuggerStepThrough]
@@ -1256,7 +1256,7 @@ internal unsafe partial class Module1
         /// <summary>
         /// UnloadGuard is swapped to 1 so that the exit callbacks run at most once, even if several
         /// unload events arrive. Only the caller that brings DomainCount to zero runs the final
-        /// teardown aog.
+        /// teardown UninitializeDefaultDomain.
         /// </summary>
         [PrePrepareMethod]
         [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -1267,7 +1267,7 @@ internal unsafe partial class Module1
                         var flag = Interlocked.Decrement(ref DomainCount) == 0;
                         InvokeAppExitCallback();
                         if (flag)
-                            aog();
+                            UninitializeDefaultDomain();
                 }
         }
         
@@ -1284,7 +1284,7 @@ internal unsafe partial class Module1
                         var flag = Interlocked.Decrement(ref DomainCount) == 0;
                         InvokeAppExitCallback();
                         if (flag)
-                            aog();
+                            UninitializeDefaultDomain();
                 } catch (System.Exception ex2) {
                         ThrowNestedModuleLoadException(innerException, ex2);
                 } catch {
@@ -1325,7 +1325,7 @@ internal unsafe partial class Module1
                                 Interlocked.Increment(ref DomainCount);
                                 flag = true;
                         }
-                        aod(hThis);
+                        _Initialize(hThis);
                 } catch (System.Exception ex2) {
                         if (flag)
                             Cleanup(hThis, ex2);
@@ -1396,15 +1396,15 @@ internal unsafe partial class Module1
         }
         
         /// <summary>
-        /// The cookie is cleared before aot stores the new object, so GetLockHandle cannot return a
-        /// handle left over from an earlier object.
+        /// The cookie is cleared before StoreLockObject stores the new object, so GetLockHandle
+        /// cannot return a handle left over from an earlier object.
         /// </summary>
         [SecurityCritical]
         [System.Diagnostics.DebuggerStepThrough]
         internal static unsafe void SetLockObject([In] object value)
         {
             StartupCookie = null;
-            aot(value);
+            StoreLockObject(value);
         }
         
         [SecuritySafeCritical]
@@ -1412,7 +1412,7 @@ internal unsafe partial class Module1
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool AtExitLockIsInitialized()
         {
-            return aou() != null;
+            return GetLockObject() != null;
         }
         
         /// <summary>
@@ -1436,21 +1436,21 @@ internal unsafe partial class Module1
         {
                 ScopeDepth = ScopeDepth - 1;
                 if (ScopeDepth == 0)
-                    aov();
+                    FreeLockObject();
         }
         
         [System.Diagnostics.DebuggerStepThrough]
         [SecurityCritical]
         internal static void AtExitLockEnter()
         {
-                Monitor.Enter(aou());
+                Monitor.Enter(GetLockObject());
         }
         
         [System.Diagnostics.DebuggerStepThrough]
         [SecurityCritical]
         internal static void AtExitLockExit()
         {
-                Monitor.Exit(aou());
+                Monitor.Exit(GetLockObject());
         }
         
         [SecurityCritical]
