@@ -27,7 +27,7 @@ internal unsafe partial class Module1
         /// <summary>
         /// Throws the HRESULT hr; it never returns.
         /// </summary>
-        internal static void aei(int hr)
+        internal static void ThrowHResult(int hr)
         {
                 throw new COMException(null, hr);
         }

@@ -165,7 +165,7 @@ internal unsafe partial class Module1
         {
                 var num = GetLastError();
                 var num2 = (!(((int)num) > 0)) ? ((uint)num) : (num & 65535u | 2147942400u);
-                aei((int)num2);
+                ThrowHResult((int)num2);
         }
         
         internal static unsafe void RegisterExitHandler()
@@ -191,17 +191,17 @@ internal unsafe partial class Module1
                 case 80:
                     break;
                 case 12:
-                    aei(-2147024882);
-                    aei(-2147024809);
-                    aei(-2147467259);
+                    ThrowHResult(-2147024882);
+                    ThrowHResult(-2147024809);
+                    ThrowHResult(-2147467259);
                     break;
                 case 22:
                 case 34:
-                    aei(-2147024809);
-                    aei(-2147467259);
+                    ThrowHResult(-2147024809);
+                    ThrowHResult(-2147467259);
                     break;
                 default:
-                    aei(-2147467259);
+                    ThrowHResult(-2147467259);
                     break;
                 }
         }
@@ -397,7 +397,7 @@ internal unsafe partial class Module1
         {
                 // A negative minimum length is rejected up front with E_INVALIDARG (-2147024809).
                 if ( nMinBufferLength < 0 )
-                    aei(-2147024809);
+                    ThrowHResult(-2147024809);
                 var bp1 = (byte*)(*(char**)pThis) - 16;
                 // (1 - refs) | (alloc - min) is negative when refs > 1 (shared) or alloc < min
                 // (too small). Either case needs PrepareWrite. A count of 1 with enough room skips
@@ -471,7 +471,7 @@ internal unsafe partial class Module1
         
         internal static void ThrowOutOfMemory()
         {
-                aei(-2147024882);
+                ThrowHResult(-2147024882);
         }
         
         /// <summary>
@@ -524,17 +524,17 @@ internal unsafe partial class Module1
         internal static unsafe void AllocWideBuffer([In] char** ppBuff, [In] int nLength, [In] char* pszFixedBuffer, [In] int nFixedBufferLength)
         {
                 if ( ppBuff == null )
-                    aei(-2147024809);
+                    ThrowHResult(-2147024809);
                 if ( nLength < 0 )
-                    aei(-2147024809);
+                    ThrowHResult(-2147024809);
                 if ( pszFixedBuffer == null )
-                    aei(-2147024809);
+                    ThrowHResult(-2147024809);
                 var pv1 = (void*)(*(char**)ppBuff);
                 if ( pv1 != (void*)pszFixedBuffer ) {
                     if ( nLength > nFixedBufferLength ) {
                         var ptr = (void*)_recalloc(pv1, (uint)nLength, 2);
                         if ( ptr == null )
-                            aei(-2147024882);
+                            ThrowHResult(-2147024882);
                         (*(void**)ppBuff) = ptr;
                     } else {
                         free(pv1);
@@ -547,7 +547,7 @@ internal unsafe partial class Module1
                         (*(char**)ppBuff) = pszFixedBuffer;
                 }
                 if ( (*(char**)ppBuff) == null )
-                    aei(-2147024882);
+                    ThrowHResult(-2147024882);
         }
         
         /// <summary>
@@ -556,17 +556,17 @@ internal unsafe partial class Module1
         internal static unsafe void AllocAnsiBuffer([In] sbyte** ppBuff, [In] int nLength, [In] sbyte* pszFixedBuffer, [In] int nFixedBufferLength)
         {
                 if ( ppBuff == null )
-                    aei(-2147024809);
+                    ThrowHResult(-2147024809);
                 if ( nLength < 0 )
-                    aei(-2147024809);
+                    ThrowHResult(-2147024809);
                 if ( pszFixedBuffer == null )
-                    aei(-2147024809);
+                    ThrowHResult(-2147024809);
                 var pv1 = (void*)(*(sbyte**)ppBuff);
                 if ( pv1 != (void*)pszFixedBuffer ) {
                     if ( nLength > nFixedBufferLength ) {
                         var ptr = (void*)_recalloc(pv1, (uint)nLength, 1);
                         if ( ptr == null )
-                            aei(-2147024882);
+                            ThrowHResult(-2147024882);
                         (*(void**)ppBuff) = ptr;
                     } else {
                         free(pv1);
@@ -579,7 +579,7 @@ internal unsafe partial class Module1
                         (*(sbyte**)ppBuff) = pszFixedBuffer;
                 }
                 if ( (*(sbyte**)ppBuff) == null )
-                    aei(-2147024882);
+                    ThrowHResult(-2147024882);
         }
         
         internal static unsafe ATL.ComStringPointer* StringVectorUmove([In] std.StringVector* pThis, [In] ATL.ComStringPointer* _First, [In] ATL.ComStringPointer* _Last, [In] ATL.ComStringPointer* _Ptr)
