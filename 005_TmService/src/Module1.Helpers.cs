@@ -145,10 +145,10 @@ internal unsafe partial class Module1
         }
 
         /// <summary>
-        /// Frees what the wrapper holds: the plug-ins that akl loaded, the lists and the script
-        /// path.
+        /// Frees what the wrapper holds: the plug-ins that InterpreterWrapperLoadPlugin loaded, the
+        /// lists and the script path.
         /// </summary>
-        internal static void aik(CInterpreterWrapper* pThis)
+        internal static void InterpreterWrapperDestroy(CInterpreterWrapper* pThis)
         {
                 var plugins = &pThis->plugins;
                 for (var p = *(HINSTANCE__***)plugins; p != *(HINSTANCE__***)((byte*)plugins + 4); p++)
@@ -166,7 +166,7 @@ internal unsafe partial class Module1
         /// Loads a plug-in and keeps it until the wrapper is destroyed. Returns 0, or the HRESULT
         /// of the load's Win32 error.
         /// </summary>
-        internal static int akl(CInterpreterWrapper* pThis, sbyte* dllFile)
+        internal static int InterpreterWrapperLoadPlugin(CInterpreterWrapper* pThis, sbyte* dllFile)
         {
                 var module = LoadLibraryA(dllFile);
                 if (module == null)
@@ -179,7 +179,7 @@ internal unsafe partial class Module1
         /// Runs the script whose path field7C holds and returns when it ends. A script that
         /// cannot run writes the interpreter's error to the native trace.
         /// </summary>
-        internal static void akn(CInterpreterWrapper* pThis)
+        internal static void InterpreterWrapperRun(CInterpreterWrapper* pThis)
         {
                 pThis->bBreak = 0;
                 BreakState = 0;
@@ -195,7 +195,7 @@ internal unsafe partial class Module1
         }
 
         // Stops the running script; with bWait, until its run has ended
-        internal static void akh(CInterpreterWrapper* pThis, bool bWait)
+        internal static void InterpreterWrapperStop(CInterpreterWrapper* pThis, bool bWait)
         {
                 pThis->bBreak = 1;
                 InterpreterStop(&pThis->interp);
@@ -204,7 +204,7 @@ internal unsafe partial class Module1
         }
 
         // Aborts the running script at once
-        internal static void aki(CInterpreterWrapper* pThis, bool bWait)
+        internal static void InterpreterWrapperAbort(CInterpreterWrapper* pThis, bool bWait)
         {
                 pThis->bBreak = 1;
                 InterpreterStop(&pThis->interp);
@@ -214,7 +214,7 @@ internal unsafe partial class Module1
 
         // The script's device functions act on the virtual device of a type, numbered as
         // SendClientSerialNo numbers them (1 keyboard, 2 gamepad, 3 joystick)
-        internal static short air(CInterpreterWrapper* pThis, int type, int Id)
+        internal static short InterpreterWrapperGetDeviceValue(CInterpreterWrapper* pThis, int type, int Id)
         {
                 _stHidInputData data;
                 if ((uint)Id >= 32 || TMHidGetCurrentInput(TMHidGetDeviceByType((enTmDeviceType_t)type, 0), &data, false, false, false) != 0)
@@ -222,14 +222,14 @@ internal unsafe partial class Module1
                 return data.axis[Id];
         }
 
-        internal static int aiw(CInterpreterWrapper* pThis, int type, int Id, int value, int aux)
+        internal static int InterpreterWrapperSetDeviceValue(CInterpreterWrapper* pThis, int type, int Id, int value, int aux)
         {
                 var command = stackalloc int[3] { Id, value, aux };
                 return TMHidSendCommand(TMHidGetDeviceByType((enTmDeviceType_t)type, 0), enHidUserCommands.HIDCMD_SET_VALUE, command, 12);
         }
 
         // index is the place of the device among the present ones
-        internal static int ait(CInterpreterWrapper* pThis, int index, int Id, int value)
+        internal static int InterpreterWrapperSetIndexedValue(CInterpreterWrapper* pThis, int index, int Id, int value)
         {
                 var serials = stackalloc uint[32];
                 var count = TMHidGetPresentDevices(serials, 32);
@@ -239,18 +239,18 @@ internal unsafe partial class Module1
                 return TMHidSendCommand(serials[index], enHidUserCommands.HIDCMD_SET_VALUE, command, 12);
         }
 
-        internal static int aiv(CInterpreterWrapper* pThis, int devType, int lockState)
+        internal static int InterpreterWrapperSetDeviceLock(CInterpreterWrapper* pThis, int devType, int lockState)
         {
                 return TMHidSendCommand(TMHidGetDeviceByType((enTmDeviceType_t)devType, 0), enHidUserCommands.HIDCMD_LOCK, &lockState, 4);
         }
 
-        internal static int ajg(CInterpreterWrapper* pThis)
+        internal static int InterpreterWrapperGetAbsolute(CInterpreterWrapper* pThis)
         {
                 return pThis->absolute;
         }
 
         // Returns the mode it replaces
-        internal static int aji(CInterpreterWrapper* pThis, int absolute)
+        internal static int InterpreterWrapperSetAbsolute(CInterpreterWrapper* pThis, int absolute)
         {
                 var previous = pThis->absolute;
                 pThis->absolute = absolute;

@@ -648,22 +648,22 @@ internal unsafe partial class Module1
         
         internal static unsafe int SetDeviceValue([In] int type, [In] int Id, [In] int value, [In] int aux)
         {
-                return aiw(SharedInterpreterWrapper, type, Id, value, aux);
+                return InterpreterWrapperSetDeviceValue(SharedInterpreterWrapper, type, Id, value, aux);
         }
         
         internal static unsafe short GetDeviceValue([In] int type, [In] int Id)
         {
-                return air(SharedInterpreterWrapper, type, Id);
+                return InterpreterWrapperGetDeviceValue(SharedInterpreterWrapper, type, Id);
         }
         
         internal static unsafe int SetIndexedValue([In] int index, [In] int Id, [In] int value)
         {
-                return ait(SharedInterpreterWrapper, index, Id, value);
+                return InterpreterWrapperSetIndexedValue(SharedInterpreterWrapper, index, Id, value);
         }
         
         internal static unsafe int SetDeviceLock([In] int devType, [In] int lockState)
         {
-                return aiv(SharedInterpreterWrapper, devType, lockState);
+                return InterpreterWrapperSetDeviceLock(SharedInterpreterWrapper, devType, lockState);
         }
         
         internal static void RemoveTimer([In] int type)
@@ -766,12 +766,12 @@ internal unsafe partial class Module1
         
         internal static unsafe int GetCurrentMode()
         {
-                return ajg(SharedInterpreterWrapper);
+                return InterpreterWrapperGetAbsolute(SharedInterpreterWrapper);
         }
         
         internal static unsafe int SetAbsolute(int absolute)
         {
-                return aji(SharedInterpreterWrapper, absolute);
+                return InterpreterWrapperSetAbsolute(SharedInterpreterWrapper, absolute);
         }
         
         /// <summary>

@@ -208,7 +208,7 @@ namespace TmService
             CInterpreterWrapper* interp = m_interp;
             if (interp != null)
             {
-                Module1.aik(interp);
+                Module1.InterpreterWrapperDestroy(interp);
                 Module1.delete(interp);
             }
             m_interp = null;
@@ -282,7 +282,7 @@ namespace TmService
         // Load a plugin
         unsafe protected int LoadPlugin(sbyte* dllFile)
         {
-            return Module1.akl(m_interp, dllFile);
+            return Module1.InterpreterWrapperLoadPlugin(m_interp, dllFile);
         }
 
         // Process a SendControllerDeadZoneStateSet command
@@ -433,7 +433,7 @@ namespace TmService
         // Interpret thread function
         unsafe protected void RunInterpretThreadFunc()
         {
-            Module1.akn(m_interp);
+            Module1.InterpreterWrapperRun(m_interp);
             // Free the script we were running
             void* scrptPath = (void*)m_interp->field7C;
             if( scrptPath != null )
@@ -450,7 +450,7 @@ namespace TmService
         // Interpret thread function
         unsafe protected void StopInterpretThreadFunc()
         {
-            Module1.akh(m_interp, false);
+            Module1.InterpreterWrapperStop(m_interp, false);
 
             // Send notification that we stopped execution
             SendNotifToClient(m_hMsgPipeStatus, 0,
@@ -460,7 +460,7 @@ namespace TmService
         // Interpret thread function
         unsafe protected void AbortInterpretThreadFunc()
         {
-            Module1.aki(m_interp, false);
+            Module1.InterpreterWrapperAbort(m_interp, false);
 
             // Send notification that we stopped execution
             SendNotifToClient(m_hMsgPipeStatus, 0,
