@@ -259,7 +259,7 @@ internal unsafe partial class Module1
 
         // The game socket
 
-        internal static int aeb(CGameSocket* pThis)
+        internal static int GameSocketShutdown(CGameSocket* pThis)
         {
                 var socket = *(uint*)((byte*)pThis + 8);
                 shutdown(socket, 2);
@@ -267,7 +267,7 @@ internal unsafe partial class Module1
         }
 
         // Waits for either of two handles; returns WaitForMultipleObjects' result
-        internal static uint aed(int hFirst, int hSecond)
+        internal static uint WaitForEitherHandle(int hFirst, int hSecond)
         {
                 var handles = stackalloc void*[2] { (void*)hFirst, (void*)hSecond };
                 return WaitForMultipleObjects(2, handles, 0, uint.MaxValue);

@@ -130,15 +130,15 @@ internal unsafe partial class Module1
         }
         
         /// <summary>
-        /// Returns 50 without calling aeb when the open flag at offset 0 is already clear. The flag
-        /// is cleared before aeb, so a second close takes that path.
+        /// Returns 50 without calling GameSocketShutdown when the open flag at offset 0 is already
+        /// clear. The flag is cleared before GameSocketShutdown, so a second close takes that path.
         /// </summary>
         internal static unsafe int GameSocketClose([In] CGameSocket* pThis)
         {
                 if ( *(byte*)pThis == 0 )
                     return 50;
                 *(sbyte*)pThis = 0;
-                return aeb(pThis);
+                return GameSocketShutdown(pThis);
         }
         
         /// <summary>
@@ -147,7 +147,7 @@ internal unsafe partial class Module1
         /// </summary>
         internal static unsafe uint SocketThreadProc([In] void* lpParam)
         {
-                var dwWaitForMultipleObjects = aed(*(int*)lpParam, *(int*)((byte*)lpParam + 4));
+                var dwWaitForMultipleObjects = WaitForEitherHandle(*(int*)lpParam, *(int*)((byte*)lpParam + 4));
                 delete(lpParam);
                 return dwWaitForMultipleObjects;
         }
