@@ -293,7 +293,7 @@ internal unsafe partial class Module1
                 var block = (byte*)@new(newCapacity * 4);
                 if (bStrings) {
                     StringVectorUmove((std.StringVector*)pThis, (ATL.ComStringPointer*)first, (ATL.ComStringPointer*)(first + size * 4), (ATL.ComStringPointer*)block);
-                    aib((ATL.ComStringPointer*)first, (ATL.ComStringPointer*)(first + size * 4), (std.AssignableBlockC*)((byte*)pThis + 12), default(std._Nonscalar_ptr_iterator_tag));
+                    DestroyStringRange((ATL.ComStringPointer*)first, (ATL.ComStringPointer*)(first + size * 4), (std.AssignableBlockC*)((byte*)pThis + 12), default(std._Nonscalar_ptr_iterator_tag));
                 } else
                     memmove(block, first, size * 4);
                 if (first != null)
@@ -303,42 +303,42 @@ internal unsafe partial class Module1
                 *(byte**)((byte*)pThis + 8) = block + newCapacity * 4;
         }
 
-        internal static void agx(std.StringVector* pThis, uint count)
+        internal static void StringVectorReserve(std.StringVector* pThis, uint count)
         {
                 VectorGrow(pThis, count, true);
         }
 
-        internal static void aha(std.PointerVector* pThis, uint count)
+        internal static void PointerVectorReserve(std.PointerVector* pThis, uint count)
         {
                 VectorGrow(pThis, count, false);
         }
 
-        internal static void ahb(std.UintVector* pThis, uint count)
+        internal static void UintVectorReserve(std.UintVector* pThis, uint count)
         {
                 VectorGrow(pThis, count, false);
         }
 
-        internal static void ale(std.HandleVector* pThis, uint count)
+        internal static void HandleVectorReserve(std.HandleVector* pThis, uint count)
         {
                 VectorGrow(pThis, count, false);
         }
 
         // Releases each CString of the range
-        internal static void aib(ATL.ComStringPointer* _First, ATL.ComStringPointer* _Last, std.AssignableBlockC* _Alval, std._Nonscalar_ptr_iterator_tag tag)
+        internal static void DestroyStringRange(ATL.ComStringPointer* _First, ATL.ComStringPointer* _Last, std.AssignableBlockC* _Alval, std._Nonscalar_ptr_iterator_tag tag)
         {
                 for (; _First != _Last; _First++)
                     StringDataRelease((ATL.CStringData*)(*(byte**)_First - 16));
         }
 
         // Copies the range to _Ptr, each CString taking a reference; returns the end of the copy
-        internal static ATL.ComStringPointer* aic(ATL.ComStringPointer* _First, ATL.ComStringPointer* _Last, ATL.ComStringPointer* _Ptr, std.AssignableBlockC* _Alval, int unused, std._Nonscalar_ptr_iterator_tag tag)
+        internal static ATL.ComStringPointer* CopyStringRange(ATL.ComStringPointer* _First, ATL.ComStringPointer* _Last, ATL.ComStringPointer* _Ptr, std.AssignableBlockC* _Alval, int unused, std._Nonscalar_ptr_iterator_tag tag)
         {
                 for (; _First != _Last; _First++, _Ptr++)
                     ConstructStringPointer(_Alval, _Ptr, _First);
                 return _Ptr;
         }
 
-        internal static CInterpreterWrapper._stUsbSelectedDevices* ana(CInterpreterWrapper._stUsbSelectedDevices* _First, CInterpreterWrapper._stUsbSelectedDevices* _Last, CInterpreterWrapper._stUsbSelectedDevices* _Ptr, std.AssignableBlockE* _Alval, int unused, std._Nonscalar_ptr_iterator_tag tag)
+        internal static CInterpreterWrapper._stUsbSelectedDevices* CopyDeviceRange(CInterpreterWrapper._stUsbSelectedDevices* _First, CInterpreterWrapper._stUsbSelectedDevices* _Last, CInterpreterWrapper._stUsbSelectedDevices* _Ptr, std.AssignableBlockE* _Alval, int unused, std._Nonscalar_ptr_iterator_tag tag)
         {
                 for (; _First != _Last; _First++, _Ptr++)
                     *_Ptr = *_First;
@@ -348,7 +348,7 @@ internal unsafe partial class Module1
         // The int map
 
         // Frees every node and the head; the map is then empty
-        internal static void ala(std.IntMap* pThis)
+        internal static void IntMapTidy(std.IntMap* pThis)
         {
                 var head = *(std.Tree._Node**)((byte*)pThis + 4);
                 if (head == null)
@@ -360,7 +360,7 @@ internal unsafe partial class Module1
         }
 
         // Moves the iterator to the next key
-        internal static void amf(std.TreeIterator* pThis)
+        internal static void TreeIteratorIncrement(std.TreeIterator* pThis)
         {
                 var node = IteratorNode(pThis);
                 if (*NodeIsNil(node) != 0)
@@ -379,7 +379,7 @@ internal unsafe partial class Module1
         }
 
         // Moves the iterator to the previous key; from the end, to the last one
-        internal static void amw(std.TreeIterator* pThis)
+        internal static void TreeIteratorDecrement(std.TreeIterator* pThis)
         {
                 var node = IteratorNode(pThis);
                 if (*NodeIsNil(node) != 0)
@@ -407,7 +407,7 @@ internal unsafe partial class Module1
         }
 
         // A shared copy takes a reference; a locked buffer (negative count) is copied
-        internal static ATL.CStringData* ahe(ATL.CStringData* pData)
+        internal static ATL.CStringData* StringDataClone(ATL.CStringData* pData)
         {
                 if (*(int*)((byte*)pData + 12) >= 0) {
                     InterlockedIncrement((int*)((byte*)pData + 12));
@@ -429,7 +429,7 @@ internal unsafe partial class Module1
         }
 
         // Gives the CString a buffer of its own of nLength chars, the text copied and the shared one released
-        internal static void ahq(ATL.CStringBuffer* pThis, int nLength)
+        internal static void ForkStringBuffer(ATL.CStringBuffer* pThis, int nLength)
         {
                 var old = (ATL.CStringData*)(*(byte**)pThis - 16);
                 var length = *(int*)((byte*)old + 4);
@@ -444,7 +444,7 @@ internal unsafe partial class Module1
         }
 
         // Grows the CString's own buffer to nLength chars
-        internal static void ahr(ATL.CStringBuffer* pThis, int nLength)
+        internal static void ReallocateStringBuffer(ATL.CStringBuffer* pThis, int nLength)
         {
                 var old = (ATL.CStringData*)(*(byte**)pThis - 16);
                 var data = ((delegate* unmanaged[Thiscall]<void*, ATL.CStringData*, int, int, ATL.CStringData*>)StringManagerMethod(old, 2))(*(void**)old, old, nLength, 2);

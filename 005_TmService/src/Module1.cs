@@ -234,24 +234,24 @@ internal unsafe partial class Module1
         {
                 var last = *(uint*)((byte*)pThis + 4);
                 ATL.ComStringPointer* source;
-                // _Val may point into this vector's own storage. Its index is captured before agx
-                // may reallocate, and the source is re-derived afterwards; otherwise the copy
-                // would read from freed memory.
+                // _Val may point into this vector's own storage. Its index is captured before
+                // StringVectorReserve may reallocate, and the source is re-derived afterwards;
+                // otherwise the copy would read from freed memory.
                 if ( (uint)_Val < last && *(uint*)pThis <= (uint)_Val ) {
                     var index = ((byte*)_Val - *(byte**)pThis) >> 2;
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        agx(pThis, 1u);
+                        StringVectorReserve(pThis, 1u);
                     source = (ATL.ComStringPointer*)(*(byte**)pThis + index * 4);
                 } else {
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        agx(pThis, 1u);
+                        StringVectorReserve(pThis, 1u);
                     source = _Val;
                 }
                 var dest = *(ATL.ComStringPointer**)((byte*)pThis + 4);
                 var constructed = false;
                 try {
                     if ( dest != null )
-                        *(byte**)dest = (byte*)ahe((ATL.CStringData*)(*(byte**)source - 16)) + 16;
+                        *(byte**)dest = (byte*)StringDataClone((ATL.CStringData*)(*(byte**)source - 16)) + 16;
                     constructed = true;
                 } finally {
                     // If constructing the element throws, the slot is handed to placement delete,
@@ -307,11 +307,11 @@ internal unsafe partial class Module1
                 if ( (uint)_Val < last && *(uint*)pThis <= (uint)_Val ) {
                     var index = ((byte*)_Val - *(byte**)pThis) >> 2;
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        aha(pThis, 1u);
+                        PointerVectorReserve(pThis, 1u);
                     source = (sbyte**)(*(byte**)pThis + index * 4);
                 } else {
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        aha(pThis, 1u);
+                        PointerVectorReserve(pThis, 1u);
                     source = _Val;
                 }
                 var dest = *(sbyte***)((byte*)pThis + 4);
@@ -357,11 +357,11 @@ internal unsafe partial class Module1
                 if ( (uint)_Val < last && *(uint*)pThis <= (uint)_Val ) {
                     var index = ((byte*)_Val - *(byte**)pThis) >> 2;
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        ahb(pThis, 1u);
+                        UintVectorReserve(pThis, 1u);
                     source = (uint*)(*(byte**)pThis + index * 4);
                 } else {
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        ahb(pThis, 1u);
+                        UintVectorReserve(pThis, 1u);
                     source = _Val;
                 }
                 var dest = *(uint**)((byte*)pThis + 4);
@@ -486,10 +486,10 @@ internal unsafe partial class Module1
                 var n1 = *(int*)((byte*)x8 + 4);
                 if ( n1 > nLength )
                     nLength = n1;
-                // A reference count above 1 means the buffer is shared. It is forked through ahq
-                // rather than grown in place, so other holders keep their copy.
+                // A reference count above 1 means the buffer is shared. It is forked through
+                // ForkStringBuffer rather than grown in place, so other holders keep their copy.
                 if ( (*(int*)((byte*)x8 + 12)) > 1 )
-                    ahq(pThis, nLength);
+                    ForkStringBuffer(pThis, nLength);
                 else {
                     var n2 = *(int*)((byte*)x8 + 8);
                     if ( n2 < nLength ) {
@@ -504,7 +504,7 @@ internal unsafe partial class Module1
                             n3 = n3 / 2 + n3;
                         if ( n3 < nLength )
                             n3 = nLength;
-                        ahr(pThis, n3);
+                        ReallocateStringBuffer(pThis, n3);
                     }
                 }
         }
@@ -585,7 +585,7 @@ internal unsafe partial class Module1
         internal static unsafe ATL.ComStringPointer* StringVectorUmove([In] std.StringVector* pThis, [In] ATL.ComStringPointer* _First, [In] ATL.ComStringPointer* _Last, [In] ATL.ComStringPointer* _Ptr)
         {
                 var tag = default(std._Nonscalar_ptr_iterator_tag);
-                return aic(_First, _Last, _Ptr, (std.AssignableBlockC*)((byte*)pThis + 12), 0, tag);
+                return CopyStringRange(_First, _Last, _Ptr, (std.AssignableBlockC*)((byte*)pThis + 12), 0, tag);
         }
         
         /// <summary>
@@ -612,7 +612,7 @@ internal unsafe partial class Module1
                 var constructed = false;
                 try {
                     if ( _Pdest != null )
-                        *(byte**)_Pdest = (byte*)ahe((ATL.CStringData*)(*(byte**)_Src - 16)) + 16;
+                        *(byte**)_Pdest = (byte*)StringDataClone((ATL.CStringData*)(*(byte**)_Src - 16)) + 16;
                     constructed = true;
                 } finally {
                     if ( !constructed )
@@ -638,7 +638,7 @@ internal unsafe partial class Module1
         
         internal static unsafe void ReleaseMapHolder([In] std.MapHolder* pThis)
         {
-                ala((std.IntMap*)pThis);
+                IntMapTidy((std.IntMap*)pThis);
         }
         
         internal static unsafe void SetCurrentVar([In] sVar* obj)
@@ -811,18 +811,18 @@ internal unsafe partial class Module1
                 if ( (uint)_Val < last && *(uint*)pThis <= (uint)_Val ) {
                     var index = ((byte*)_Val - *(byte**)pThis) >> 2;
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        agx(pThis, 1u);
+                        StringVectorReserve(pThis, 1u);
                     source = (ATL.ComStringPointer*)(*(byte**)pThis + index * 4);
                 } else {
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        agx(pThis, 1u);
+                        StringVectorReserve(pThis, 1u);
                     source = _Val;
                 }
                 var dest = *(ATL.ComStringPointer**)((byte*)pThis + 4);
                 var constructed = false;
                 try {
                     if ( dest != null )
-                        *(byte**)dest = (byte*)ahe((ATL.CStringData*)(*(byte**)source - 16)) + 16;
+                        *(byte**)dest = (byte*)StringDataClone((ATL.CStringData*)(*(byte**)source - 16)) + 16;
                     constructed = true;
                 } finally {
                     if ( !constructed )
@@ -832,15 +832,15 @@ internal unsafe partial class Module1
         }
         
         /// <summary>
-        /// The CString elements are destroyed through aib before the block is freed. A plain delete
-        /// would skip their reference release.
+        /// The CString elements are destroyed through DestroyStringRange before the block is freed.
+        /// A plain delete would skip their reference release.
         /// </summary>
         internal static unsafe void StringVectorTidy([In] std.StringVector* pThis)
         {
                 if ( (*(int*)pThis) != 0 ) {
                     OrphanAll((std._Container_base0*)pThis);
                     var tag = default(std._Nonscalar_ptr_iterator_tag);
-                    aib((*(ATL.ComStringPointer**)pThis), (*(ATL.ComStringPointer**)((byte*)pThis + 4)), (std.AssignableBlockC*)((byte*)pThis + 12), tag);
+                    DestroyStringRange((*(ATL.ComStringPointer**)pThis), (*(ATL.ComStringPointer**)((byte*)pThis + 4)), (std.AssignableBlockC*)((byte*)pThis + 12), tag);
                     delete((*(void**)pThis));
                 }
                 (*(int*)pThis) = 0;
@@ -869,11 +869,11 @@ internal unsafe partial class Module1
                 if ( (uint)_Val < last && *(uint*)pThis <= (uint)_Val ) {
                     var index = ((byte*)_Val - *(byte**)pThis) >> 2;
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        ale(pThis, 1u);
+                        HandleVectorReserve(pThis, 1u);
                     source = (HINSTANCE__**)(*(byte**)pThis + index * 4);
                 } else {
                     if ( last == *(uint*)((byte*)pThis + 8) )
-                        ale(pThis, 1u);
+                        HandleVectorReserve(pThis, 1u);
                     source = _Val;
                 }
                 var dest = *(HINSTANCE__***)((byte*)pThis + 4);
@@ -1012,7 +1012,7 @@ internal unsafe partial class Module1
         
         internal static unsafe std.MapIterator* AdvanceMapIterator([In, Out] std.MapIterator* pThis)
         {
-                amf((std.TreeIterator*)pThis);
+                TreeIteratorIncrement((std.TreeIterator*)pThis);
                 return pThis;
         }
         
@@ -1070,12 +1070,12 @@ internal unsafe partial class Module1
         }
         
         /// <summary>
-        /// The device records are moved element by element through ana, not with memmove.
+        /// The device records are moved element by element through CopyDeviceRange, not with memmove.
         /// </summary>
         internal static unsafe CInterpreterWrapper._stUsbSelectedDevices* DeviceVectorUmove([In] std.DeviceVector* pThis, [In] CInterpreterWrapper._stUsbSelectedDevices* _First, [In] CInterpreterWrapper._stUsbSelectedDevices* _Last, [In] CInterpreterWrapper._stUsbSelectedDevices* _Ptr)
         {
                 var tag = default(std._Nonscalar_ptr_iterator_tag);
-                return ana(_First, _Last, _Ptr, (std.AssignableBlockE*)((byte*)pThis + 12), 0, tag);
+                return CopyDeviceRange(_First, _Last, _Ptr, (std.AssignableBlockE*)((byte*)pThis + 12), 0, tag);
         }
         
         internal static unsafe void SwapBytes([In, Out] sbyte* _Left, [In, Out] sbyte* _Right)
@@ -1087,7 +1087,7 @@ internal unsafe partial class Module1
         
         internal static unsafe std.MapIterator* RewindMapIterator([In, Out] std.MapIterator* pThis)
         {
-                amw((std.TreeIterator*)pThis);
+                TreeIteratorDecrement((std.TreeIterator*)pThis);
                 return pThis;
         }
         
