@@ -155,9 +155,9 @@ internal unsafe partial class Module1
                     FreeLibrary(*p);
                 HandleVectorTidy(plugins);
                 DeviceVectorTidy(&pThis->devices);
-                if (pThis->field7C != 0)
-                    delete((void*)pThis->field7C);
-                pThis->field7C = 0;
+                if (pThis->scriptPath != 0)
+                    delete((void*)pThis->scriptPath);
+                pThis->scriptPath = 0;
                 if (SharedInterpreterWrapper == pThis)
                     SharedInterpreterWrapper = null;
         }
@@ -176,16 +176,16 @@ internal unsafe partial class Module1
         }
 
         /// <summary>
-        /// Runs the script whose path field7C holds and returns when it ends. A script that
+        /// Runs the script whose path scriptPath holds and returns when it ends. A script that
         /// cannot run writes the interpreter's error to the native trace.
         /// </summary>
         internal static void InterpreterWrapperRun(CInterpreterWrapper* pThis)
         {
                 pThis->bBreak = 0;
                 BreakState = 0;
-                if (pThis->field7C == 0)
+                if (pThis->scriptPath == 0)
                     return;
-                var script = InterpreterDefine(&pThis->interp, (sbyte*)pThis->field7C, null, default(sInterpreter.TMap), null);
+                var script = InterpreterDefine(&pThis->interp, (sbyte*)pThis->scriptPath, null, default(sInterpreter.TMap), null);
                 SetCurrentVar(script);
                 if (!InterpreterRun(&pThis->interp, script)) {
                     var text = stackalloc sbyte[1024];
@@ -199,7 +199,7 @@ internal unsafe partial class Module1
         {
                 pThis->bBreak = 1;
                 InterpreterStop(&pThis->interp);
-                while (bWait && pThis->field7C != 0)
+                while (bWait && pThis->scriptPath != 0)
                     Sleep(10);
         }
 
@@ -208,7 +208,7 @@ internal unsafe partial class Module1
         {
                 pThis->bBreak = 1;
                 InterpreterStop(&pThis->interp);
-                while (bWait && pThis->field7C != 0)
+                while (bWait && pThis->scriptPath != 0)
                     Sleep(10);
         }
 

@@ -109,7 +109,7 @@ internal struct CInterpreterWrapper
     [FieldOffset(116)]
     public int absolute;
     [FieldOffset(124)]
-    public int field7C;
+    public int scriptPath;
 
     internal struct _stUsbSelectedDevices
     {

@@ -173,13 +173,13 @@ namespace TmService
         unsafe protected void LoadScript(_stServiceRequest* req)
         {
             byte[] path = System.Text.Encoding.Default.GetBytes( new string( req->sParam ) + "\0" );
-            if( m_interp->field7C != 0 )
+            if( m_interp->scriptPath != 0 )
             {
-                Module1.delete( (void*)m_interp->field7C );
+                Module1.delete( (void*)m_interp->scriptPath );
             }
             void* copy = Module1.@new( (uint)path.Length );
             Marshal.Copy( path, 0, (IntPtr)copy, path.Length );
-            m_interp->field7C = (int)copy;
+            m_interp->scriptPath = (int)copy;
             ReplyToClientEx( m_hCmdPipe, req, 0, enCommandId.CMD_FAST_LOAD );
         }
 
@@ -187,9 +187,9 @@ namespace TmService
         unsafe protected void CompileScript(_stServiceRequest* req)
         {
             int hRes = 1;
-            if( m_interp->field7C != 0 )
+            if( m_interp->scriptPath != 0 )
             {
-                if( Module1.InterpreterDefine( &m_interp->interp, (sbyte*)m_interp->field7C, null, default( sInterpreter.TMap ), null ) != null )
+                if( Module1.InterpreterDefine( &m_interp->interp, (sbyte*)m_interp->scriptPath, null, default( sInterpreter.TMap ), null ) != null )
                 {
                     hRes = 0;
                 }

@@ -435,12 +435,12 @@ namespace TmService
         {
             Module1.InterpreterWrapperRun(m_interp);
             // Free the script we were running
-            void* scrptPath = (void*)m_interp->field7C;
+            void* scrptPath = (void*)m_interp->scriptPath;
             if( scrptPath != null )
             {
                 Module1.delete(scrptPath);
             }
-            m_interp->field7C = 0;
+            m_interp->scriptPath = 0;
 
             // Send notification that we stopped execution
             SendNotifToClient(m_hMsgPipeStatus, 0,
