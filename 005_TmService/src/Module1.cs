@@ -163,9 +163,9 @@ internal unsafe partial class Module1
         /// </summary>
         internal static unsafe void ThrowLastWin32Error()
         {
-                var num = GetLastError();
-                var num2 = (!(((int)num) > 0)) ? ((uint)num) : (num & 65535u | 2147942400u);
-                ThrowHResult((int)num2);
+                var dwError = GetLastError();
+                var hr = (!(((int)dwError) > 0)) ? ((uint)dwError) : (dwError & 65535u | 2147942400u);
+                ThrowHResult((int)hr);
         }
         
         internal static unsafe void RegisterExitHandler()
@@ -398,11 +398,11 @@ internal unsafe partial class Module1
                 // A negative minimum length is rejected up front with E_INVALIDARG (-2147024809).
                 if ( nMinBufferLength < 0 )
                     ThrowHResult(-2147024809);
-                var bp1 = (byte*)(*(char**)pThis) - 16;
+                var pData = (byte*)(*(char**)pThis) - 16;
                 // (1 - refs) | (alloc - min) is negative when refs > 1 (shared) or alloc < min
                 // (too small). Either case needs PrepareWrite. A count of 1 with enough room skips
                 // it. A negative count such as -1 gives 2 and also skips.
-                if ( ((1 - (*(int*)((byte*)bp1 + 12))) | ((*(int*)((byte*)bp1 + 8)) - nMinBufferLength)) < 0 )
+                if ( ((1 - (*(int*)((byte*)pData + 12))) | ((*(int*)((byte*)pData + 8)) - nMinBufferLength)) < 0 )
                     PrepareWrite(pThis, nMinBufferLength);
                 return (*(char**)pThis);
         }
@@ -416,13 +416,13 @@ internal unsafe partial class Module1
                 if ( psz == null )
                     (*(char**)pThis) = null;
                 else {
-                    var n1 = lstrlenA(psz) + 1;
-                    AllocWideBuffer((char**)pThis, n1, (char*)((byte*)pThis + 4), 128);
-                    if ( 0 == MultiByteToWideChar(nCodePage, 0, psz, n1, (*(char**)pThis), n1) ) {
+                    var nLengthA = lstrlenA(psz) + 1;
+                    AllocWideBuffer((char**)pThis, nLengthA, (char*)((byte*)pThis + 4), 128);
+                    if ( 0 == MultiByteToWideChar(nCodePage, 0, psz, nLengthA, (*(char**)pThis), nLengthA) ) {
                         if (GetLastError() == 122) {
-                                var n2 = MultiByteToWideChar(nCodePage, 0, psz, n1, null, 0);
-                                AllocWideBuffer((char**)pThis, n2, (char*)((byte*)pThis + 4), 128);
-                                if ( 0 != MultiByteToWideChar(nCodePage, 0, psz, n1, (*(char**)pThis), n2) )
+                                var nLengthW = MultiByteToWideChar(nCodePage, 0, psz, nLengthA, null, 0);
+                                AllocWideBuffer((char**)pThis, nLengthW, (char*)((byte*)pThis + 4), 128);
+                                if ( 0 != MultiByteToWideChar(nCodePage, 0, psz, nLengthA, (*(char**)pThis), nLengthW) )
                                     return;
                             }
                         ThrowLastWin32Error();
@@ -439,19 +439,19 @@ internal unsafe partial class Module1
                 if ( psz == null )
                     (*(sbyte**)pThis) = null;
                 else {
-                    var n1 = lstrlenW(psz) + 1;
+                    var nLengthW = lstrlenW(psz) + 1;
                     // The first attempt reserves 4 bytes per wide char, including the terminator
                     // (10 chars give 40 bytes). This avoids a sizing call in the common case.
-                    var n2 = n1 * 4;
-                    AllocAnsiBuffer((sbyte**)pThis, n2, (sbyte*)((byte*)pThis + 4), 128);
-                    if ( 0 == WideCharToMultiByte(nConvertCodePage, 0, psz, n1, (*(sbyte**)pThis), n2, null, null) ) {
+                    var nLengthA = nLengthW * 4;
+                    AllocAnsiBuffer((sbyte**)pThis, nLengthA, (sbyte*)((byte*)pThis + 4), 128);
+                    if ( 0 == WideCharToMultiByte(nConvertCodePage, 0, psz, nLengthW, (*(sbyte**)pThis), nLengthA, null, null) ) {
                         // 122 is ERROR_INSUFFICIENT_BUFFER. Only then is the exact size queried
                         // and the conversion retried; any other failure throws through
                         // ThrowLastWin32Error.
                         if (GetLastError() == 122) {
-                                n2 = WideCharToMultiByte(nConvertCodePage, 0, psz, n1, null, 0, null, null);
-                                AllocAnsiBuffer((sbyte**)pThis, n2, (sbyte*)((byte*)pThis + 4), 128);
-                                if ( 0 != WideCharToMultiByte(nConvertCodePage, 0, psz, n1, (*(sbyte**)pThis), n2, null, null) )
+                                nLengthA = WideCharToMultiByte(nConvertCodePage, 0, psz, nLengthW, null, 0, null, null);
+                                AllocAnsiBuffer((sbyte**)pThis, nLengthA, (sbyte*)((byte*)pThis + 4), 128);
+                                if ( 0 != WideCharToMultiByte(nConvertCodePage, 0, psz, nLengthW, (*(sbyte**)pThis), nLengthA, null, null) )
                                     return;
                             }
                         ThrowLastWin32Error();
@@ -481,30 +481,30 @@ internal unsafe partial class Module1
         /// </summary>
         internal static unsafe void PrepareWrite([In] ATL.CStringBuffer* pThis, [In] int nLength)
         {
-                int n3;
-                var x8 = (byte*)(*(char**)pThis) - 16;
-                var n1 = *(int*)((byte*)x8 + 4);
-                if ( n1 > nLength )
-                    nLength = n1;
+                int nNewLength;
+                var pOldData = (byte*)(*(char**)pThis) - 16;
+                var nDataLength = *(int*)((byte*)pOldData + 4);
+                if ( nDataLength > nLength )
+                    nLength = nDataLength;
                 // A reference count above 1 means the buffer is shared. It is forked through
                 // ForkStringBuffer rather than grown in place, so other holders keep their copy.
-                if ( (*(int*)((byte*)x8 + 12)) > 1 )
+                if ( (*(int*)((byte*)pOldData + 12)) > 1 )
                     ForkStringBuffer(pThis, nLength);
                 else {
-                    var n2 = *(int*)((byte*)x8 + 8);
-                    if ( n2 < nLength ) {
+                    var nAllocLength = *(int*)((byte*)pOldData + 8);
+                    if ( nAllocLength < nLength ) {
                         // Grows geometrically to spread out reallocations. Below 1 GiB the new
                         // size is 1.5x, so 100 becomes 150. Above 1 GiB it adds 1 MiB instead, so
                         // 1.5x cannot overflow int. If the result is still short of the request,
                         // the request itself is used.
-                        n3 = n2;
-                        if ( n3 > 1073741824 )
-                            n3 = n3 + 1048576;
+                        nNewLength = nAllocLength;
+                        if ( nNewLength > 1073741824 )
+                            nNewLength = nNewLength + 1048576;
                         else
-                            n3 = n3 / 2 + n3;
-                        if ( n3 < nLength )
-                            n3 = nLength;
-                        ReallocateStringBuffer(pThis, n3);
+                            nNewLength = nNewLength / 2 + nNewLength;
+                        if ( nNewLength < nLength )
+                            nNewLength = nLength;
+                        ReallocateStringBuffer(pThis, nNewLength);
                     }
                 }
         }
@@ -529,15 +529,15 @@ internal unsafe partial class Module1
                     ThrowHResult(-2147024809);
                 if ( pszFixedBuffer == null )
                     ThrowHResult(-2147024809);
-                var pv1 = (void*)(*(char**)ppBuff);
-                if ( pv1 != (void*)pszFixedBuffer ) {
+                var pOldBuff = (void*)(*(char**)ppBuff);
+                if ( pOldBuff != (void*)pszFixedBuffer ) {
                     if ( nLength > nFixedBufferLength ) {
-                        var ptr = (void*)_recalloc(pv1, (uint)nLength, 2);
+                        var ptr = (void*)_recalloc(pOldBuff, (uint)nLength, 2);
                         if ( ptr == null )
                             ThrowHResult(-2147024882);
                         (*(void**)ppBuff) = ptr;
                     } else {
-                        free(pv1);
+                        free(pOldBuff);
                         (*(char**)ppBuff) = pszFixedBuffer;
                     }
                 } else {
@@ -561,15 +561,15 @@ internal unsafe partial class Module1
                     ThrowHResult(-2147024809);
                 if ( pszFixedBuffer == null )
                     ThrowHResult(-2147024809);
-                var pv1 = (void*)(*(sbyte**)ppBuff);
-                if ( pv1 != (void*)pszFixedBuffer ) {
+                var pOldBuff = (void*)(*(sbyte**)ppBuff);
+                if ( pOldBuff != (void*)pszFixedBuffer ) {
                     if ( nLength > nFixedBufferLength ) {
-                        var ptr = (void*)_recalloc(pv1, (uint)nLength, 1);
+                        var ptr = (void*)_recalloc(pOldBuff, (uint)nLength, 1);
                         if ( ptr == null )
                             ThrowHResult(-2147024882);
                         (*(void**)ppBuff) = ptr;
                     } else {
-                        free(pv1);
+                        free(pOldBuff);
                         (*(sbyte**)ppBuff) = pszFixedBuffer;
                     }
                 } else {
@@ -594,16 +594,16 @@ internal unsafe partial class Module1
         /// </summary>
         internal static unsafe sbyte** PointerVectorUmove([In] std.PointerVector* pThis, [In] sbyte** _First, [In] sbyte** _Last, [In] sbyte** _Ptr)
         {
-                var n1 = (uint)((((byte*)_Last - (byte*)_First) >> 2) * 4);
-                var pv1 = (byte*)memmove(_Ptr, _First, n1);
-                return (sbyte**)(pv1 + n1);
+                var cb = (uint)((((byte*)_Last - (byte*)_First) >> 2) * 4);
+                var dest = (byte*)memmove(_Ptr, _First, cb);
+                return (sbyte**)(dest + cb);
         }
         
         internal static unsafe uint* UintVectorUmove([In] std.UintVector* pThis, [In] uint* _First, [In] uint* _Last, [In] uint* _Ptr)
         {
-                var n1 = (uint)((((byte*)_Last - (byte*)_First) >> 2) * 4);
-                var pv1 = (byte*)memmove(_Ptr, _First, n1);
-                return (uint*)(pv1 + n1);
+                var cb = (uint)((((byte*)_Last - (byte*)_First) >> 2) * 4);
+                var dest = (byte*)memmove(_Ptr, _First, cb);
+                return (uint*)(dest + cb);
         }
         
         internal static unsafe void ConstructStringPointer([In] std.AssignableBlockC* _Alval, [In] ATL.ComStringPointer* _Pdest, [In] ATL.ComStringPointer* _Src)
@@ -1064,9 +1064,9 @@ internal unsafe partial class Module1
         
         internal static unsafe HINSTANCE__** HandleVectorUmove([In] std.HandleVector* pThis, [In] HINSTANCE__** _First, [In] HINSTANCE__** _Last, [In] HINSTANCE__** _Ptr)
         {
-                var n1 = (uint)((((byte*)_Last - (byte*)_First) >> 2) * 4);
-                var pv1 = (byte*)memmove(_Ptr, _First, n1);
-                return (HINSTANCE__**)(pv1 + n1);
+                var cb = (uint)((((byte*)_Last - (byte*)_First) >> 2) * 4);
+                var dest = (byte*)memmove(_Ptr, _First, cb);
+                return (HINSTANCE__**)(dest + cb);
         }
         
         /// <summary>
