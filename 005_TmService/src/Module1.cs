@@ -641,9 +641,9 @@ internal unsafe partial class Module1
                 IntMapTidy((std.IntMap*)pThis);
         }
         
-        internal static unsafe void SetCurrentVar([In] sVar* obj)
+        internal static unsafe void SetCurrentVar([In] sVar* variable)
         {
-                CurrentVar = obj;
+                CurrentVar = variable;
         }
         
         internal static unsafe int SetDeviceValue([In] int type, [In] int Id, [In] int value, [In] int aux)
@@ -1285,8 +1285,8 @@ internal unsafe partial class Module1
                         InvokeAppExitCallback();
                         if (flag)
                             UninitializeDefaultDomain();
-                } catch (System.Exception ex2) {
-                        ThrowNestedModuleLoadException(innerException, ex2);
+                } catch (System.Exception nestedException) {
+                        ThrowNestedModuleLoadException(innerException, nestedException);
                 } catch {
                         ThrowNestedModuleLoadException(innerException, null);
                 }
@@ -1326,12 +1326,12 @@ internal unsafe partial class Module1
                                 flag = true;
                         }
                         _Initialize(hThis);
-                } catch (System.Exception ex2) {
+                } catch (System.Exception ex) {
                         if (flag)
-                            Cleanup(hThis, ex2);
+                            Cleanup(hThis, ex);
                         // The message thrown is whatever the handle target holds last. Each stage
                         // sets its own text first, so a failure reports the stage it happened in.
-                        ThrowModuleLoadException(GetHandleTarget((gcroot*)hThis), ex2);
+                        ThrowModuleLoadException(GetHandleTarget((gcroot*)hThis), ex);
                 } catch {
                         if (flag)
                             Cleanup(hThis, null);
@@ -1347,8 +1347,8 @@ internal unsafe partial class Module1
         [System.Diagnostics.DebuggerStepThrough]
         internal static unsafe gcroot* AllocateHandle([Out] gcroot* __result0)
         {
-                var px1 = (IntPtr)GCHandle.Alloc((object)null);
-                (*(void**)__result0) = px1.ToPointer();
+                var handle = (IntPtr)GCHandle.Alloc((object)null);
+                (*(void**)__result0) = handle.ToPointer();
                 return __result0;
         }
         
@@ -1356,20 +1356,20 @@ internal unsafe partial class Module1
         [System.Diagnostics.DebuggerStepThrough]
         internal static unsafe void FreeHandle([In, Out] gcroot* pThis)
         {
-                var px1 = new IntPtr(*(void**)pThis);
-                var gCHandle = (GCHandle)px1;
-                gCHandle.Free();
+                var pointer = new IntPtr(*(void**)pThis);
+                var handle = (GCHandle)pointer;
+                handle.Free();
                 (*(void**)pThis) = null;
         }
         
         [SecurityCritical]
         [System.Diagnostics.DebuggerStepThrough]
-        internal static unsafe gcroot* SetHandleTarget([In, Out] gcroot* pThis, [In] string T0)
+        internal static unsafe gcroot* SetHandleTarget([In, Out] gcroot* pThis, [In] string message)
         {
                 {
-                    var px1 = new IntPtr(*(void**)pThis);
-                    var gCHandle = (GCHandle)px1;
-                    gCHandle.Target = T0;
+                    var pointer = new IntPtr(*(void**)pThis);
+                    var handle = (GCHandle)pointer;
+                    handle.Target = message;
                     return pThis;
                 }
         }
@@ -1377,9 +1377,9 @@ internal unsafe partial class Module1
         [SecuritySafeCritical]
         internal static unsafe string GetHandleTarget([In] gcroot* pThis)
         {
-                var px1 = new IntPtr(*(void**)pThis);
-                var gCHandle = (GCHandle)px1;
-                return ((string)gCHandle.Target);
+                var pointer = new IntPtr(*(void**)pThis);
+                var handle = (GCHandle)pointer;
+                return ((string)handle.Target);
         }
         
         /// <summary>
@@ -1574,8 +1574,8 @@ internal unsafe partial class Module1
                 var flag1 = true;
                 var result = 0;
                 if (InitializeAtExitLock() == flag1) {
-                        var p1 = Marshal.AllocHGlobal(128);
-                        __onexitbegin_m = (delegate*<void>*)EncodePointer(p1.ToPointer());
+                        var block = Marshal.AllocHGlobal(128);
+                        __onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
                         __onexitend_m = __onexitbegin_m;
                         __exit_list_size = 32u;
                         result = 1;
@@ -1593,8 +1593,8 @@ internal unsafe partial class Module1
         {
                 var flag1 = true;
                 if (InitializeAtExitLock() == flag1) {
-                        var p1 = Marshal.AllocHGlobal(128);
-                        __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(p1.ToPointer());
+                        var block = Marshal.AllocHGlobal(128);
+                        __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
                         __onexitend_app_domain = __onexitbegin_app_domain;
                         __exit_list_size_app_domain = 32u;
                 }
