@@ -694,8 +694,7 @@ internal unsafe partial class Module1
                 var f4 = ApplyAxisCurve(f3, lower, center, upper, f1, f2);
                 // The inverse mapping sends -1 back to -32768. The (int) cast truncates toward
                 // zero, so 0.5 becomes 16383, not 16384.
-                var n1 = (short)((f4 == (float)-1) ? (int)-32768 : ((int)((double)f4 * (double)((short)32767))));
-                return n1;
+                return (short)((f4 == (float)-1) ? (int)-32768 : ((int)((double)f4 * (double)((short)32767))));
         }
         
         /// <summary>
@@ -1149,8 +1148,7 @@ internal unsafe partial class Module1
         internal static unsafe Guid FromGuid([In] _GUID* guid)
         {
                 {
-                    var __self = new Guid(((uint)(*(int*)guid)), ((ushort)(*(short*)((byte*)guid + 4))), ((ushort)(*(short*)((byte*)guid + 6))), ((byte)(*(sbyte*)((byte*)guid + 8))), ((byte)(*(sbyte*)((byte*)guid + 9))), ((byte)(*(sbyte*)((byte*)guid + 10))), ((byte)(*(sbyte*)((byte*)guid + 11))), ((byte)(*(sbyte*)((byte*)guid + 12))), ((byte)(*(sbyte*)((byte*)guid + 13))), ((byte)(*(sbyte*)((byte*)guid + 14))), ((byte)(*(sbyte*)((byte*)guid + 15))));
-                    return __self;
+                    return new Guid(((uint)(*(int*)guid)), ((ushort)(*(short*)((byte*)guid + 4))), ((ushort)(*(short*)((byte*)guid + 6))), ((byte)(*(sbyte*)((byte*)guid + 8))), ((byte)(*(sbyte*)((byte*)guid + 9))), ((byte)(*(sbyte*)((byte*)guid + 10))), ((byte)(*(sbyte*)((byte*)guid + 11))), ((byte)(*(sbyte*)((byte*)guid + 12))), ((byte)(*(sbyte*)((byte*)guid + 13))), ((byte)(*(sbyte*)((byte*)guid + 14))), ((byte)(*(sbyte*)((byte*)guid + 15))));
                 }
         }
         
@@ -1571,9 +1569,8 @@ internal unsafe partial class Module1
         [SecurityCritical]
         internal static int _initatexit_m()
         {
-                var flag1 = true;
                 var result = 0;
-                if (InitializeAtExitLock() == flag1) {
+                if (InitializeAtExitLock()) {
                         var block = Marshal.AllocHGlobal(128);
                         __onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
                         __onexitend_m = __onexitbegin_m;
@@ -1591,8 +1588,7 @@ internal unsafe partial class Module1
         [SecurityCritical]
         internal static int _initatexit_app_domain()
         {
-                var flag1 = true;
-                if (InitializeAtExitLock() == flag1) {
+                if (InitializeAtExitLock()) {
                         var block = Marshal.AllocHGlobal(128);
                         __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
                         __onexitend_app_domain = __onexitbegin_app_domain;

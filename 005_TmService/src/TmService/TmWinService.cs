@@ -205,15 +205,13 @@ namespace TmService
 
         unsafe private void ReleaseResources()
         {
-            CInterpreterWrapper* interp = m_interp;
-            if (interp != null)
+            if (m_interp != null)
             {
-                Module1.InterpreterWrapperDestroy(interp);
-                Module1.delete(interp);
+                Module1.InterpreterWrapperDestroy(m_interp);
+                Module1.delete(m_interp);
             }
             m_interp = null;
             Module1.LockClose(m_hMsgPipeMutex);
-            IContainer components = this.components;
             if (components != null)
             {
                 components.Dispose();
