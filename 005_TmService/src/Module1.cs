@@ -46,7 +46,7 @@ internal unsafe partial class Module1
                 while ( *p2 != 0 )
                     p2 = p2 + 1;
                 var cb = (uint)((byte*)p2 - (byte*)pszString + 1);
-                var ptr = (void*)calloc(1, cb);
+                var ptr = calloc(1, cb);
                 if ( ptr == null )
                     return null;
                 strcpy_s((sbyte*)ptr, cb, pszString);
@@ -170,7 +170,7 @@ internal unsafe partial class Module1
         
         internal static unsafe void RegisterExitHandler()
         {
-                _atexit_m((delegate*<void>)(&EndAtExitLockScope));
+                _atexit_m(&EndAtExitLockScope);
         }
         
         /// <summary>
@@ -532,7 +532,7 @@ internal unsafe partial class Module1
                 var pOldBuff = (void*)(*(char**)ppBuff);
                 if ( pOldBuff != (void*)pszFixedBuffer ) {
                     if ( nLength > nFixedBufferLength ) {
-                        var ptr = (void*)_recalloc(pOldBuff, (uint)nLength, 2);
+                        var ptr = _recalloc(pOldBuff, (uint)nLength, 2);
                         if ( ptr == null )
                             ThrowHResult(-2147024882);
                         (*(void**)ppBuff) = ptr;
@@ -564,7 +564,7 @@ internal unsafe partial class Module1
                 var pOldBuff = (void*)(*(sbyte**)ppBuff);
                 if ( pOldBuff != (void*)pszFixedBuffer ) {
                     if ( nLength > nFixedBufferLength ) {
-                        var ptr = (void*)_recalloc(pOldBuff, (uint)nLength, 1);
+                        var ptr = _recalloc(pOldBuff, (uint)nLength, 1);
                         if ( ptr == null )
                             ThrowHResult(-2147024882);
                         (*(void**)ppBuff) = ptr;
@@ -1155,7 +1155,7 @@ internal unsafe partial class Module1
         [SecuritySafeCritical]
         internal static unsafe int DoNothing([In] void* cookie)
         {
-                GC.KeepAlive((object)int.MaxValue);
+                GC.KeepAlive(int.MaxValue);
                 return 0;
         }
         
@@ -1345,7 +1345,7 @@ internal unsafe partial class Module1
         [System.Diagnostics.DebuggerStepThrough]
         internal static unsafe gcroot* AllocateHandle([Out] gcroot* __result0)
         {
-                var handle = (IntPtr)GCHandle.Alloc((object)null);
+                var handle = (IntPtr)GCHandle.Alloc(null);
                 (*(void**)__result0) = handle.ToPointer();
                 return __result0;
         }
@@ -1388,7 +1388,7 @@ internal unsafe partial class Module1
         internal static unsafe ValueType GetLockHandle()
         {
                 if (StartupCookie != null) {
-                    return (ValueType)GCHandle.FromIntPtr(new IntPtr(StartupCookie));
+                    return GCHandle.FromIntPtr(new IntPtr(StartupCookie));
                 }
                 return null;
         }

@@ -343,7 +343,7 @@ namespace ScriptEditor
         {
             InitializeComponent();
             GridContent.Background =
-                (System.Windows.Media.Brush)Parameters.Settings.GetEditorBackground();
+                Parameters.Settings.GetEditorBackground();
             //Add the requests for the standard commands to the Commands' collection.
             CommandBindings.Add(new CommandBinding(SaveCommand, this.OnBnClickedSave));
             CommandBindings.Add(new CommandBinding(RedoCommand, this.OnBnClickedRedo));

@@ -419,8 +419,8 @@ namespace TmService
             float* value = (float*)(deadzones + 1);
             for( uint i = 0; i < deadzones->nbValues; ++i, ++value )
             {
-                *(float *)value = Module1.ApplyAxisCurve(
-                    *(float *)value,
+                *value = Module1.ApplyAxisCurve(
+                    *value,
                     deadzones->xmin, deadzones->xcenter, deadzones->xmax,
                     deadzones->deadzone, deadzones->newcenter);
             }
