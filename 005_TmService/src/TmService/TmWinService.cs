@@ -323,25 +323,25 @@ namespace TmService
 
         unsafe protected void SendClientSerialNo(_stServiceRequest* stClientReq)
         {
-            uint num;
+            uint serialNo;
             int hRes = 0;
             switch(stClientReq->param2)
             {
             case 1:
-                num = Module1.TMHidGetDeviceByType(enTmDeviceType_t.TMDEVICE_TYPE_KEYBOARD, 0);
+                serialNo = Module1.TMHidGetDeviceByType(enTmDeviceType_t.TMDEVICE_TYPE_KEYBOARD, 0);
                 break;
             case 2:
-                num = Module1.TMHidGetDeviceByType(enTmDeviceType_t.TMDEVICE_TYPE_GAMEPAD, 0);
+                serialNo = Module1.TMHidGetDeviceByType(enTmDeviceType_t.TMDEVICE_TYPE_GAMEPAD, 0);
                 break;
             case 3:
-                num = Module1.TMHidGetDeviceByType(enTmDeviceType_t.TMDEVICE_TYPE_JOYSTICK, 0);
+                serialNo = Module1.TMHidGetDeviceByType(enTmDeviceType_t.TMDEVICE_TYPE_JOYSTICK, 0);
                 break;
             default:
                 hRes = 87;
-                num = uint.MaxValue;
+                serialNo = uint.MaxValue;
                 break;
             }
-            stClientReq->param1 = (int)num;
+            stClientReq->param1 = (int)serialNo;
             ReplyToClientEx(m_hCmdPipe, stClientReq, hRes, enCommandId.CMD_GET_TYPE_DEVICE_COUNT);
         }
 
@@ -392,9 +392,9 @@ namespace TmService
 
         unsafe protected void SendKeyFromName(_stServiceRequest* cReq)
         {
-            byte named = Module1.TMHelperGetKeyCodeForName(cReq->sParam);
+            byte keyCode = Module1.TMHelperGetKeyCodeForName(cReq->sParam);
             int hRes;
-            if( named == 0 )
+            if( keyCode == 0 )
 		    {
 			    hRes = 87;
 		    }
@@ -402,7 +402,7 @@ namespace TmService
             {
                 hRes = 0;
             }
-            cReq->param1 = (int)named;
+            cReq->param1 = (int)keyCode;
             cReq->param2 = 0;
             ReplyToClientEx(m_hCmdPipe, cReq, hRes, enCommandId.CMD_GET_KEY_FROM_NAME);
         }
