@@ -109,7 +109,7 @@ namespace ScriptEditor
             FontFamily family = new FontFamily("Courier New");
             FontFamily = family;
             FontSize = 12.0;
-            Foreground = new SolidColorBrush(Parameters.Settings.colors[7]);
+            Foreground = new SolidColorBrush(Parameters.Settings.colors[(int)ColorSettings.defaultText]);
             // Alpha is 0, so the background is fully transparent.
             Background = new SolidColorBrush(System.Windows.Media.Color.FromScRgb(0.0f, 255.0f, 255.0f, 255.0f));
 

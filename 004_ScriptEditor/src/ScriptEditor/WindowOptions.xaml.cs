@@ -96,7 +96,7 @@ namespace ScriptEditor
 			PickStringColor.SelectedColor = Parameters.Settings.colors[4];
 			PickCharColor.SelectedColor = Parameters.Settings.colors[5];
 			PickDigitsColor.SelectedColor = Parameters.Settings.colors[6];
-			PickTextColor.SelectedColor = Parameters.Settings.colors[7];
+			PickTextColor.SelectedColor = Parameters.Settings.colors[(int)EditorBox.ColorSettings.defaultText];
 		}
 
 		private void AddKeyButton(string key)
@@ -324,7 +324,7 @@ namespace ScriptEditor
 			Parameters.Settings.colors[4] = PickStringColor.SelectedColor;
 			Parameters.Settings.colors[5] = PickCharColor.SelectedColor;
 			Parameters.Settings.colors[6] = PickDigitsColor.SelectedColor;
-			Parameters.Settings.colors[7] = PickTextColor.SelectedColor;
+			Parameters.Settings.colors[(int)EditorBox.ColorSettings.defaultText] = PickTextColor.SelectedColor;
 			Parameters.Settings.SetEditorHighlighting();
 
 			// Settings are written to storage on every Apply, and OK applies before closing.
@@ -480,7 +480,7 @@ namespace ScriptEditor
 			PickStringColor.SelectedColor = Parameters.Settings.defaultColors[4];
 			PickCharColor.SelectedColor = Parameters.Settings.defaultColors[5];
 			PickDigitsColor.SelectedColor = Parameters.Settings.defaultColors[6];
-			PickTextColor.SelectedColor = Parameters.Settings.defaultColors[7];
+			PickTextColor.SelectedColor = Parameters.Settings.defaultColors[(int)EditorBox.ColorSettings.defaultText];
 		}
 
 		private void OnListFoldersSelectionChanged(object sender, SelectionChangedEventArgs e)
