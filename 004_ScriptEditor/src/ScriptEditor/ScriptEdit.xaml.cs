@@ -2270,15 +2270,15 @@ namespace ScriptEditor
             MemoryStream ms = new MemoryStream();
             bmp.Save(ms, ImageFormat.Png);
 
-            BitmapImage i = new BitmapImage();
-            i.BeginInit();
+            BitmapImage image = new BitmapImage();
+            image.BeginInit();
             // The stream is rewound after writing, because BitmapImage reads StreamSource from its
             // current position.
             ms.Seek(0, SeekOrigin.Begin);
-            i.StreamSource = ms;
-            i.EndInit();
+            image.StreamSource = ms;
+            image.EndInit();
 
-            return i;
+            return image;
 
         }
         #endregion FILE FUNCTIONS END

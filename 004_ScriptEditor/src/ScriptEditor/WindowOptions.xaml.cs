@@ -388,9 +388,9 @@ namespace ScriptEditor
 					return;
 			}
 
-			ListBoxItem item2 = new ListBoxItem();
-			item2.Content = path;
-			FolderPathsList.SelectedIndex = FolderPathsList.Items.Add(item2);
+			ListBoxItem newItem = new ListBoxItem();
+			newItem.Content = path;
+			FolderPathsList.SelectedIndex = FolderPathsList.Items.Add(newItem);
 		}
 
 		private void OnBnClickedFilesRemove(object sender, RoutedEventArgs e)
@@ -464,7 +464,7 @@ namespace ScriptEditor
 
 		}
 
-		private void OnSelectedColorChanged(System.Windows.Media.Color obj)
+		private void OnSelectedColorChanged(System.Windows.Media.Color color)
 		{
 
 		}
