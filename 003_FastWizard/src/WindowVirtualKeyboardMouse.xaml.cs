@@ -75,9 +75,9 @@ namespace FastWizard
             {
                 if (child.GetType() == typeof(ButtonKeyboard))
                 {
-                    var child2 = child as ButtonKeyboard;
-                    child2.Click += OnBnClickedLED;
-                    child2.Tag = dev;
+                    var button = child as ButtonKeyboard;
+                    button.Click += OnBnClickedLED;
+                    button.Tag = dev;
                 }
             }
         }
@@ -149,15 +149,15 @@ namespace FastWizard
 
                 if (child is ButtonKeyboard)
                 {
-                    var child2 = child as ButtonKeyboard;
+                    var button = child as ButtonKeyboard;
                     // Only single-character names replace the caption. Longer or empty names leave
                     // the XAML caption as it is.
-                    var name = HIDKeyMapping.GetKeyNameFromUSBCode(child2.KeyCode, Parameters.Project.KeyboardLang);
+                    var name = HIDKeyMapping.GetKeyNameFromUSBCode(button.KeyCode, Parameters.Project.KeyboardLang);
                     if (name.Length == 1)
                     {
                         //print only normal key names, Fn keys are already shown directly on the buttons
                         //otherwise the key names are probably same as we have with default US keyboard
-                        child2.Content = name;
+                        button.Content = name;
                     }
                 }
             }
