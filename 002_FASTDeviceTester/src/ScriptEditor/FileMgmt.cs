@@ -20,13 +20,13 @@ namespace ScriptEditor
 			// A load fails when the file is missing or unreadable; FileName has then already left
 			// an empty document with the name set, so SaveToFile writes that empty document to
 			// create the file before the retry.
-			bool b = LoadFile(file);
+			bool bLoaded = LoadFile(file);
 
 			// create file if needed
-			if ( !b )
+			if ( !bLoaded )
 			{
 				SaveToFile(file);
-				b = LoadFile(file);
+				bLoaded = LoadFile(file);
 			}
 
 			this.bSaveOnDestroy = bSaveOnDestroy;
@@ -142,20 +142,20 @@ namespace ScriptEditor
 				//find the child node
 				XmlNode childNode = null;
 				{
-					bool bFound2 = false;
+					bool bChildFound = false;
 					for ( int j = 0; j < childNodeList.Count; j++ )
 					{
 						if ( childNodeList[j].Name.CompareTo(childNodes) == 0 )
 						{
 							childNode = childNodeList[j];
-							bFound2 = true;
+							bChildFound = true;
 							break;
 						};
 					}
 
 					// A null or empty child name writes nothing, because no element can be named
 					// that way.
-					if ( !bFound2 && childNodes != null && childNodes != "" )
+					if ( !bChildFound && childNodes != null && childNodes != "" )
 					{
 						XmlNode newNode;
 
@@ -253,15 +253,15 @@ namespace ScriptEditor
 				}
 			}
 
-			int ox = 0;
+			int childIndex = 0;
 
 			{
 				//find the child node
-				for ( ; ox < childNodeList.Count; ox++ )
+				for ( ; childIndex < childNodeList.Count; childIndex++ )
 				{
-					if ( childNodeList[ox].Name.CompareTo(childName) == 0 )
+					if ( childNodeList[childIndex].Name.CompareTo(childName) == 0 )
 					{
-						return childNodeList[ox].InnerText;
+						return childNodeList[childIndex].InnerText;
 					};
 				}
 
