@@ -9,8 +9,8 @@ namespace FastWizard
 {
 	/// <summary>
 	/// Reads one device configuration file when constructed and exposes its contents as public
-	/// fields. When the matching file is missing or fails to load, every field keeps its default
-	/// value.
+	/// fields. When the matching file is missing, the generic file is read instead. When the file
+	/// fails to load, every field keeps its default value.
 	/// </summary>
 	public class HidUsbParameters
 	{
@@ -74,11 +74,7 @@ namespace FastWizard
                 // If no match with project file, try to load generic - i.e "Joystick unknown (VID 0000)"
                 strPath = Parameters.PathDevCfgGeneric;
                 this.bFileLoaded = this.mgmtFile.LoadFile(strPath);
-                // Returns before any content is read, so the generic profile's values are not
-                // copied into these fields, and the error flag is set even when that file loads.
                 this.bLoadedGeneric = true;
-                this.bConfigurationError = true;
-                return;
             }
 
 			// If there is an error we choose the generic config file
