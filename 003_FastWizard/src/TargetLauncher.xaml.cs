@@ -114,8 +114,8 @@ namespace FastWizard
         /// <summary>
         /// Options are read in order. -t sets the wait and goes on, so it must come before the
         /// option it should affect, as in "-t 500 -r x.tmc". -help, -r and -f end without opening
-        /// the GUI. -l loads and opens the GUI, ignoring anything after it. Unknown arguments are
-        /// skipped, and no options opens the GUI.
+        /// the GUI. -l loads and opens the GUI, ignoring anything after it, or ends when its file
+        /// is missing. Unknown arguments are skipped, and no options opens the GUI.
         /// </summary>
         private bool CheckArgs(List<string> args)
         {
@@ -159,8 +159,7 @@ namespace FastWizard
                     {
                         return false;
                     }
-                    LoadConfiguration(args[i+1]);
-                    return true;
+                    return LoadConfiguration(args[i+1]);
                 }
                 if (args[i] == "-f")
                 {
@@ -204,16 +203,17 @@ namespace FastWizard
                 Parameters.Commands.RunProject(AD.ConfigurationPath, AD);
             }
         }
-        private void LoadConfiguration(string strPath)
+        private bool LoadConfiguration(string strPath)
         {
             // ?controlla se il file esiste
             if(!File.Exists(strPath))
             {
                 FastMessageBox.Show(null, FastBasic.Properties.Resources.ids_fw_tl_Error4Message_Text, FastBasic.Properties.Resources.ids_fw_mw_QuestionTitle_Text.ToUpper(), FastMessageBoxButton.OK, FastMessageBoxImage.Error);
                 this.Close();
-                return;
+                return false;
             }
             Parameters.Commands.LoadProject(strPath, false);
+            return true;
         }
         private void RunPathFile(string strPath)
         {
