@@ -257,10 +257,10 @@ namespace FastWizard
         }
         public bool Overlaps(TriggerRange other)
         {
-            // Only the first pair of each range is compared, and the tests are strict, so ranges
-            // that only share an endpoint, like [0..50] and [50..100], do not overlap.
-            bool a = (this.Start > other.Start && this.Start < other.Stop) || (this.Stop < other.Stop && this.Stop > other.Start);
-            bool b = (other.Start > this.Start && other.Start < this.Stop) || (other.Stop < this.Stop && other.Stop > this.Start);
+            // Only the first pair of each range is compared. Ranges with the same start overlap, but
+            // ranges that only share an end and a start, like [0..50] and [50..100], do not.
+            bool a = (this.Start >= other.Start && this.Start < other.Stop) || (this.Stop < other.Stop && this.Stop > other.Start);
+            bool b = (other.Start >= this.Start && other.Start < this.Stop) || (other.Stop < this.Stop && other.Stop > this.Start);
             return (a || b);
         }
 

@@ -24,5 +24,13 @@ namespace Fast.Tests.FastWizard
             Assert.Equal(5, clone.ResponseParams.Zoom);
             Assert.Equal(30, command.ResponseParams.XPos);
         }
+
+        [Fact]
+        public void TriggerRangesOverlapUnlessTheyOnlyTouch()
+        {
+            Assert.True(new TriggerRange(10, 50).Overlaps(new TriggerRange(10, 50)));
+            Assert.True(new TriggerRange(0, 50).Overlaps(new TriggerRange(20, 80)));
+            Assert.False(new TriggerRange(0, 50).Overlaps(new TriggerRange(50, 100)));
+        }
     }
 }
