@@ -1214,8 +1214,8 @@ namespace ScriptEditor
         private void ExitFSE()
         {
             // Sets enExit for OnClosing. Yes saves every unsaved file and stops at the first
-            // failure with NotSaved; No discards the changes; Cancel keeps the window. With
-            // nothing unsaved, or before crtFiles exists, the result is Exit.
+            // failure with Canceled, which keeps the window; No discards the changes; Cancel keeps
+            // the window. With nothing unsaved, or before crtFiles exists, the result is Exit.
             if (crtFiles == null)
             {
                 enExit = enExitResults.Exit;
@@ -1243,7 +1243,7 @@ namespace ScriptEditor
                             bool bIsSaved = this.SaveFile(item);
                             if (bIsSaved == false)
                             {
-                                enExit = enExitResults.NotSaved;
+                                enExit = enExitResults.Canceled;
                                 return;
                             }
                             else
