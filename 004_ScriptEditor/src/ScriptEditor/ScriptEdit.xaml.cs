@@ -747,6 +747,8 @@ namespace ScriptEditor
             editor.IsWriting = false;
 
             bool bOpenReadOnly = LoadDocument(filePath, editor);
+            if (bFileExists == false)
+                return;
 
             // add to the File List ListBox
             SetListItem(strFile, filePath, editor, true);
@@ -1431,6 +1433,8 @@ namespace ScriptEditor
                     editor.IsWriting = false;
                     ApplyEditorSettings(editor);
                     bool bOpenReadOnly = LoadDocument(openFileDialog.FileName, editor);
+                    if (bFileExists == false)
+                        return;
                     this.SetListItem(openFileDialog.SafeFileName, openFileDialog.FileName, editor, true);
                     GridEditor.Children.Add(editor);
                     FileList.SelectedIndex = (FileList.Items.Count - 1);
@@ -2006,6 +2010,11 @@ namespace ScriptEditor
                     editor.IsSaved = true;
                     editor.IsWriting = false;
                     bool bOpenReadOnly = LoadDocument(strfilePath, editor);
+                    if (bFileExists == false)
+                    {
+                        i++;
+                        continue;
+                    }
 
                     // add to the File List ListBox
                     SetListItem(includeFileName, strfilePath, editor, true);
@@ -2135,9 +2144,9 @@ namespace ScriptEditor
         private bool LoadDocument(string fileName, EditorBox editor)
         {
             // Returns true only when loading threw an exception whose message contains "denied";
-            // callers then open the file read-only. Other load failures are swallowed and return
-            // false. For a missing file it warns, reselects the previous entry and sets
-            // bFileExists to false, which callers must check.
+            // callers then open the file read-only. Other load failures show the error and set
+            // bFileExists to false. For a missing file it warns, reselects the previous entry and
+            // sets bFileExists to false. Callers must check bFileExists.
             bool bPermissionDenied = false;
             if (System.IO.File.Exists(fileName))
             {
@@ -2150,6 +2159,11 @@ namespace ScriptEditor
                 {
                     if (ex.Message.Contains("denied") == true)
                         bPermissionDenied = true;
+                    else
+                    {
+                        FastMessageBox.Show(this, ex.Message, FastBasic.Properties.Resources.ids_se_ErrorTitle3_Text.ToUpper(), FastMessageBoxButton.OK, FastMessageBoxImage.Error);
+                        bFileExists = false;
+                    }
                 }
             }
             else
